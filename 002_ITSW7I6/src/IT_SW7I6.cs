@@ -3,7 +3,7 @@ namespace IT_SW7I6
     public class IT_SW7I6 : IT_SW71.IT_SW71
     {
 
-        public override bool DRABERIX_AbrirGaveta()
+        public override bool KCMS_AbrirGaveta()
         {
             bool F;
             try
@@ -12,14 +12,14 @@ namespace IT_SW7I6
             }
             catch
             {
-                base.ExibeErro("DRABERIX_AbrirGaveta");
+                base.ExibeErro("KCMS_AbrirGaveta");
                 return false;
             }
 
             return F;
         }
 
-        public override bool DRABERIX_CancelarItem(int NrItem)
+        public override bool KCMS_CancelarItem(int NrItem)
         {
             string Cmd;
             bool F;
@@ -43,7 +43,7 @@ namespace IT_SW7I6
             }
             catch
             {
-                base.ExibeErro("DRABERIX_CancelarItem");
+                base.ExibeErro("KCMS_CancelarItem");
                 return false;
             }
 

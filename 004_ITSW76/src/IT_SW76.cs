@@ -4,7 +4,7 @@ namespace IT_SW76
 {
     public class IT_SW76 : IT_SW71.IT_SW71
     {
-        public override bool DRABERIX_AbrirGaveta()
+        public override bool KCMS_AbrirGaveta()
         {
             // If SWC or ReturnSweda throws, the error is shown and this still returns true.
             bool ret = true;
@@ -15,13 +15,13 @@ namespace IT_SW76
             }
             catch
             {
-                this.ExibeErro("DRABERIX_AbrirGaveta");
+                this.ExibeErro("KCMS_AbrirGaveta");
             }
 
             return ret;
         }
 
-        public override bool DRABERIX_CancelarItem(int NrItem)
+        public override bool KCMS_CancelarItem(int NrItem)
         {
             bool ret = false;
 
@@ -40,7 +40,7 @@ namespace IT_SW76
             }
             catch
             {
-                this.ExibeErro("DRABERIX_CancelarItem");
+                this.ExibeErro("KCMS_CancelarItem");
             }
 
             return ret;

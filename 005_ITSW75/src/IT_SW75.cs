@@ -6,7 +6,7 @@ namespace IT_SW75{
     /// commands behave exactly as in IT_SW71.
     /// </summary>
     public class IT_SW75: IT_SW71.IT_SW71 {
-        public override bool DRABERIX_AbrirGaveta() {
+        public override bool KCMS_AbrirGaveta() {
 			bool bRetorno = true;
 
             try
@@ -15,7 +15,7 @@ namespace IT_SW75{
             }
             catch
             {
-                ExibeErro("DRABERIX_AbrirGaveta");
+                ExibeErro("KCMS_AbrirGaveta");
             }
             return bRetorno;
         }

@@ -9,7 +9,7 @@ using ClsSerializar;
 
 namespace IT_SW71
 {
-    public class SwedaFiscalPrinter : DLL_IMP
+    public class IT_SW71 : DLL_IMP
     {
         protected SessionState Var;
 
@@ -35,7 +35,7 @@ namespace IT_SW71
 
         private _AbsSweda SwedaDrv = null;
 
-        public SwedaFiscalPrinter()
+        public IT_SW71()
         {
             MSG = new DLL_Logs();
             Var.IdSangria = PdvParam.PdvParam.SwSangria;
@@ -238,7 +238,12 @@ namespace IT_SW71
             return !((Ret.Trim() != "") && (Ret.IndexOf("-P006") == -1)) || (Ret.IndexOf("-P002") != -1);
         }
 
-        protected virtual string SendCommand(string Comando)
+        protected string SendCommand(string Comando)
+        {
+            return SWC(Comando);
+        }
+
+        protected virtual string SWC(string Comando)
         {
             string Ret = "";
             bool Resposta = false;

@@ -2,7 +2,7 @@ namespace IT_SW71
 {
     using System;
     using System.IO;
-    using Draberix.Functions;
+    using Kcms.Functions;
 
     /// <summary>
     /// Base for each printer link. Callers open the port, send commands and close it, and logging

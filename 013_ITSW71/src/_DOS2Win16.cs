@@ -2,7 +2,7 @@ namespace IT_SW71
 {
     using System.IO;
     using System.Threading;
-    using Draberix.Functions;
+    using Kcms.Functions;
 
     /// <summary>
     /// Exchanges commands with a DOS helper through files in c:\temp: the command goes in

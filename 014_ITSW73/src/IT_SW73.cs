@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Draberix.Functions;
-using Draberix.Class;
+using Kcms.Functions;
+using Kcms.Class;
 using IT_SW71;
 
 
@@ -29,18 +29,18 @@ namespace IT_SW73
             IdSaida = PdvParam.PdvParam.SwSaida;
         }
 
-        public override bool DRABERIX_AbrirGaveta()
+        public override bool KCMS_AbrirGaveta()
         {
             bool oRetorno = true;
             try
             {
                 oRetorno = ReturnSweda(SWC("42"));
             }
-            catch { ExibeErro("DRABERIX_AbrirGaveta"); }
+            catch { ExibeErro("KCMS_AbrirGaveta"); }
             return oRetorno;
         }
 
-        public override bool DRABERIX_LerStatus(IT_ABS.DLL_IMP._Status Status, ref IT_ABS.DLL_IMP._RetornoStatus RetornoStatus)
+        public override bool KCMS_LerStatus(IT_ABS.DLL_IMP._Status Status, ref IT_ABS.DLL_IMP._RetornoStatus RetornoStatus)
         {
             try
             {
@@ -90,8 +90,8 @@ namespace IT_SW73
                         {
                             List<string> Msg = new List<string>();
                             Msg.Add("Correção de Erros em sistema");
-                            if (DRABERIX_FecharCupom(Msg) == false)
-                                DRABERIX_CancelarCupom();
+                            if (KCMS_FecharCupom(Msg) == false)
+                                KCMS_CancelarCupom();
                         }
                         return true;
                     }
@@ -138,7 +138,7 @@ namespace IT_SW73
             return false;
         }
 
-        public override bool DRABERIX_AbrirCupom(ref int NrCupom)
+        public override bool KCMS_AbrirCupom(ref int NrCupom)
         {
             bool oRetorno = false;
             try
@@ -147,7 +147,7 @@ namespace IT_SW73
                 // A receipt is opened only when the status read succeeds and reports Desligada,
                 // which covers every mode except "P". In any other case nothing is sent and false
                 // is returned.
-                if (DRABERIX_LerStatus(IT_ABS.DLL_IMP._Status.Impressora, ref myRetornoStatus))
+                if (KCMS_LerStatus(IT_ABS.DLL_IMP._Status.Impressora, ref myRetornoStatus))
                 {
                     if (myRetornoStatus == IT_ABS.DLL_IMP._RetornoStatus.Desligada)
                     {
@@ -156,19 +156,19 @@ namespace IT_SW73
                         // The receipt number is read after the open command. It is stored both in
                         // the ref argument and in Var.UltimoCupom, and the result of this read
                         // replaces the open command's result.
-                        oRetorno = DRABERIX_LerValor(IT_ABS.DLL_IMP._TipoValor.NrCFDI, ref Nr);
+                        oRetorno = KCMS_LerValor(IT_ABS.DLL_IMP._TipoValor.NrCFDI, ref Nr);
                         NrCupom = Convert.ToInt32(Nr);
                         Var.UltimoCupom.NrCupom = NrCupom;
                     }
                 }
 
             }
-            catch { ExibeErro("DRABERIX_AbrirCupom"); }
+            catch { ExibeErro("KCMS_AbrirCupom"); }
 
             return oRetorno;
         }
 
-        public override bool DRABERIX_VenderItem(string Codigo, string Descricao, string Aliquota, decimal Qtde, string Unidade, decimal VlrUntario, decimal VlrDesconto)
+        public override bool KCMS_VenderItem(string Codigo, string Descricao, string Aliquota, decimal Qtde, string Unidade, decimal VlrUntario, decimal VlrDesconto)
         {
             bool oRetorno = false;
             try
@@ -184,33 +184,33 @@ namespace IT_SW73
                 string Cmd = "01" + Cod + Q + "0" + V + T + "~" + Des + Aliq;
                 oRetorno = base.ReturnSweda(SWC(Cmd));
             }
-            catch { ExibeErro("DRABERIX_VenderItem"); }
+            catch { ExibeErro("KCMS_VenderItem"); }
             return oRetorno;
         }
 
-        public override bool DRABERIX_CancelarItem(int NrItem)
+        public override bool KCMS_CancelarItem(int NrItem)
         {
             bool oRetorno = false;
             try
             {
                 oRetorno = base.ReturnSweda(SWC("04"));
             }
-            catch { ExibeErro("DRABERIX_CancelarItem"); }
+            catch { ExibeErro("KCMS_CancelarItem"); }
             return oRetorno;
         }
 
-        public override bool DRABERIX_FechamentoEspecial()
+        public override bool KCMS_FechamentoEspecial()
         {
             bool oRetorno = false;
             try
             {
                 oRetorno = base.ReturnSweda(SWC("05"));
             }
-            catch { ExibeErro("DRABERIX_FechamentoEspecial"); }
+            catch { ExibeErro("KCMS_FechamentoEspecial"); }
             return oRetorno;
         }
 
-        public override bool DRABERIX_TotalizarCupom(decimal VlrCompra, decimal VlrAdicional)
+        public override bool KCMS_TotalizarCupom(decimal VlrCompra, decimal VlrAdicional)
         {
             bool oRetorno = false;
             try
@@ -249,12 +249,12 @@ namespace IT_SW73
             return oRetorno;
         }
 
-        public override bool DRABERIX_PagandoCupom(decimal VlrPago, int FormaPGTO)
+        public override bool KCMS_PagandoCupom(decimal VlrPago, int FormaPGTO)
         {
             bool oRetorno = false;
             try
             {
-                // The payment method is remembered because DRABERIX_EmitirDocVinculado sends it
+                // The payment method is remembered because KCMS_EmitirDocVinculado sends it
                 // with the linked slip, so a payment must precede that slip.
                 UltimaFormaPGTO = FormaPGTO;
                 string Val = "10" + ConvertFormaPGTO(FormaPGTO) + ConvertValue.ToString(VlrPago, 12);
@@ -264,16 +264,16 @@ namespace IT_SW73
             return oRetorno;
         }
 
-        public override bool DRABERIX_FecharCupom(List<string> MensagemPromocional)
+        public override bool KCMS_FecharCupom(List<string> MensagemPromocional)
         {
             bool oRetorno = false;
             try
             {
                 string St = "";
-                // Text from DRABERIX_getInfoSup comes first. Each non-empty promotional message
+                // Text from KCMS_getInfoSup comes first. Each non-empty promotional message
                 // follows it and is ended with '\n', which the wrapping loop below relies on to
                 // break lines.
-                St=DRABERIX_getInfoSup();
+                St=KCMS_getInfoSup();
 
                 for (int i = 0; i < MensagemPromocional.Count; i++)
                 {
@@ -341,7 +341,7 @@ namespace IT_SW73
             return oRetorno;
         }
 
-        public override bool DRABERIX_CancelarCupom()
+        public override bool KCMS_CancelarCupom()
         {
             bool oRetorno = false;
             try
@@ -352,12 +352,12 @@ namespace IT_SW73
             return oRetorno;
         }
 
-        public override bool DRABERIX_EmitirDocVinculado(List<string> Linhas, int NrCupom)
+        public override bool KCMS_EmitirDocVinculado(List<string> Linhas, int NrCupom)
         {
-            return DRABERIX_EmitirDocVinculado(Linhas, NrCupom, 1);
+            return KCMS_EmitirDocVinculado(Linhas, NrCupom, 1);
         }
 
-        public override bool DRABERIX_EmitirDocVinculado(List<string> Linhas, int NrCupom, int NrParcelas)
+        public override bool KCMS_EmitirDocVinculado(List<string> Linhas, int NrCupom, int NrParcelas)
         {
             bool oRetorno = false;
             try
@@ -393,7 +393,7 @@ namespace IT_SW73
             return oRetorno;
         }
 
-        public override bool DRABERIX_MapaResumo(ref ClsSerializar.MapaResumo MP)
+        public override bool KCMS_MapaResumo(ref ClsSerializar.MapaResumo MP)
         {
             bool oRetorno = false;
             try
@@ -486,11 +486,11 @@ namespace IT_SW73
                      0,//ValorSubs1
                      0); //ValorSubs2
             }
-            catch { ExibeErro("DRABERIX_MapaResumo"); }
+            catch { ExibeErro("KCMS_MapaResumo"); }
             return oRetorno;
         }
 
-        public override bool DRABERIX_EmitirRelatGerencial(List<string> Linhas)
+        public override bool KCMS_EmitirRelatGerencial(List<string> Linhas)
         {
             bool oRetorno = false;
             try
@@ -520,7 +520,7 @@ namespace IT_SW73
 
             }
             catch
-            { ExibeErro("DRABERIX_EmitirRelatGerencial"); }
+            { ExibeErro("KCMS_EmitirRelatGerencial"); }
             return oRetorno;
 
         }
@@ -551,29 +551,29 @@ namespace IT_SW73
             return oRetorno;
         }
 
-        public override bool DRABERIX_Suprimento(decimal Valor)
+        public override bool KCMS_Suprimento(decimal Valor)
         {
             bool oRetorno;
             try
             {
                 oRetorno = EmitirNaoFiscal(IdSuprimento, Valor, "Suprimento");
             }
-            catch { ExibeErro("DRABERIX_Suprimento"); oRetorno = false; }
+            catch { ExibeErro("KCMS_Suprimento"); oRetorno = false; }
             return oRetorno;
         }
 
-        public override bool DRABERIX_Sangria(decimal Valor)
+        public override bool KCMS_Sangria(decimal Valor)
         {
             bool oRetorno;
             try
             {
                 oRetorno = EmitirNaoFiscal(IdSangria, Valor, "Sangria");
             }
-            catch { ExibeErro("DRABERIX_Sangria"); oRetorno = false; }
+            catch { ExibeErro("KCMS_Sangria"); oRetorno = false; }
             return oRetorno;
         }
 
-        public override bool DRABERIX_ContraVale(decimal Valor)
+        public override bool KCMS_ContraVale(decimal Valor)
         {
             bool oRetorno;
             try
@@ -588,18 +588,18 @@ namespace IT_SW73
             return oRetorno;
         }
 
-        public override bool DRABERIX_LeituraX()
+        public override bool KCMS_LeituraX()
         {
             bool oRetorno = false;
             try
             {
                 oRetorno = base.ReturnSweda(SWC("13"));
             }
-            catch { ExibeErro("DRABERIX_LeituraX"); }
+            catch { ExibeErro("KCMS_LeituraX"); }
             return oRetorno;
         }
 
-        public override bool DRABERIX_ReducaoZ(DateTime DataHora, ref ClsSerializar.MapaResumo MP)
+        public override bool KCMS_ReducaoZ(DateTime DataHora, ref ClsSerializar.MapaResumo MP)
         {
             bool oRetorno = false;
             try
@@ -608,7 +608,7 @@ namespace IT_SW73
                 // here.
                 oRetorno = base.ReturnSweda(SWC("14"));
             }
-            catch { ExibeErro("DRABERIX_ReducaoZ"); }
+            catch { ExibeErro("KCMS_ReducaoZ"); }
             return oRetorno;
         }
     }

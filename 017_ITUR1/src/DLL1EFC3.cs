@@ -4,7 +4,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 
 using IT_ABS;
-using ClsSerializa;
+using ClsSerializar;
 using PdvParam;
 
 using Kcms.Class; 

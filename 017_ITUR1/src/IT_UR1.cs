@@ -1,5 +1,5 @@
 using ClsSerializar;
-using Draberix.Class;
+using Kcms.Class;
 using PdvParam;
 using System;
 using System.Collections.Generic;
@@ -586,14 +586,14 @@ namespace IT_UR1
             return false;
         }
 
-        public override bool DRABERIX_IdentificaConsumidor(string CNPJ_CPF, string RazaoSocial)
+        public override bool KCMS_IdentificaConsumidor(string CNPJ_CPF, string RazaoSocial)
         {
-            return DRABERIX_IdentificaConsumidor(CNPJ_CPF, RazaoSocial, "");
+            return KCMS_IdentificaConsumidor(CNPJ_CPF, RazaoSocial, "");
         }
 
-        public override bool DRABERIX_AbrirPorta(string porta)
+        public override bool KCMS_AbrirPorta(string porta)
         {
-            bool DRABERIX_AbrirPorta;
+            bool KCMS_AbrirPorta;
             try
             {
                 // A missing DLL file is only logged, and the initialise call still runs. The catch
@@ -602,36 +602,36 @@ namespace IT_UR1
                 {
                     ExibeErro("Ausência da DLL do ECF");
                 }
-                DRABERIX_AbrirPorta = RetornoUrano(DLL1EFC3.InicializaDLL(porta));
+                KCMS_AbrirPorta = RetornoUrano(DLL1EFC3.InicializaDLL(porta));
             }
             catch
             {
                 ExibeErro("Erro ao Abrir a Porta " + porta);
-                DRABERIX_AbrirPorta = false;
+                KCMS_AbrirPorta = false;
             }
-            return DRABERIX_AbrirPorta;
+            return KCMS_AbrirPorta;
         }
 
-        public override bool DRABERIX_FecharPorta(string porta)
+        public override bool KCMS_FecharPorta(string porta)
         {
-            bool DRABERIX_FecharPorta;
+            bool KCMS_FecharPorta;
             try
             {
-                DRABERIX_FecharPorta = RetornoUrano(DLL1EFC3.FinalizaDLL());
+                KCMS_FecharPorta = RetornoUrano(DLL1EFC3.FinalizaDLL());
             }
             catch
             {
                 ExibeErro("Erro ao Finalizar a DLL");
-                DRABERIX_FecharPorta = false;
+                KCMS_FecharPorta = false;
             }
-            return DRABERIX_FecharPorta;
+            return KCMS_FecharPorta;
         }
 
         /// <summary>
         /// Reads one status item into RetornoStatus. Any _Status value not handled below returns
         /// false and leaves RetornoStatus unchanged.
         /// </summary>
-        public override bool DRABERIX_LerStatus(_Status Status, ref _RetornoStatus RetornoStatus)
+        public override bool KCMS_LerStatus(_Status Status, ref _RetornoStatus RetornoStatus)
         {
             try
             {
@@ -706,7 +706,7 @@ namespace IT_UR1
         /// <summary>
         /// Valor is reset to 0 first. SANGRIAS therefore reports success with a value of 0.
         /// </summary>
-        public override bool DRABERIX_LerValor(_TipoValor TipoValor, ref decimal Valor)
+        public override bool KCMS_LerValor(_TipoValor TipoValor, ref decimal Valor)
         {
             try
             {
@@ -750,25 +750,25 @@ namespace IT_UR1
             return false;
         }
 
-        public override bool DRABERIX_AbrirGaveta()
+        public override bool KCMS_AbrirGaveta()
         {
-            bool DRABERIX_AbrirGaveta;
+            bool KCMS_AbrirGaveta;
             try
             {
-                DRABERIX_AbrirGaveta = RetornoUrano(DLL1EFC3.AbreGaveta());
+                KCMS_AbrirGaveta = RetornoUrano(DLL1EFC3.AbreGaveta());
             }
             catch
             {
                 ExibeErro("Erro ao Abrir a Gaveta");
-                DRABERIX_AbrirGaveta = false;
+                KCMS_AbrirGaveta = false;
             }
-            return DRABERIX_AbrirGaveta;
+            return KCMS_AbrirGaveta;
         }
 
         /// <summary>
         /// Paper status is not read here. The method always reports DESCONHECIDO and succeeds.
         /// </summary>
-        public override bool DRABERIX_VerificaPapel(ref _RetornoStatus statusPapel)
+        public override bool KCMS_VerificaPapel(ref _RetornoStatus statusPapel)
         {
             statusPapel = _RetornoStatus.DESCONHECIDO;
             return true;
@@ -778,12 +778,12 @@ namespace IT_UR1
         /// Nothing is sent to the printer. It only reads register 18 and reports success when that
         /// register is not 0.
         /// </summary>
-        public override bool DRABERIX_AbrirCupom(ref int NrCupom)
+        public override bool KCMS_AbrirCupom(ref int NrCupom)
         {
             try
             {
                 decimal NrCupomF = new decimal(0);
-                if (DRABERIX_LerValor(_TipoValor.CUPOMFISCAL, ref NrCupomF))
+                if (KCMS_LerValor(_TipoValor.CUPOMFISCAL, ref NrCupomF))
                 {
                     try
                     {
@@ -807,10 +807,10 @@ namespace IT_UR1
         /// <summary>
         /// VlrAdicional is not used. The surcharge is always sent as "0".
         /// </summary>
-        public override bool DRABERIX_VenderItem(string Codigo, string Descricao, string Aliquota, decimal Qtde, string Unidade, decimal VlrUntario, decimal VlrAdicional)
+        public override bool KCMS_VenderItem(string Codigo, string Descricao, string Aliquota, decimal Qtde, string Unidade, decimal VlrUntario, decimal VlrAdicional)
         {
             string sCodigo, sDescricao, sQtde, sVlrUnitario, sAliquota, sUnidade, sAcrescimo;
-            bool DRABERIX_VenderItem;
+            bool KCMS_VenderItem;
             try
             {
                 sCodigo = SetTamanho(Codigo, 13);
@@ -827,30 +827,30 @@ namespace IT_UR1
                 sAliquota = SetTamanho(RetAliquota(Aliquota), 2);
                 sUnidade = SetTamanho(Unidade, 2);
                 sAcrescimo = "0";
-                DRABERIX_VenderItem = RetornoUrano(DLL1EFC3.VendaItem(sCodigo, sDescricao, sQtde, sVlrUnitario, sAliquota, sUnidade, sAcrescimo));
+                KCMS_VenderItem = RetornoUrano(DLL1EFC3.VendaItem(sCodigo, sDescricao, sQtde, sVlrUnitario, sAliquota, sUnidade, sAcrescimo));
             }
             catch
             {
                 ExibeErro("Erro ao Vender um Item");
-                DRABERIX_VenderItem = false;
+                KCMS_VenderItem = false;
             }
-            return DRABERIX_VenderItem;
+            return KCMS_VenderItem;
         }
 
-        public override bool DRABERIX_CancelarItem(int NrItem)
+        public override bool KCMS_CancelarItem(int NrItem)
         {
-            bool DRABERIX_CancelarItem;
+            bool KCMS_CancelarItem;
             try
             {
                 // The item number is sent as plain decimal text with no padding.
-                DRABERIX_CancelarItem = RetornoUrano(DLL1EFC3.CancelaItem("ITEM CANCELADO", NrItem.ToString()));
+                KCMS_CancelarItem = RetornoUrano(DLL1EFC3.CancelaItem("ITEM CANCELADO", NrItem.ToString()));
             }
             catch
             {
                 ExibeErro("Erro ao Cancelar o Item");
-                DRABERIX_CancelarItem = false;
+                KCMS_CancelarItem = false;
             }
-            return DRABERIX_CancelarItem;
+            return KCMS_CancelarItem;
         }
 
         /// <summary>
@@ -858,7 +858,7 @@ namespace IT_UR1
         /// header. A thrown exception is swallowed, and because the message is empty nothing is
         /// logged.
         /// </summary>
-        public override bool DRABERIX_FechamentoEspecial()
+        public override bool KCMS_FechamentoEspecial()
         {
             try
             {
@@ -878,10 +878,10 @@ namespace IT_UR1
         /// A zero adjustment returns true without any printer call. A non-zero one returns the
         /// result of the surcharge or discount call directly. VlrCompra is not used.
         /// </summary>
-        public override bool DRABERIX_TotalizarCupom(decimal VlrCompra, decimal VlrAdicional)
+        public override bool KCMS_TotalizarCupom(decimal VlrCompra, decimal VlrAdicional)
         {
             string Tipo, VlrFormatado;
-            bool DRABERIX_TotalizarCupom;
+            bool KCMS_TotalizarCupom;
             try
             {
                 if (VlrAdicional != new decimal(0))
@@ -902,21 +902,21 @@ namespace IT_UR1
                 }
                 else
                 {
-                    DRABERIX_TotalizarCupom = true;
+                    KCMS_TotalizarCupom = true;
                 }
             }
             catch
             {
                 ExibeErro("Erro ao totalizar os valores do cupom");
-                DRABERIX_TotalizarCupom = false;
+                KCMS_TotalizarCupom = false;
             }
-            return DRABERIX_TotalizarCupom;
+            return KCMS_TotalizarCupom;
         }
 
-        public override bool DRABERIX_PagandoCupom(decimal VlrPago, int FormaPGTO)
+        public override bool KCMS_PagandoCupom(decimal VlrPago, int FormaPGTO)
         {
             string Vinculado, VlrInf;
-            bool DRABERIX_PagandoCupom;
+            bool KCMS_PagandoCupom;
             try
             {
                 Vinculado = "0";
@@ -929,14 +929,14 @@ namespace IT_UR1
                 // This uses the same separator removal as the item price, so it depends on the
                 // culture in the same way.
                 VlrInf = VlrPago.ToString("0.00").Replace(",", "");
-                DRABERIX_PagandoCupom = RetornoUrano(DLL1EFC3.Pagamento(RetFormaPGTO(FormaPGTO), "", VlrInf, Vinculado));
+                KCMS_PagandoCupom = RetornoUrano(DLL1EFC3.Pagamento(RetFormaPGTO(FormaPGTO), "", VlrInf, Vinculado));
             }
             catch
             {
                 ExibeErro("Erro ao inserir um valor no cupom");
-                DRABERIX_PagandoCupom = false;
+                KCMS_PagandoCupom = false;
             }
-            return DRABERIX_PagandoCupom;
+            return KCMS_PagandoCupom;
         }
 
         /// <summary>
@@ -944,12 +944,12 @@ namespace IT_UR1
         /// columns, then the buyer ID, then the advertisement text, then the close. Any failure
         /// before closing is logged but does not stop the close.
         /// </summary>
-        public override bool DRABERIX_FecharCupom(List<string> MensagemPromocional)
+        public override bool KCMS_FecharCupom(List<string> MensagemPromocional)
         {
             try
             {
                 string Msg = "";
-                Msg += DRABERIX_getInfoSup();
+                Msg += KCMS_getInfoSup();
                 for (int I = 0; I <= MensagemPromocional.Count - 1; I++)
                 {
                     try
@@ -960,7 +960,7 @@ namespace IT_UR1
                     catch { }
                 }
                 // The buyer ID is sent once and then cleared. A later receipt has no ID unless
-                // DRABERIX_IdentificaConsumidor is called again. The ID is cleared even when the
+                // KCMS_IdentificaConsumidor is called again. The ID is cleared even when the
                 // printer rejects it.
                 if (Consumidor.Cpf_Cnpj != "")
                 {
@@ -983,7 +983,7 @@ namespace IT_UR1
             return false;
         }
 
-        public override bool DRABERIX_CancelarCupom()
+        public override bool KCMS_CancelarCupom()
         {
             try
             {
@@ -1000,16 +1000,16 @@ namespace IT_UR1
             return false;
         }
 
-        public override bool DRABERIX_EmitirDocVinculado(List<string> Linhas, int NrCupom)
+        public override bool KCMS_EmitirDocVinculado(List<string> Linhas, int NrCupom)
         {
-            return DRABERIX_EmitirDocVinculado(Linhas, NrCupom, 1);
+            return KCMS_EmitirDocVinculado(Linhas, NrCupom, 1);
         }
 
         /// <summary>
         /// NrParcelas is not used, and the two-digit "01" argument is fixed. The coupon number is
         /// zero-padded to 6 digits, so 42 becomes "000042".
         /// </summary>
-        public override bool DRABERIX_EmitirDocVinculado(List<string> Linhas, int NrCupom, int NrParcelas)
+        public override bool KCMS_EmitirDocVinculado(List<string> Linhas, int NrCupom, int NrParcelas)
         {
             try
             {
@@ -1032,7 +1032,7 @@ namespace IT_UR1
                         _RetornoStatus RetornoStatus = _RetornoStatus.INVERTIDO;
                         // A report left open (state 126) is closed before the paper feed. If that
                         // close fails, the method returns false without feeding paper.
-                        if (DRABERIX_LerStatus(_Status.CUPONAFISCAL, ref RetornoStatus))
+                        if (KCMS_LerStatus(_Status.CUPONAFISCAL, ref RetornoStatus))
                         {
                             if (RetornoStatus == _RetornoStatus.SIM)
                             {
@@ -1057,7 +1057,7 @@ namespace IT_UR1
         /// All lines are joined into a single free-text block of 48 columns per line. More than
         /// eight lines are cut at 384 characters. An empty list sends a single space.
         /// </summary>
-        public override bool DRABERIX_EmitirRelatGerencial(List<string> Linhas)
+        public override bool KCMS_EmitirRelatGerencial(List<string> Linhas)
         {
             try
             {
@@ -1095,10 +1095,10 @@ namespace IT_UR1
         /// or the current time and are not treated as errors. The trailing zero arguments fill
         /// fields this printer does not provide.
         /// </summary>
-        public override bool DRABERIX_MapaResumo(ref MapaResumo MP)
+        public override bool KCMS_MapaResumo(ref MapaResumo MP)
         {
             decimal GTInicial, GTFinal, TFV, TFC, Cancelamentos, Movimento;
-            bool DRABERIX_MapaResumo;
+            bool KCMS_MapaResumo;
             try
             {
                 GTInicial = ConvetDecimal(DLL1EFC3.RetRegistrador("32"));
@@ -1112,7 +1112,7 @@ namespace IT_UR1
                 // The net sales argument is the movement minus the TFC and TFV totals plus
                 // cancellations. With movement 3000, TFV 50, TFC 20 and cancellations 30, it comes
                 // to 2960.
-                DRABERIX_MapaResumo = MP.PreencheMapaResumo(ConvetDate(DLL1EFC3.RetRegistrador("27")), ConvetInt(DLL1EFC3.RetRegistrador("26")), ConvetInt(DLL1EFC3.RetRegistrador("24")),
+                KCMS_MapaResumo = MP.PreencheMapaResumo(ConvetDate(DLL1EFC3.RetRegistrador("27")), ConvetInt(DLL1EFC3.RetRegistrador("26")), ConvetInt(DLL1EFC3.RetRegistrador("24")),
                     ConvetInt(DLL1EFC3.RetRegistrador("23")), ConvetInt(DLL1EFC3.RetRegistrador("17")), ConvetInt(DLL1EFC3.RetRegistrador("18")), ConvetInt(DLL1EFC3.RetRegistrador("21")), GTInicial,
                     GTFinal, Movimento, TFV, TFC, Movimento - TFC - TFV + Cancelamentos, ConvetDecimal(DLL1EFC3.RetRegistrador("13")), ConvetDecimal(DLL1EFC3.RetRegistrador("14")),
                     ConvetDecimal(DLL1EFC3.RetRegistrador("15")), ConvetDecimal(DLL1EFC3.RetRegistrador("06")), ConvetDecimal(DLL1EFC3.RetRegistrador("07")), ConvetDecimal(DLL1EFC3.RetRegistrador("08")),
@@ -1123,12 +1123,12 @@ namespace IT_UR1
             catch
             {
                 ExibeErro("Erro ao Emitir o Mapa Resumo");
-                DRABERIX_MapaResumo = false;
+                KCMS_MapaResumo = false;
             }
-            return DRABERIX_MapaResumo;
+            return KCMS_MapaResumo;
         }
 
-        public override bool DRABERIX_LeituraX()
+        public override bool KCMS_LeituraX()
         {
             try
             {
@@ -1147,18 +1147,18 @@ namespace IT_UR1
         /// <summary>
         /// Nothing is sent to the printer. The method always succeeds.
         /// </summary>
-        public override bool DRABERIX_Nfp(DateTime DtMovto)
+        public override bool KCMS_Nfp(DateTime DtMovto)
         {
             return true;
         }
 
-        public override bool DRABERIX_ReducaoZ(DateTime DataHora, ref MapaResumo MP)
+        public override bool KCMS_ReducaoZ(DateTime DataHora, ref MapaResumo MP)
         {
             try
             {
                 // The map is read before the Z reading, while the registers still hold the day's
                 // values. Its result is ignored, so the reduction runs even if the map failed.
-                DRABERIX_MapaResumo(ref MP);
+                KCMS_MapaResumo(ref MP);
                 // "1" selects Z and "0" selects X, the same command used for the X reading.
                 if (RetornoUrano(DLL1EFC3.Relatorio_XZ("1")))
                 {
@@ -1176,7 +1176,7 @@ namespace IT_UR1
         /// The payment and close results are only logged. Once the document has opened, the return
         /// value depends only on the paper feed.
         /// </summary>
-        public override bool DRABERIX_Sangria(decimal Valor)
+        public override bool KCMS_Sangria(decimal Valor)
         {
             try
             {
@@ -1196,7 +1196,7 @@ namespace IT_UR1
             return false;
         }
 
-        public override bool DRABERIX_Suprimento(decimal Valor)
+        public override bool KCMS_Suprimento(decimal Valor)
         {
             try
             {
@@ -1214,7 +1214,7 @@ namespace IT_UR1
             return false;
         }
 
-        public override bool DRABERIX_ContraVale(decimal Valor)
+        public override bool KCMS_ContraVale(decimal Valor)
         {
             try
             {
@@ -1235,7 +1235,7 @@ namespace IT_UR1
         /// <summary>
         /// Nothing is sent to the printer. The method reports success.
         /// </summary>
-        public override bool DRABERIX_AutenticarDocumento(string TextoAutenticacao)
+        public override bool KCMS_AutenticarDocumento(string TextoAutenticacao)
         {
             return true;
         }
@@ -1243,7 +1243,7 @@ namespace IT_UR1
         /// <summary>
         /// Nothing is sent to the printer. The method reports success.
         /// </summary>
-        public override bool DRABERIX_ImpressaoDeCheque(string NumeroBanco, string Valor, string Favorecido, string Cidade, string Mensagem)
+        public override bool KCMS_ImpressaoDeCheque(string NumeroBanco, string Valor, string Favorecido, string Cidade, string Mensagem)
         {
             return true;
         }
@@ -1251,7 +1251,7 @@ namespace IT_UR1
         /// <summary>
         /// Always returns an empty list.
         /// </summary>
-        public override List<string> DRABERIX_GetTotalizadoresNaoFiscais()
+        public override List<string> KCMS_GetTotalizadoresNaoFiscais()
         {
             return new List<string>();
         }
@@ -1259,7 +1259,7 @@ namespace IT_UR1
         /// <summary>
         /// Nothing is sent to the printer. The method reports success.
         /// </summary>
-        public override bool DRABERIX_EmitirRecebimentoNaoFiscal(string indiceTotalizador, decimal valorRecebimento, string formaPagto)
+        public override bool KCMS_EmitirRecebimentoNaoFiscal(string indiceTotalizador, decimal valorRecebimento, string formaPagto)
         {
             return true;
         }
@@ -1267,16 +1267,16 @@ namespace IT_UR1
         /// <summary>
         /// Nothing is sent to the printer. The method reports success.
         /// </summary>
-        public override bool DRABERIX_EmitirRecebimentoNaoFiscal(string indiceTotalizador, decimal valorRecebimento, int idFormaPagamento)
+        public override bool KCMS_EmitirRecebimentoNaoFiscal(string indiceTotalizador, decimal valorRecebimento, int idFormaPagamento)
         {
             return true;
         }
 
         /// <summary>
-        /// The data is only stored here. It is sent to the printer by DRABERIX_FecharCupom, and
+        /// The data is only stored here. It is sent to the printer by KCMS_FecharCupom, and
         /// only when the CPF/CNPJ is not empty. The address is stored but is not sent.
         /// </summary>
-        public override bool DRABERIX_IdentificaConsumidor(string CNPJ_CPF, string RazaoSocial, string Endereco)
+        public override bool KCMS_IdentificaConsumidor(string CNPJ_CPF, string RazaoSocial, string Endereco)
         {
             Consumidor.Nome = RazaoSocial;
             Consumidor.Cpf_Cnpj = CNPJ_CPF;
