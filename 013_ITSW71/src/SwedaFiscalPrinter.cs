@@ -778,9 +778,7 @@ namespace IT_SW71
                         mensresult = mensresult + tempmens;
                         cols = 0;
                         // A line cut at 40 columns skips a newline that follows right after it.
-                        // When the cut falls on the last character, mens[i + 1] throws and the
-                        // close fails.
-                        if (mens[i + 1] != '\n')
+                        if (i + 1 >= leng || mens[i + 1] != '\n')
                         {
                             last = i + 1;
                         }
@@ -1077,9 +1075,8 @@ namespace IT_SW71
                 Utils.Sleep(3);
                 ReturnSweda(SendCommand("07" + IdDoc.ToString("00") + ConvertValue.ToString(Valor, 2, 12) + ConvertValue.ToString(" ", 32))); //Documento não fiscal
                 Utils.Sleep(1);
-                // The payment line always uses method "01". The value is formatted with 4 decimals
-                // here, but with 2 in the "07" line.
-                ReturnSweda(SendCommand("1001" + ConvertValue.ToString(Valor, 4, 12))); //Valor
+                // The payment line always uses method "01", with 2 decimals as in the "07" line.
+                ReturnSweda(SendCommand("1001" + ConvertValue.ToString(Valor, 2, 12))); //Valor
                 Utils.Sleep(1);
                 // "12NN" closes the voucher without the card option.
                 ReturnSweda(SendCommand("12NN")); //Rodapé, não imprime cartão

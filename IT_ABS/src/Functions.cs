@@ -13,10 +13,10 @@ namespace Kcms.Functions
         }
     }
 
-    /// <summary>Text files in Latin-1, one line for each Write.</summary>
+    /// <summary>Text files in UTF-8, one line for each Write.</summary>
     public static class Files
     {
-        private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+        private static readonly Encoding Utf8 = new UTF8Encoding(false);
 
         /// <summary>Adds Texto as a line at the end of the file.</summary>
         public static void Write(string Arquivo, string Texto)
@@ -28,15 +28,15 @@ namespace Kcms.Functions
         public static void Write(string Arquivo, string Texto, bool Acrescenta)
         {
             if (Acrescenta)
-                File.AppendAllText(Arquivo, Texto + "\r\n", Latin1);
+                File.AppendAllText(Arquivo, Texto + "\r\n", Utf8);
             else
-                File.WriteAllText(Arquivo, Texto + "\r\n", Latin1);
+                File.WriteAllText(Arquivo, Texto + "\r\n", Utf8);
         }
 
         /// <summary>Puts the whole file in Texto.</summary>
         public static void Read(string Arquivo, ref string Texto)
         {
-            Texto = File.ReadAllText(Arquivo, Latin1);
+            Texto = File.ReadAllText(Arquivo, Utf8);
         }
     }
 }

@@ -1,0 +1,258 @@
+/*
+ * Stand-in for a Sweda fiscal printer (not the real firmware): the printer logic shared by every
+ * link (serial device, SWecf.dll, SwedaNet.dll, the Dos2Win16 helper). It takes one command (the
+ * text between ESC "." and the closing "}"), keeps the day's state and answers in the reply
+ * layout the drivers parse. Every command and its reply are written to the journal file named
+ * by SWEDA_JOURNAL (default sweda.journal in the working directory).
+ * SWEDA_MODEL selects the reply layout of a model (71 by default).
+ */
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <time.h>
+#include "printer.h"
+
+#define MAXITENS 500
+#define NTOT 64
+
+static struct {
+    int coo, crz, cro, canceladosCupom, descontosQtd, itens;
+    int emVenda, emDoc, rel;         /* receipt open; document/report/slip open; report by 13 */
+    long long item[MAXITENS];        /* cents of each item of the open receipt, -1 once cancelled */
+    long long subtotal, acrescimo, desconto, pago;
+    long long bruto, cancelItens, cancelCupons, descontos, acrescimos;
+    long long aliquota[16];          /* T01..T16 */
+    long long isento, naoTrib, subst;
+    long long naoFiscal[NTOT];       /* non-fiscal totalizers (07 + index) */
+    long long gtInicial;
+} st = { .cro = 1 };
+
+static void journal(const char *cmd, const char *reply)
+{
+    const char *path = getenv("SWEDA_JOURNAL");
+    FILE *f = fopen(path && *path ? path : "sweda.journal", "a");
+    if (!f) return;
+    for (const char *p = cmd; *p; p++)   /* control characters as \xNN, one command a line */
+        if ((unsigned char)*p < 0x20) fprintf(f, "\\x%02X", (unsigned char)*p); else fputc(*p, f);
+    fprintf(f, " -> %s\n", reply);
+    fclose(f);
+}
+
+static int model(void)
+{
+    const char *m = getenv("SWEDA_MODEL");
+    return m && *m ? atoi(m) : 71;
+}
+
+static long long num(const char *s, int off, int len)
+{
+    char b[32];
+    if ((int)strlen(s) < off + len || len > 30) return 0;
+    memcpy(b, s + off, len);
+    b[len] = 0;
+    return atoll(b);
+}
+
+/* Writes v (cents) as digits in width w at buf+off. */
+static void put(char *buf, int off, int w, long long v)
+{
+    char b[40];
+    snprintf(b, sizeof b, "%0*lld", w, v < 0 ? -v : v);
+    memcpy(buf + off, b + strlen(b) - w, w);
+}
+
+static void ok(char *reply, size_t cap) { snprintf(reply, cap, ".+0000}"); }
+
+static void erro(char *reply, size_t cap, const char *cod, const char *texto)
+{
+    snprintf(reply, cap, ".-P%s%s}", cod, texto);
+}
+
+static long long totalAberto(void)
+{
+    long long t = 0;
+    for (int i = 0; i < st.itens; i++)
+        if (st.item[i] > 0) t += st.item[i];
+    return t;
+}
+
+static void fechaDia(void)
+{
+    st.crz++;
+    st.gtInicial += st.bruto;
+    st.bruto = st.cancelItens = st.cancelCupons = st.descontos = st.acrescimos = 0;
+    st.isento = st.naoTrib = st.subst = 0;
+    st.canceladosCupom = st.descontosQtd = 0;
+    memset(st.aliquota, 0, sizeof st.aliquota);
+    memset(st.naoFiscal, 0, sizeof st.naoFiscal);
+}
+
+/* A reply ".+C" + fields, filled with zeros, of length n + 1 ("}"). */
+static char *registro(char *buf, int n)
+{
+    memset(buf, '0', n);
+    memcpy(buf, ".+C", 3);
+    buf[n] = '}';
+    buf[n + 1] = 0;
+    return buf;
+}
+
+static void status28(char *reply, size_t cap)
+{
+    char b[200];
+    memset(b, ' ', 122);
+    memcpy(b, ".+0000", 6);
+    const char *modo = st.emVenda ? "E VENDAS" : "P       ";
+    memcpy(b + 9, modo, 8);
+    if (model() == 73) { memcpy(b + 6, modo, 8); b[17] = 'F'; }
+    b[20] = 'F';
+    put(b, 21, 12, 0);
+    b[95] = 'S';
+    put(b, 97, 12, st.coo);
+    put(b, 109, 12, st.canceladosCupom);
+    b[121] = '}';
+    b[122] = 0;
+    snprintf(reply, cap, "%s", b);
+}
+
+static void leitura27(const char *cmd, char *reply, size_t cap)
+{
+    char b[200], dt[8];
+    time_t t = time(NULL);
+    strftime(dt, sizeof dt, "%d%m%y", localtime(&t));
+    char sub = cmd[2];
+    if (sub == 0) {                       /* 27: counters */
+        registro(b, 40);
+        put(b, 13, 4, st.coo);
+    } else if (sub == '1') {              /* day totals */
+        registro(b, 120);
+        memcpy(b + 7, dt, 6);
+        put(b, 13, 4, st.coo);
+        put(b, 19, 17, st.gtInicial + st.bruto);
+        put(b, 36, 4, st.cro);
+        put(b, 40, 4, st.canceladosCupom);
+        put(b, 44, 12, st.cancelItens + st.cancelCupons + st.descontos);
+        put(b, 60, 12, st.descontos);
+        put(b, 72, 4, st.crz);
+        put(b, 76, 12, st.acrescimos);
+        put(b, 88, 4, st.coo);
+        long long nf = 0;
+        for (int i = 0; i < NTOT; i++) nf += st.naoFiscal[i];
+        put(b, 92, 12, nf);
+        put(b, 104, 12, 0);
+    } else if (sub == '3') {              /* reductions and tax totals */
+        registro(b, 110);
+        put(b, 3, 3, st.crz);
+        put(b, 12, 9, st.crz);
+        put(b, 21, 12, 0);
+        put(b, 33, 12, 0);
+        put(b, 45, 12, st.isento + st.naoTrib);
+        long long icms = 0;
+        for (int i = 0; i < 16; i++) icms += st.aliquota[i];
+        put(b, model() == 73 ? 94 : 96, 12, icms);
+    } else if (sub == '4' || sub == '5') { /* 274: substitution, 275: rates T01..T07 */
+        registro(b, 114);
+        for (int i = 0; i < 7; i++)
+            put(b, 10 + 15 * i, 12, sub == '4' ? (i == 0 ? st.subst : 0) : st.aliquota[i]);
+    } else if (sub == '6') {
+        registro(b, 114);
+    } else if (sub == 'F') {              /* cancellations */
+        registro(b, 92);
+        put(b, 11, 12, st.cancelItens);
+        put(b, 55, 12, st.cancelCupons);
+        put(b, 67, 12, 0);
+        put(b, 79, 12, st.cancelItens + st.cancelCupons);
+    } else if (sub == 'G') {
+        registro(b, 20);
+        put(b, 7, 4, st.canceladosCupom);
+        put(b, 15, 4, st.descontosQtd);
+    } else if (sub == 'H') {              /* open receipt subtotal */
+        registro(b, 80);
+        put(b, 72, 6, totalAberto() + st.acrescimo - st.desconto);
+    } else if (sub >= '7' && sub <= 'E') { /* non-fiscal totalizers: 277 holds 1-2, 278 on 3-9 ... */
+        registro(b, 120);
+        int base = sub <= '9' ? sub - '7' : sub - 'A' + 3;
+        for (int i = (base == 0 ? 5 : 0); i < 7; i++) {
+            int idx = base == 0 ? i - 4 : 3 + (base - 1) * 7 + i;
+            if (idx < NTOT) put(b, 11 + 16 * i, 12, st.naoFiscal[idx]);
+        }
+    } else {
+        erro(reply, cap, "001", "COMANDO INVALIDO");
+        return;
+    }
+    snprintf(reply, cap, "%s", b);
+}
+
+void sweda_exec(const char *cmd, char *reply, size_t cap)
+{
+    size_t n = strlen(cmd);
+    if (n < 2) { erro(reply, cap, "001", "COMANDO INVALIDO"); journal(cmd, reply); return; }
+    char c[3] = { cmd[0], cmd[1], 0 };
+    ok(reply, cap);
+    if (st.rel && strcmp(c, "08")) st.rel = st.emDoc = 0;   /* a report ends at the next command */
+    if (!strcmp(c, "28")) status28(reply, cap);
+    else if (!strcmp(c, "22") || !strcmp(c, "43")) snprintf(reply, cap, ".+0000}");
+    else if (!strcmp(c, "27")) leitura27(cmd, reply, cap);
+    else if (!strcmp(c, "21") || !strcmp(c, "42") || !strcmp(c, "23")) ;
+    else if (!strcmp(c, "17")) {
+        if (st.emVenda || st.emDoc) erro(reply, cap, "003", "DOCUMENTO ABERTO");
+        else {
+            st.emVenda = 1; st.coo++; st.itens = 0;
+            st.subtotal = st.acrescimo = st.desconto = st.pago = 0;
+        }
+    } else if (!strcmp(c, "01")) {
+        if (!st.emVenda || n < 70 || st.itens >= MAXITENS) erro(reply, cap, "004", "VENDA NAO INICIADA");
+        else {
+            long long q = num(cmd, 15, 7), u = num(cmd, 23, 8);
+            long long v = (q * u + 5000) / 10000;          /* 3+3 decimals to cents, half up */
+            char aliq[4] = { cmd[67], cmd[68], cmd[69], 0 };
+            st.item[st.itens++] = v;
+            st.bruto += v;
+            if (aliq[0] == 'T') { int a = atoi(aliq + 1); if (a >= 1 && a <= 16) st.aliquota[a - 1] += v; }
+            else if (aliq[0] == 'I') st.isento += v;
+            else if (aliq[0] == 'N') st.naoTrib += v;
+            else if (aliq[0] == 'F') st.subst += v;
+        }
+    } else if (!strcmp(c, "04")) {
+        int i = n >= 5 ? (int)num(cmd, 2, 3) : st.itens;  /* bare 04: the last item */
+        if (!st.emVenda || i < 1 || i > st.itens || st.item[i - 1] < 0) erro(reply, cap, "005", "ITEM INEXISTENTE");
+        else { st.cancelItens += st.item[i - 1]; st.item[i - 1] = -1; }
+    } else if (!strcmp(c, "03") || !strcmp(c, "11")) {
+        long long v = !strcmp(c, "03") ? num(cmd, 12, 12) : num(cmd, 8, 11);
+        if (!st.emVenda) erro(reply, cap, "004", "VENDA NAO INICIADA");
+        else if (!strcmp(c, "03")) { st.desconto += v; st.descontos += v; st.descontosQtd++; }
+        else { st.acrescimo += v; st.acrescimos += v; }
+    } else if (!strcmp(c, "10")) {
+        if (!st.emVenda && !st.emDoc) erro(reply, cap, "006", "SEM DOCUMENTO");
+        else st.pago += num(cmd, 4, 12);
+    } else if (!strcmp(c, "12")) {
+        if (st.emVenda) st.emVenda = 0;
+        else if (st.emDoc) st.emDoc = 0;
+        else erro(reply, cap, "006", "SEM DOCUMENTO");
+    } else if (!strcmp(c, "05")) {
+        if (st.emVenda) {
+            st.cancelCupons += totalAberto() + st.acrescimo - st.desconto;
+            st.emVenda = 0;
+            st.canceladosCupom++;
+        } else erro(reply, cap, "006", "SEM DOCUMENTO");
+    } else if (!strcmp(c, "19")) {
+        if (st.emVenda) erro(reply, cap, "003", "DOCUMENTO ABERTO");
+        else { st.emDoc = 1; st.coo++; st.pago = 0; }
+    } else if (!strcmp(c, "07")) {
+        int id = (int)num(cmd, 2, 2);
+        if (!st.emDoc || id < 0 || id >= NTOT) erro(reply, cap, "006", "SEM DOCUMENTO");
+        else st.naoFiscal[id] += num(cmd, 4, 12);
+    } else if (!strcmp(c, "13")) {
+        if (st.emVenda) erro(reply, cap, "003", "DOCUMENTO ABERTO");
+        else if (cmd[2] == 'S' || !strcmp(cmd, "13")) { st.emDoc = st.rel = 1; st.coo++; }
+        else st.coo++;                                 /* 13N: X reading */
+    } else if (!strcmp(c, "08")) {
+        if (!st.emDoc) erro(reply, cap, "006", "SEM DOCUMENTO");
+        else if (cmd[2] == '}' || !strcmp(cmd + 2, "9D1")) st.emDoc = st.rel = 0;
+    } else if (!strcmp(c, "14")) {
+        if (st.emVenda || st.emDoc) erro(reply, cap, "003", "DOCUMENTO ABERTO");
+        else { st.coo++; fechaDia(); }
+    } else if (!strcmp(c, "24")) ;
+    else erro(reply, cap, "001", "COMANDO INVALIDO");
+    journal(cmd, reply);
+}

@@ -1,0 +1,3 @@
+/* Stand-in for a Sweda fiscal printer: the printer logic every link shares (see printer.c). */
+#include <stddef.h>
+void sweda_exec(const char *cmd, char *reply, size_t cap);
