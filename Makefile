@@ -2,7 +2,8 @@
 export MONO_IOMAP := all
 CC ?= gcc
 CFLAGS ?= -O2 -Wall -Wno-unused-result
-STUBS = bin/sweda-serial bin/libptyshim.so bin/USER32.DLL
+STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL
+SWEDA = stubs/sweda/printer.c stubs/sweda/printer.h
 
 .PHONY: all build stubs test clean
 
@@ -10,9 +11,21 @@ all: build
 
 stubs: $(STUBS)
 
-bin/sweda-serial: stubs/sweda/serial.c stubs/sweda/printer.c stubs/sweda/printer.h
+bin/sweda-serial: stubs/sweda/serial.c $(SWEDA)
 	@mkdir -p bin
 	$(CC) $(CFLAGS) -o $@ stubs/sweda/serial.c stubs/sweda/printer.c
+
+bin/sweda-dos2win16: stubs/sweda/dos2win16.c $(SWEDA)
+	@mkdir -p bin
+	$(CC) $(CFLAGS) -o $@ stubs/sweda/dos2win16.c stubs/sweda/printer.c
+
+bin/SWecf.dll: stubs/sweda/swecf.c $(SWEDA)
+	@mkdir -p bin
+	$(CC) $(CFLAGS) -shared -fPIC -o $@ stubs/sweda/swecf.c stubs/sweda/printer.c
+
+bin/SwedaNet.dll: stubs/sweda/swedanet.c $(SWEDA)
+	@mkdir -p bin
+	$(CC) $(CFLAGS) -shared -fPIC -o $@ stubs/sweda/swedanet.c stubs/sweda/printer.c
 
 bin/libptyshim.so: stubs/ptyshim.c
 	@mkdir -p bin

@@ -1,21 +1,24 @@
 #!/usr/bin/env bash
 # Runs a driver from PdvHost against its stand-ins, reading host commands from a file or stdin.
 #   examples/run.sh DRIVER [LINK] [< commands]      e.g. examples/run.sh IT_SW71 serial < examples/dia-sweda.txt
-# DRIVER: IT_SW71. LINK (Sweda): serial (default).
+# DRIVER: IT_SW71, IT_SW7I6, IT_SW76, IT_SW75, IT_SW73, IT_SW91, IT_SWST100.
+# LINK (Sweda drivers): serial (default), swecf, swedanet, dos2win16.
 # The working directory is run/DRIVER (fresh each run); the printer's journal is left there.
 set -euo pipefail
 top=$(cd "$(dirname "$0")/.." && pwd)
 drv=${1:?driver}; link=${2:-serial}
 case $drv in
-  IT_SW71) asm=IT_SW71; cls=IT_SW71.IT_SW71; dev=sweda;;
+  IT_SW71|IT_SW7I6|IT_SW76|IT_SW75|IT_SW91|IT_SWST100) asm=$drv; cls=$drv.$drv; dev=sweda; model=${drv#IT_SW};;
+  IT_SW73) asm=$drv; cls=$drv.$drv; dev=sweda; model=73;;
   *) echo "driver desconhecido: $drv" >&2; exit 2;;
 esac
 wd=$top/run/$drv
-rm -rf "$wd"; mkdir -p "$wd"; cd "$wd"
+rm -rf "$wd" "$wd"\\*; mkdir -p "$wd"; cd "$wd"
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
-export MONO_IOMAP=all SWEDA_JOURNAL=$wd/sweda.journal
+export MONO_IOMAP=all
 if [ $dev = sweda ]; then
+  export SWEDA_JOURNAL=$wd/sweda.journal SWEDA_MODEL=$model
   touch Convecf.dll                       # KCMS_AbrirPorta only checks that it exists
   case $link in
     serial)
@@ -23,6 +26,14 @@ if [ $dev = sweda ]; then
       for _ in $(seq 50); do [ -e COM3 ] && [ -e printer.pty ] && break; sleep 0.1; done
       "$top/bin/sweda-serial" printer.pty & pids+=($!)
       export LD_PRELOAD=$top/bin/libptyshim.so;;
+    swecf) cp "$top/bin/SWecf.dll" .;;
+    swedanet) cp "$top/bin/SwedaNet.dll" .; touch SerSweda.dll;;
+    dos2win16)
+      # Mono's MONO_IOMAP loses track of relative paths with backslashes (c:\temp\...), so this
+      # link runs without it: the driver's cwd + "\x" names are then files "DRIVER\x" beside cwd.
+      unset MONO_IOMAP
+      touch "../$drv\\Dos2Win16.log" "../$drv\\Convecf.dll"
+      "$top/bin/sweda-dos2win16" 'c:\temp\' & pids+=($!);;
     *) echo "link desconhecido: $link" >&2; exit 2;;
   esac
 fi

@@ -55,6 +55,30 @@ namespace Tests
             return this;
         }
 
+        /// <summary>The Sweda printer inside SWecf.dll, SwedaNet.dll (in this process) or behind the Dos2Win16 helper.</summary>
+        public Bancada SwedaLink(string link, string modelo = "71")
+        {
+            File.WriteAllText(Path.Combine(Dir, "Convecf.dll"), "");
+            Environment.SetEnvironmentVariable("SWEDA_JOURNAL", Journal("sweda.journal"));
+            Environment.SetEnvironmentVariable("SWEDA_MODEL", modelo);
+            switch (link)
+            {
+                case "swecf":
+                    File.Copy(Path.Combine(Bin, "SWecf.dll"), Path.Combine(Dir, "SWecf.dll"));
+                    break;
+                case "swedanet":
+                    File.Copy(Path.Combine(Bin, "SwedaNet.dll"), Path.Combine(Dir, "SwedaNet.dll"));
+                    File.WriteAllText(Path.Combine(Dir, "SerSweda.dll"), "");
+                    break;
+                case "dos2win16":
+                    File.WriteAllText(Path.Combine(Dir, "Dos2Win16.log"), "");
+                    Directory.CreateDirectory(Path.Combine(Dir, "c:", "temp"));
+                    Inicia(Path.Combine(Bin, "sweda-dos2win16"), "c:/temp", "SWEDA_JOURNAL", Journal("sweda.journal"), "SWEDA_MODEL", modelo);
+                    break;
+            }
+            return this;
+        }
+
         public Bancada Cria(string assembly, string classe)
         {
             Driver = PdvHost.Program.Carrega(assembly, classe);

@@ -67,11 +67,11 @@ namespace IT_SW73
                         RetornoStatus = IT_ABS.DLL_IMP._RetornoStatus.Desligada;
 
                     string Ope = "";
-                    // Ope falls back to empty when the reply is shorter than 14 characters after
+                    // Ope falls back to empty when the reply is shorter than 13 characters after
                     // the '+', so the "E VENDAS" check simply fails.
                     try
                     {
-                        Ope = Ret.Substring(6, 8);
+                        Ope = Ret.Substring(5, 8);
                     }
                     catch
                     { Ope = ""; }
@@ -156,7 +156,7 @@ namespace IT_SW73
                         // The receipt number is read after the open command. It is stored both in
                         // the ref argument and in Var.UltimoCupom, and the result of this read
                         // replaces the open command's result.
-                        oRetorno = KCMS_LerValor(IT_ABS.DLL_IMP._TipoValor.NrCFDI, ref Nr);
+                        oRetorno = KCMS_LerValor(IT_ABS.DLL_IMP._TipoValor.NumeroDoCupom, ref Nr);
                         NrCupom = Convert.ToInt32(Nr);
                         Var.UltimoCupom.NrCupom = NrCupom;
                     }
@@ -193,7 +193,7 @@ namespace IT_SW73
             bool oRetorno = false;
             try
             {
-                oRetorno = base.ReturnSweda(SWC("04"));
+                oRetorno = base.ReturnSweda(SWC("04" + NrItem.ToString("000")));
             }
             catch { ExibeErro("KCMS_CancelarItem"); }
             return oRetorno;
@@ -366,7 +366,7 @@ namespace IT_SW73
                 // The slip is tied to the given receipt number, written with 4 digits, and to the
                 // last payment method, written with 2 digits.
                 string Cupom = ConvertValue.ToString(NrCupom, 4);
-                string FPG = UltimaFormaPGTO.ToString("00");
+                string FPG = ConvertFormaPGTO(UltimaFormaPGTO);
                 // Each command overwrites oRetorno, so only the result of the final close command
                 // "120" is returned.
                 oRetorno = base.ReturnSweda(SWC("1900" + Cupom + FPG));
@@ -424,28 +424,28 @@ namespace IT_SW73
                 string AcrescimosSubTotal = X.Substring(92, 10) + "," + X.Substring(102, 2);
                 string TotalLiquido = X.Substring(104, 10) + "," + X.Substring(114, 2);
 
-                string VlCancelados = L1.Substring(21, 10) + "," + X.Substring(31, 2);
-                string ValorDescontosIss = L1.Substring(33, 10) + "," + X.Substring(43, 2);
-                string ValorDescontosIcms = L1.Substring(45, 10) + "," + X.Substring(55, 2);
-                string AcrescimoSubTotal = L1.Substring(94, 10) + "," + X.Substring(104, 2);
+                string VlCancelados = L1.Substring(21, 10) + "," + L1.Substring(31, 2);
+                string ValorDescontosIss = L1.Substring(33, 10) + "," + L1.Substring(43, 2);
+                string ValorDescontosIcms = L1.Substring(45, 10) + "," + L1.Substring(55, 2);
+                string AcrescimoSubTotal = L1.Substring(94, 10) + "," + L1.Substring(104, 2);
 
                 //ECF Ativa
-                string VendaBrutaA = L2.Substring(10, 10) + "," + X.Substring(20, 2);
-                string DescontosA = L2.Substring(25, 10) + "," + X.Substring(35, 2);
-                string ValorCancelamentosA = L2.Substring(40, 10) + "," + X.Substring(50, 2);
-                string AcrescimosSubTotalA = L2.Substring(55, 10) + "," + X.Substring(65, 2);
-                string TotalLiquidoA = L2.Substring(70, 10) + "," + X.Substring(80, 2);
-                string ValorDescontosIssA = L2.Substring(85, 10) + "," + X.Substring(95, 2);
-                string ValorDescontosIcmsA = L2.Substring(100, 10) + "," + X.Substring(110, 2);
+                string VendaBrutaA = L2.Substring(10, 10) + "," + L2.Substring(20, 2);
+                string DescontosA = L2.Substring(25, 10) + "," + L2.Substring(35, 2);
+                string ValorCancelamentosA = L2.Substring(40, 10) + "," + L2.Substring(50, 2);
+                string AcrescimosSubTotalA = L2.Substring(55, 10) + "," + L2.Substring(65, 2);
+                string TotalLiquidoA = L2.Substring(70, 10) + "," + L2.Substring(80, 2);
+                string ValorDescontosIssA = L2.Substring(85, 10) + "," + L2.Substring(95, 2);
+                string ValorDescontosIcmsA = L2.Substring(100, 10) + "," + L2.Substring(110, 2);
 
                 //ECF Não Ativa 1 - 01 
-                string VendaBrutaU = L3.Substring(10, 10) + "," + X.Substring(20, 2);
-                string DescontosU = L3.Substring(25, 10) + "," + X.Substring(35, 2);
-                string ValorCancelamentosU = L3.Substring(40, 10) + "," + X.Substring(50, 2);
-                string AcrescimosSubTotalU = L3.Substring(55, 10) + "," + X.Substring(65, 2);
-                string TotalLiquidoU = L3.Substring(70, 10) + "," + X.Substring(80, 2);
-                string ValorDescontosIssU = L3.Substring(85, 10) + "," + X.Substring(95, 2);
-                string ValorDescontosIcmsU = L3.Substring(100, 10) + "," + X.Substring(110, 2);
+                string VendaBrutaU = L3.Substring(10, 10) + "," + L3.Substring(20, 2);
+                string DescontosU = L3.Substring(25, 10) + "," + L3.Substring(35, 2);
+                string ValorCancelamentosU = L3.Substring(40, 10) + "," + L3.Substring(50, 2);
+                string AcrescimosSubTotalU = L3.Substring(55, 10) + "," + L3.Substring(65, 2);
+                string TotalLiquidoU = L3.Substring(70, 10) + "," + L3.Substring(80, 2);
+                string ValorDescontosIssU = L3.Substring(85, 10) + "," + L3.Substring(95, 2);
+                string ValorDescontosIcmsU = L3.Substring(100, 10) + "," + L3.Substring(110, 2);
 
                 oRetorno = MP.PreencheMapaResumo(
                      ConvertValue.ToDateTime(DataHora), //DataHoraZ,

@@ -76,6 +76,10 @@ namespace IT_SWST100
                 {
                     return true;
                 }
+                else
+                {
+                    return base.KCMS_LerValor(TipoValor, ref Valor);
+                }
             }
             catch
             {

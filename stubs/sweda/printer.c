@@ -24,7 +24,7 @@ static struct {
     long long aliquota[16];          /* T01..T16 */
     long long isento, naoTrib, subst;
     long long naoFiscal[NTOT];       /* non-fiscal totalizers (07 + index) */
-    long long gtInicial;
+    long long gtInicial, cancelInicial, gnf;   /* before today; non-fiscal grand total */
 } st = { .cro = 1 };
 
 static void journal(const char *cmd, const char *reply)
@@ -80,6 +80,7 @@ static void fechaDia(void)
 {
     st.crz++;
     st.gtInicial += st.bruto;
+    st.cancelInicial += st.cancelItens + st.cancelCupons;
     st.bruto = st.cancelItens = st.cancelCupons = st.descontos = st.acrescimos = 0;
     st.isento = st.naoTrib = st.subst = 0;
     st.canceladosCupom = st.descontosQtd = 0;
@@ -102,14 +103,16 @@ static void status28(char *reply, size_t cap)
     char b[200];
     memset(b, ' ', 122);
     memcpy(b, ".+0000", 6);
-    const char *modo = st.emVenda ? "E VENDAS" : "P       ";
+    /* idle: "P" (ready); the 7.3 reports a mode other than "P" when it can open a receipt */
+    const char *modo = st.emVenda ? "E VENDAS" : model() == 73 ? "L       " : "P       ";
     memcpy(b + 9, modo, 8);
     if (model() == 73) { memcpy(b + 6, modo, 8); b[17] = 'F'; }
     b[20] = 'F';
-    put(b, 21, 12, 0);
+    put(b, 21, 12, st.cancelInicial);
+    put(b, 33, 12, st.gtInicial);
     b[95] = 'S';
-    put(b, 97, 12, st.coo);
-    put(b, 109, 12, st.canceladosCupom);
+    put(b, 97, 12, st.gnf);
+    put(b, 109, 12, st.cancelInicial + st.cancelItens + st.cancelCupons);
     b[121] = '}';
     b[122] = 0;
     snprintf(reply, cap, "%s", b);
@@ -177,7 +180,7 @@ static void leitura27(const char *cmd, char *reply, size_t cap)
             if (idx < NTOT) put(b, 11 + 16 * i, 12, st.naoFiscal[idx]);
         }
     } else {
-        erro(reply, cap, "001", "COMANDO INVALIDO");
+        erro(reply, cap, "001", "ERRO-COMANDO INVALIDO");
         return;
     }
     snprintf(reply, cap, "%s", b);
@@ -186,7 +189,7 @@ static void leitura27(const char *cmd, char *reply, size_t cap)
 void sweda_exec(const char *cmd, char *reply, size_t cap)
 {
     size_t n = strlen(cmd);
-    if (n < 2) { erro(reply, cap, "001", "COMANDO INVALIDO"); journal(cmd, reply); return; }
+    if (n < 2) { erro(reply, cap, "001", "ERRO-COMANDO INVALIDO"); journal(cmd, reply); return; }
     char c[3] = { cmd[0], cmd[1], 0 };
     ok(reply, cap);
     if (st.rel && strcmp(c, "08")) st.rel = st.emDoc = 0;   /* a report ends at the next command */
@@ -195,13 +198,13 @@ void sweda_exec(const char *cmd, char *reply, size_t cap)
     else if (!strcmp(c, "27")) leitura27(cmd, reply, cap);
     else if (!strcmp(c, "21") || !strcmp(c, "42") || !strcmp(c, "23")) ;
     else if (!strcmp(c, "17")) {
-        if (st.emVenda || st.emDoc) erro(reply, cap, "003", "DOCUMENTO ABERTO");
+        if (st.emVenda || st.emDoc) erro(reply, cap, "003", "ERRO-OPERACAO NAO ENCERRADA");
         else {
             st.emVenda = 1; st.coo++; st.itens = 0;
             st.subtotal = st.acrescimo = st.desconto = st.pago = 0;
         }
     } else if (!strcmp(c, "01")) {
-        if (!st.emVenda || n < 70 || st.itens >= MAXITENS) erro(reply, cap, "004", "VENDA NAO INICIADA");
+        if (!st.emVenda || n < 70 || st.itens >= MAXITENS) erro(reply, cap, "004", "ERRO-OPERACAO NAO ABERTA");
         else {
             long long q = num(cmd, 15, 7), u = num(cmd, 23, 8);
             long long v = (q * u + 5000) / 10000;          /* 3+3 decimals to cents, half up */
@@ -215,44 +218,58 @@ void sweda_exec(const char *cmd, char *reply, size_t cap)
         }
     } else if (!strcmp(c, "04")) {
         int i = n >= 5 ? (int)num(cmd, 2, 3) : st.itens;  /* bare 04: the last item */
-        if (!st.emVenda || i < 1 || i > st.itens || st.item[i - 1] < 0) erro(reply, cap, "005", "ITEM INEXISTENTE");
+        if (!st.emVenda || i < 1 || i > st.itens || st.item[i - 1] < 0) erro(reply, cap, "005", "ERRO-ITEM INEXISTE");
         else { st.cancelItens += st.item[i - 1]; st.item[i - 1] = -1; }
     } else if (!strcmp(c, "03") || !strcmp(c, "11")) {
-        long long v = !strcmp(c, "03") ? num(cmd, 12, 12) : num(cmd, 8, 11);
-        if (!st.emVenda) erro(reply, cap, "004", "VENDA NAO INICIADA");
+        /* the amount ends right before the closing "S": 12 digits (discount), 11 (surcharge) */
+        int w = !strcmp(c, "03") ? 12 : 11;
+        long long v = n > (size_t)w + 1 ? num(cmd, (int)n - 1 - w, w) : 0;
+        if (!st.emVenda) erro(reply, cap, "004", "ERRO-OPERACAO NAO ABERTA");
         else if (!strcmp(c, "03")) { st.desconto += v; st.descontos += v; st.descontosQtd++; }
         else { st.acrescimo += v; st.acrescimos += v; }
     } else if (!strcmp(c, "10")) {
-        if (!st.emVenda && !st.emDoc) erro(reply, cap, "006", "SEM DOCUMENTO");
+        if (!st.emVenda && !st.emDoc) erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
         else st.pago += num(cmd, 4, 12);
     } else if (!strcmp(c, "12")) {
         if (st.emVenda) st.emVenda = 0;
         else if (st.emDoc) st.emDoc = 0;
-        else erro(reply, cap, "006", "SEM DOCUMENTO");
+        else erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
     } else if (!strcmp(c, "05")) {
         if (st.emVenda) {
             st.cancelCupons += totalAberto() + st.acrescimo - st.desconto;
             st.emVenda = 0;
             st.canceladosCupom++;
-        } else erro(reply, cap, "006", "SEM DOCUMENTO");
+        } else erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
     } else if (!strcmp(c, "19")) {
-        if (st.emVenda) erro(reply, cap, "003", "DOCUMENTO ABERTO");
+        if (st.emVenda) erro(reply, cap, "003", "ERRO-OPERACAO NAO ENCERRADA");
         else { st.emDoc = 1; st.coo++; st.pago = 0; }
     } else if (!strcmp(c, "07")) {
         int id = (int)num(cmd, 2, 2);
-        if (!st.emDoc || id < 0 || id >= NTOT) erro(reply, cap, "006", "SEM DOCUMENTO");
-        else st.naoFiscal[id] += num(cmd, 4, 12);
+        if (!st.emDoc || id < 0 || id >= NTOT) erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
+        else { st.naoFiscal[id] += num(cmd, 4, 12); st.gnf += num(cmd, 4, 12); }
     } else if (!strcmp(c, "13")) {
-        if (st.emVenda) erro(reply, cap, "003", "DOCUMENTO ABERTO");
+        if (st.emVenda) erro(reply, cap, "003", "ERRO-OPERACAO NAO ENCERRADA");
         else if (cmd[2] == 'S' || !strcmp(cmd, "13")) { st.emDoc = st.rel = 1; st.coo++; }
         else st.coo++;                                 /* 13N: X reading */
     } else if (!strcmp(c, "08")) {
-        if (!st.emDoc) erro(reply, cap, "006", "SEM DOCUMENTO");
+        if (!st.emDoc) erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
         else if (cmd[2] == '}' || !strcmp(cmd + 2, "9D1")) st.emDoc = st.rel = 0;
     } else if (!strcmp(c, "14")) {
-        if (st.emVenda || st.emDoc) erro(reply, cap, "003", "DOCUMENTO ABERTO");
+        if (st.emVenda || st.emDoc) erro(reply, cap, "003", "ERRO-OPERACAO NAO ENCERRADA");
         else { st.coo++; fechaDia(); }
     } else if (!strcmp(c, "24")) ;
-    else erro(reply, cap, "001", "COMANDO INVALIDO");
+    else erro(reply, cap, "001", "ERRO-COMANDO INVALIDO");
     journal(cmd, reply);
+}
+
+void sweda_frame(const char *frame, char *reply, size_t cap)
+{
+    static char cmd[8192];
+    const char *ini = strstr(frame, "\x1b.");
+    size_t n;
+    if (!ini) { erro(reply, cap, "001", "ERRO-COMANDO INVALIDO"); journal(frame, reply); return; }
+    snprintf(cmd, sizeof cmd, "%s", ini + 2);
+    n = strlen(cmd);
+    if (n && cmd[n - 1] == '}') cmd[n - 1] = 0;
+    sweda_exec(cmd, reply, cap);
 }

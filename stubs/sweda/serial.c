@@ -32,10 +32,8 @@ int main(int argc, char **argv)
         }
         /* quiet for 100 ms: the frame is complete */
         buf[len] = 0;
-        char *ini = strstr(buf, "\x1b.");
-        if (ini && len > 0 && buf[len - 1] == '}') {
-            buf[len - 1] = 0;
-            sweda_exec(ini + 2, reply, sizeof reply);
+        if (len > 0 && buf[len - 1] == '}') {
+            sweda_frame(buf, reply, sizeof reply);
             write(fd, reply, strlen(reply));
         }
         len = 0;

@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The drivers derived from IT_SW71, each over one of the Sweda links.</summary>
+    public class SwedaDerivedTests : IDisposable
+    {
+        private readonly Bancada b = new Bancada();
+
+        public void Dispose() => b.Dispose();
+
+        private string[] Cmds() => b.Linhas("sweda.journal").Select(l => l.Substring(0, l.IndexOf(" -> "))).ToArray();
+
+        /// <summary>Runs examples/run.sh as a user would and returns PdvHost's output and the journal.</summary>
+        private static Tuple<string, string[]> RunSh(string driver, string link, string comandos)
+        {
+            string top = Path.GetFullPath(Path.Combine(Bancada.Bin, ".."));
+            var psi = new ProcessStartInfo("bash", Path.Combine(top, "examples", "run.sh") + " " + driver + " " + link)
+            { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = top };
+            psi.EnvironmentVariables.Remove("LD_PRELOAD");
+            using (var p = Process.Start(psi))
+            {
+                p.StandardInput.Write(comandos);
+                p.StandardInput.Close();
+                string saida = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                var journal = File.ReadAllLines(Path.Combine(top, "run", driver, "sweda.journal"));
+                return Tuple.Create(saida, journal.Select(l => l.Replace("\u001b", "")).ToArray());
+            }
+        }
+
+        [Fact]
+        public void SW7I6OverSwedaNetCancelsTheLastItemOrOneByNumber()
+        {
+            b.SwedaLink("swedanet", "7I6").Cria("IT_SW7I6", "IT_SW7I6.IT_SW7I6");
+            var r = b.Roda("abrirporta COM3", "gaveta", "abrircupom", "vender 1|A|TA|1|UN|1,00|0", "vender 2|B|TA|1|UN|2,00|0",
+                "vender 3|C|TA|1|UN|3,00|0", "cancelaritem 0", "cancelaritem 1", "cancelarcupom");
+            Assert.All(r, x => Assert.StartsWith("= True", x));
+            var c = Cmds();
+            Assert.Equal("21", c[0]);
+            Assert.Equal(new[] { "04", "04001", "05" }, c.Skip(c.Length - 3));
+        }
+
+        [Fact]
+        public void SW76OverDos2Win16OpensTheDrawerWith42()
+        {
+            var r = RunSh("IT_SW76", "dos2win16", "abrirporta COM3\ngaveta\n");
+            Assert.Equal("> abrirporta COM3\n= True\n> gaveta\n= True\n", r.Item1);
+            Assert.Equal(new[] { "42 -> .+0000}" }, r.Item2);
+        }
+
+        [Fact]
+        public void SW75OverTheSerialLineOpensTheDrawerWith42()
+        {
+            b.SwedaSerial("75").Cria("IT_SW75", "IT_SW75.IT_SW75");
+            Assert.Equal(new[] { "= True", "= True" }, b.Roda("abrirporta COM3", "gaveta"));
+            Assert.Equal(new[] { "42" }, Cmds());
+        }
+
+        [Fact]
+        public void SW73OverSWecfOpensWhenNotReadyCancelsByNumberAndKeepsTheSaleOnStatus()
+        {
+            b.SwedaLink("swecf", "73").Cria("IT_SW73", "IT_SW73.IT_SW73");
+            b.Roda("abrirporta COM3");
+            Assert.Equal("= True RetornoStatus=Desligada", b.Roda("status Impressora"));
+            Assert.StartsWith("= True NrCupom=", b.Roda("abrircupom"));
+            Assert.Equal("= True", b.Roda("vender 1|A|TA|1|UN|1,00|0"));
+            Assert.Equal("= True", b.Roda("cancelaritem 1"));
+            Assert.Equal("= True RetornoStatus=AceitaProxCmd", b.Roda("status Impressora"));
+            Assert.Equal("= True", b.Roda("cancelarcupom"));
+            Assert.Equal(new[] { "28", "28", "17", "27", "04001", "28", "05" }, Cmds().Where(x => !x.StartsWith("01")));
+        }
+
+        [Fact]
+        public void SW73SlipReportXAndZUseItsOwnCommands()
+        {
+            b.SwedaLink("swecf", "73").Cria("IT_SW73", "IT_SW73.IT_SW73");
+            b.Roda("abrirporta COM3", "abrircupom", "vender 1|A|TA|1|UN|1,00|0", "pagar 1,00|2", "fechar");
+            int coo = int.Parse(b.Linhas("sweda.journal").First(l => l.StartsWith("27 ")).Substring(19, 4));
+            var r = b.Roda("vinculado " + coo + "||Linha", "relatorio Caixa", "leiturax", "reducaoz");
+            Assert.All(r, x => Assert.StartsWith("= True", x));
+            var c = Cmds().SkipWhile(x => !x.StartsWith("1900")).ToArray();
+            Assert.Equal(new[] { "1900" + coo.ToString("0000") + "04", "080D ", "080D" + "Linha".PadRight(39), "080D ", "120",
+                "13", "080D" + "Caixa".PadRight(39), "089D1", "13", "14" }, c);
+        }
+
+        [Fact]
+        public void SW73MapTakesEachAmountWithItsOwnCents()
+        {
+            b.SwedaLink("swecf", "73").Cria("IT_SW73", "IT_SW73.IT_SW73");
+            b.Roda("abrirporta COM3", "abrircupom", "vender 1|A|TA|1|UN|10,37|0", "vender 2|B|I|1|UN|0,59|0", "pagar 10,96|1", "fechar");
+            string mapa = b.Roda("mapa");
+            Assert.StartsWith("= True", mapa);
+            var v = mapa.Split('\n').First(l => l.Contains("Valores=")).Split('=')[1].Split(' ');
+            var l3 = b.Linhas("sweda.journal").Last(l => l.StartsWith("273 ")).Substring(7);
+            Assert.Equal(decimal.Parse(l3.Substring(45, 10) + "," + l3.Substring(55, 2)).ToString("0.00"), v[8]);
+            var l5 = b.Linhas("sweda.journal").Last(l => l.StartsWith("275 ")).Substring(7);
+            Assert.Equal(decimal.Parse(l5.Substring(10, 10) + "," + l5.Substring(20, 2)).ToString("0.00"), v[17]);
+            b.Roda("reducaoz");
+        }
+
+        [Fact]
+        public void SW91OverSwedaNetInitialisesOnOpenAndReadsItsCounters()
+        {
+            b.SwedaLink("swedanet", "91").Cria("IT_SW91", "IT_SW91.IT_SW91");
+            Assert.Equal("= True", b.Roda("abrirporta COM3"));
+            Assert.Equal("23", Cmds()[0]);
+            Assert.Equal("= True statusPapel=StatusGeralPapelOk", b.Roda("papel"));
+            Assert.Equal("= True RetornoStatus=StatusImpressoraATIVA", b.Roda("status ModoFiscal"));
+            decimal Valor(string tipo) => decimal.Parse(b.Roda("valor " + tipo).Split('=')[2]);
+            decimal gnf = Valor("GNF"), canc = Valor("CancelamentosDiarios");
+            b.Roda("sangria 12,34", "abrircupom", "vender 1|A|TA|1|UN|5,55|0", "cancelarcupom");
+            Assert.Equal(gnf + 12.34m, Valor("GNF"));
+            Assert.Equal(canc + 5.55m, Valor("CancelamentosDiarios"));
+        }
+
+        [Fact]
+        public void SW91RejectedCommandsFailWithThePrintersMessage()
+        {
+            b.SwedaLink("swedanet", "91").Cria("IT_SW91", "IT_SW91.IT_SW91");
+            b.Roda("abrirporta COM3");
+            Assert.Equal("= False", b.Roda("cancelaritem 9"));
+            Assert.Contains("No comando <ESC>.04, o item informado é maior", File.ReadAllText(Path.Combine(b.Dir, "Erros.log")));
+            Assert.Equal("= True", b.Roda("cheque 001|150,00|Joao|Curitiba|Pagamento"));
+            Assert.Equal("24001000000015000N" + "Pagamento".PadRight(120) + "4" + DateTime.Now.ToString("ddMMyyyy"), Cmds().Last());
+        }
+
+        [Fact]
+        public void SWST100ClosesThePortAfterEachDocumentAndReopensItForTheNext()
+        {
+            b.SwedaSerial("ST100").Cria("IT_SWST100", "IT_SWST100.IT_SWST100");
+            b.Roda("abrirporta COM3", "abrircupom", "vender 1|A|TA|2|UN|10,50|0");
+            Assert.Equal("= True Valor=2100", b.Roda("valor SUBTOTAL_CUPOM"));
+            b.Roda("pagar 21,00|1", "fechar");
+            Assert.Equal("= True NrCupom=2", b.Roda("abrircupom"));
+            b.Roda("cancelarcupom");
+            Assert.Equal("= True", b.Roda("sangria 50,00"));
+            Assert.Equal(new[] { "13S", "080" + new string('-', 40), "080" + "SANGRIA".PadLeft(22).PadRight(40), "080" + new string('-', 40),
+                "080" + "VALOR : 50,00".PadRight(40), "08}" }, Cmds().Skip(Cmds().Length - 6));
+        }
+    }
+}
