@@ -2,7 +2,7 @@
 export MONO_IOMAP := all
 CC ?= gcc
 CFLAGS ?= -O2 -Wall -Wno-unused-result
-STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL
+STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL
 SWEDA = stubs/sweda/printer.c stubs/sweda/printer.h
 
 .PHONY: all build stubs test clean
@@ -30,6 +30,10 @@ bin/SwedaNet.dll: stubs/sweda/swedanet.c $(SWEDA)
 bin/libptyshim.so: stubs/ptyshim.c
 	@mkdir -p bin
 	$(CC) $(CFLAGS) -shared -fPIC -o $@ $< -ldl
+
+bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL: stubs/urano/dll1efc3.c
+	@mkdir -p bin
+	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
 
 bin/USER32.DLL: stubs/user32.c
 	@mkdir -p bin

@@ -79,6 +79,15 @@ namespace Tests
             return this;
         }
 
+        /// <summary>A stand-in DLL loaded in this process: its journal goes to this directory.</summary>
+        public Bancada Dll(string variavel, string journal, params string[] copias)
+        {
+            Environment.SetEnvironmentVariable(variavel, Journal(journal));
+            for (int i = 0; i + 1 < copias.Length; i += 2)
+                File.Copy(Path.Combine(Bin, copias[i]), Path.Combine(Dir, copias[i + 1]));
+            return this;
+        }
+
         public Bancada Cria(string assembly, string classe)
         {
             Driver = PdvHost.Program.Carrega(assembly, classe);

@@ -472,7 +472,8 @@ namespace IT_UR1
 
         private string SetTamanho(decimal Valor, int Tamanho)
         {
-            return SetTamanho(Valor, Tamanho, 2);
+            // Amounts go to the DLL as digits with two implied decimals, without the point.
+            return SetTamanho(Valor, Tamanho, 2).Replace(".", "");
         }
 
         /// <summary>
@@ -888,8 +889,8 @@ namespace IT_UR1
                 {
                     Tipo = VlrAdicional < new decimal(0) ? "D" : "A";
                     // The absolute value is sent, and its sign picks the command. Values wider
-                    // than 7 characters lose their leading digits. For example, 12345.00 becomes
-                    // "2345.00".
+                    // than 7 characters with the point lose their leading digits. For example,
+                    // 12345.00 becomes "234500".
                     VlrFormatado = SetTamanho(Math.Abs(VlrAdicional), 7);
                     if (Tipo == "A")
                     {
@@ -1180,8 +1181,9 @@ namespace IT_UR1
         {
             try
             {
-                // The amount is formatted with two decimals and a dot. Anything wider than 9
-                // characters loses its leading digits, so 1234567.89 is sent as "234567.89".
+                // The amount is sent as digits with two implied decimals. Anything wider than 9
+                // characters with the point loses its leading digits, so 1234567.89 is sent as
+                // "23456789".
                 if (RetornoUrano(DLL1EFC3.EmiteNaoVinculado("00", "SANGRIA", SetTamanho(Valor, 9))))
                 {
                     RetornoUrano(DLL1EFC3.Pagamento("00", "SANGRIA", SetTamanho(Valor, 9), "0"));
