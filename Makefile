@@ -2,7 +2,7 @@
 export MONO_IOMAP := all
 CC ?= gcc
 CFLAGS ?= -O2 -Wall -Wno-unused-result
-STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL
+STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL bin/DllG2.dll bin/DLLG2_Dataregis.dll bin/DLLG2_Gerador.dll
 SWEDA = stubs/sweda/printer.c stubs/sweda/printer.h
 
 .PHONY: all build stubs test clean
@@ -32,6 +32,14 @@ bin/libptyshim.so: stubs/ptyshim.c
 	$(CC) $(CFLAGS) -shared -fPIC -o $@ $< -ldl
 
 bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL: stubs/urano/dll1efc3.c
+	@mkdir -p bin
+	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+
+bin/DllG2.dll bin/DLLG2_Dataregis.dll: stubs/dllg2/dllg2.c
+	@mkdir -p bin
+	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+
+bin/DLLG2_Gerador.dll: stubs/dllg2/gerador.c
 	@mkdir -p bin
 	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
 

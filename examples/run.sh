@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Runs a driver from PdvHost against its stand-ins, reading host commands from a file or stdin.
 #   examples/run.sh DRIVER [LINK] [< commands]      e.g. examples/run.sh IT_SW71 serial < examples/dia-sweda.txt
-# DRIVER: IT_SW71, IT_SW7I6, IT_SW76, IT_SW75, IT_SW73, IT_SW91, IT_SWST100, IT_UR1.
+# DRIVER: IT_SW71, IT_SW7I6, IT_SW76, IT_SW75, IT_SW73, IT_SW91, IT_SWST100, IT_UR1, IT_UR1L, DataregisEcf.
 # LINK (Sweda drivers): serial (default), swecf, swedanet, dos2win16.
 # The working directory is run/DRIVER (fresh each run); the printer's journal is left there.
 set -euo pipefail
@@ -11,6 +11,8 @@ case $drv in
   IT_SW71|IT_SW7I6|IT_SW76|IT_SW75|IT_SW91|IT_SWST100) asm=$drv; cls=$drv.$drv; dev=sweda; model=${drv#IT_SW};;
   IT_SW73) asm=$drv; cls=$drv.$drv; dev=sweda; model=73;;
   IT_UR1) asm=IT_UR1; cls=IT_UR1.IT_UR1; dev=urano;;
+  IT_UR1L) asm=IT_UR1L; cls=IT_UR1L.IT_UR1L; dev=dllg2; dll=DllG2.dll; chk=DLLG2.dll;;
+  DataregisEcf) asm=DataregisEcf; cls=DataregisEcf.DataregisFiscalPrinter; dev=dllg2; dll=DLLG2_Dataregis.dll; chk=$dll;;
   *) echo "driver desconhecido: $drv" >&2; exit 2;;
 esac
 wd=$top/run/$drv
@@ -41,5 +43,9 @@ fi
 if [ $dev = urano ]; then
   export URANO_JOURNAL=$wd/urano.journal
   cp "$top/bin/DLL1EFC3.DLL" DLL1EFC3.dll  # KCMS_AbrirPorta logs its absence
+fi
+if [ $dev = dllg2 ]; then
+  export DLLG2_JOURNAL=$wd/dllg2.journal
+  cp "$top/bin/$dll" "$chk"               # KCMS_AbrirPorta checks that it exists
 fi
 xvfb-run -a mono "$top/bin/PdvHost.exe" "$asm" "$cls"

@@ -1243,16 +1243,15 @@ namespace DataregisEcf
         {
             try
             {
-                // TotalBrutoDocumento returns the day's change total (TotalDiaTroco), and
-                // StatusMFD returns the document gross total. Any other type leaves Valor
-                // unchanged and returns true.
+                // TotalBrutoDocumento and StatusMFD return the document gross total. Any other
+                // type leaves Valor unchanged and returns true.
                 if (TipoValor == IT_ABS.DLL_IMP._TipoValor.COO)
                 {
                     Valor = LeDTG(DTGCmd.LeInteiro, "COO").ToDecimal();
                 }
                 else if (TipoValor == IT_ABS.DLL_IMP._TipoValor.TotalBrutoDocumento)
                 {
-                    Valor = this.TotalDiaTroco();
+                    Valor = this.TotalDocBruto();
                 }
 
                 else if (TipoValor == IT_ABS.DLL_IMP._TipoValor.StatusMFD)
@@ -2122,10 +2121,10 @@ namespace DataregisEcf
             bool retu = this.Emite_Item_Nao_Fiscal(Indice_do_Totalizador_Nao_Fiscal.ToString(), Valor_Recebimento.ToString());
             if (retu)
             {
-                // The first letter of the enum name is passed as the value, and the percent or
+                // The amount is passed as the value, negative for a discount, and the percent or
                 // dollar sign selects the parameter name. Acresce_Sub_total always sends Cancelar
                 // "false".
-                string aux = Acresc_ou_Desc.ToString().Substring(0, 1);
+                string aux = (Acresc_ou_Desc == enmTipoDescontoAcrescimo.Desconto ? -Valor_Acresc_Desc : Valor_Acresc_Desc).ToString();
                 string aux2 = Tipo_Acresc_Desc == enmTipoValorPercentual.ValorAbsoluto ? "$" : "%";
                 retu = this.Acresce_Sub_total(false, aux, aux2);
             }

@@ -20,8 +20,7 @@ namespace IT_UR1L
         /// </summary>
         private _UltimoPGTO UltimoPGTO;
         /// <summary>
-        /// Every DLLG2 call uses this handle. It stays 0 in this class, and KCMS_FecharPorta also
-        /// passes a literal 0.
+        /// Every DLLG2 call uses this handle, the one DLLG2_IniciaDriver returned.
         /// </summary>
         private int Ihandle = 0;
         /// <summary>
@@ -1023,7 +1022,7 @@ namespace IT_UR1L
                 {
                     this.ExibeErro("Ausência da DLL do ECF");
                 }
-                Result = RetornoUrano(DLLG2.DLLG2_IniciaDriver(porta));
+                Result = RetornoUrano(Ihandle = DLLG2.DLLG2_IniciaDriver(porta));
             }
             catch
             {
@@ -1039,7 +1038,7 @@ namespace IT_UR1L
             {
                 // The result of closing the driver is logged through RetornoUrano, but it is then
                 // replaced by true. Only an exception makes this method return false.
-                Result = RetornoUrano(DLLG2.DLLG2_EncerraDriver(0));
+                Result = RetornoUrano(DLLG2.DLLG2_EncerraDriver(Ihandle));
                 Result = true;
             }
             catch
@@ -1422,15 +1421,15 @@ namespace IT_UR1L
             {
                 string Msg = "";
 
-                // The supplementary info from the base class comes first. Promotional lines are
-                // joined after it with no separator.
+                // The supplementary info from the base class comes first. Promotional lines follow,
+                // each fitted to a 48-column line.
                 Msg = base.KCMS_getInfoSup();
 
                 for (int i = 0; i < MensagemPromocional.Count; i++)
                 {
                     try
                     {
-                        Msg += MensagemPromocional[i];
+                        Msg += Kcms.Class.ConvertValue.ToString(MensagemPromocional[i], 48);
                     }
                     catch { }
                 }
