@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Runs a driver from PdvHost against its stand-ins, reading host commands from a file or stdin.
 #   examples/run.sh DRIVER [LINK] [< commands]      e.g. examples/run.sh IT_SW71 serial < examples/dia-sweda.txt
-# DRIVER: IT_SW71, IT_SW7I6, IT_SW76, IT_SW75, IT_SW73, IT_SW91, IT_SWST100, IT_UR1, IT_UR1L, DataregisEcf.
+# DRIVER: IT_SW71, IT_SW7I6, IT_SW76, IT_SW75, IT_SW73, IT_SW91, IT_SWST100, IT_UR1, IT_UR1L, DataregisEcf, IT_EPNF, IT_BMNF_4200.
 # LINK (Sweda drivers): serial (default), swecf, swedanet, dos2win16.
 # The working directory is run/DRIVER (fresh each run); the printer's journal is left there.
 set -euo pipefail
@@ -13,6 +13,7 @@ case $drv in
   IT_UR1) asm=IT_UR1; cls=IT_UR1.IT_UR1; dev=urano;;
   IT_UR1L) asm=IT_UR1L; cls=IT_UR1L.IT_UR1L; dev=dllg2; dll=DllG2.dll; chk=DLLG2.dll;;
   DataregisEcf) asm=DataregisEcf; cls=DataregisEcf.DataregisFiscalPrinter; dev=dllg2; dll=DLLG2_Dataregis.dll; chk=$dll;;
+  IT_EPNF|IT_BMNF_4200) asm=$drv; cls=$drv.$drv; dev=nf;;
   *) echo "driver desconhecido: $drv" >&2; exit 2;;
 esac
 wd=$top/run/$drv
@@ -47,5 +48,11 @@ fi
 if [ $dev = dllg2 ]; then
   export DLLG2_JOURNAL=$wd/dllg2.journal
   cp "$top/bin/$dll" "$chk"               # KCMS_AbrirPorta checks that it exists
+fi
+if [ $dev = nf ]; then
+  # the receipt printer: the far end of a pty pair whose port end is ./COM4 records what it gets
+  socat pty,raw,echo=0,link=COM4 OPEN:impressora.bin,creat,append 2>/dev/null & pids+=($!)
+  for _ in $(seq 50); do [ -e COM4 ] && break; sleep 0.1; done
+  export LD_PRELOAD=$top/bin/libptyshim.so
 fi
 xvfb-run -a mono "$top/bin/PdvHost.exe" "$asm" "$cls"

@@ -88,6 +88,23 @@ namespace Tests
             return this;
         }
 
+        /// <summary>A receipt printer on ./COM4 (socat's pty) that records the bytes it receives.</summary>
+        public Bancada ImpressoraNF()
+        {
+            IT_ABS.Cfg.PortaNF = "COM4";
+            Inicia("socat", "pty,raw,echo=0,link=COM4 OPEN:impressora.bin,creat,append");
+            for (int i = 0; i < 50 && !File.Exists(Path.Combine(Dir, "COM4")); i++)
+                Thread.Sleep(100);
+            return this;
+        }
+
+        /// <summary>What the receipt printer received so far.</summary>
+        public string Impresso()
+        {
+            Thread.Sleep(300);
+            return File.Exists(Journal("impressora.bin")) ? System.Text.Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(Journal("impressora.bin"))) : "";
+        }
+
         public Bancada Cria(string assembly, string classe)
         {
             Driver = PdvHost.Program.Carrega(assembly, classe);

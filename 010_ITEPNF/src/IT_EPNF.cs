@@ -30,8 +30,7 @@ namespace IT_EPNF
 
         public override bool Titulo(string Texto)
         {
-            LD(Texto);
-            return true;
+            return LD(Texto);
         }
 
         public override bool Totaliza(decimal VlrTotal)
@@ -69,8 +68,7 @@ namespace IT_EPNF
                 {
                     Texto = Texto.Substring(0, Texto.Length - 1);
                 }
-                LD(Texto, _TipoCmdDual.Extendido);
-                return true;
+                return LD(Texto, _TipoCmdDual.Extendido);
             }
             catch
             {
@@ -92,8 +90,7 @@ namespace IT_EPNF
                 {
                     Texto = Texto.Substring(0, Texto.Length - 1);
                 }
-                LD(Texto, _TipoCmdDual.Negrito);
-                return true;
+                return LD(Texto, _TipoCmdDual.Negrito);
             }
             catch
             {

@@ -70,6 +70,20 @@ namespace Kcms.Class
             return t.Length > Tamanho ? t.Substring(0, Tamanho) : t.PadRight(Tamanho, Preenche);
         }
 
+        /// <summary>The text cut to Tamanho, or padded with Preenche on the side the alignment leaves free.</summary>
+        public static string ToString(string Texto, int Tamanho, char Preenche, System.Windows.Forms.HorizontalAlignment Alinhamento)
+        {
+            string t = Texto ?? "";
+            if (t.Length >= Tamanho)
+                return t.Substring(0, Tamanho);
+            switch (Alinhamento)
+            {
+                case System.Windows.Forms.HorizontalAlignment.Right: return t.PadLeft(Tamanho, Preenche);
+                case System.Windows.Forms.HorizontalAlignment.Center: return t.PadLeft((Tamanho + t.Length) / 2, Preenche).PadRight(Tamanho, Preenche);
+                default: return t.PadRight(Tamanho, Preenche);
+            }
+        }
+
         /// <summary>The amount with two implied decimals, as ToString(Valor, 2, Tamanho).</summary>
         public static string ToString(decimal Valor, int Tamanho)
         {

@@ -33,6 +33,10 @@ namespace IT_ABS
         /// <summary>Where KCMS_Nfp writes the day's NFP file.</summary>
         public static string ArqNfpLocal = Path.Combine(Directory.GetCurrentDirectory(), "NFP.txt");
 
+        /// <summary>The non-fiscal receipt printer's serial port and its settings.</summary>
+        public static string PortaNF = "COM4";
+        public static string ConfigPortaNF = "9600,n,8,1";
+
         /// <summary>Decimals of the unit price sent to the printer.</summary>
         public static int NrCasasVlrUnit = 2;
     }

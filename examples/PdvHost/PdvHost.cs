@@ -13,7 +13,8 @@ namespace PdvHost
     /// <summary>
     /// The point-of-sale host's part: loads a driver plug-in, then reads one command a line from
     /// standard input ("verb arg|arg|..."), calls the driver and prints what it returned.
-    /// Usage: PdvHost ASSEMBLY CLASS   (e.g. PdvHost IT_SW71 IT_SW71.IT_SW71)
+    /// Usage: PdvHost ASSEMBLY CLASS   (e.g. PdvHost IT_SW71 IT_SW71.IT_SW71); a fiscal driver is an
+    /// IT_ABS.DLL_IMP, a receipt printer an IT_ABS.DLL_NF.
     /// </summary>
     public static class Program
     {
@@ -55,7 +56,7 @@ namespace PdvHost
             {
                 DLL_IMP d = driver as DLL_IMP;
                 if (d == null)
-                    return "comando desconhecido: " + verbo;
+                    return NaoFiscal((DLL_NF)driver, verbo, a);
                 return Fiscal(d, verbo, a);
             }
             catch (Exception e)
@@ -117,6 +118,24 @@ namespace PdvHost
                 case "pagarnf": return R(d.KCMS_PagarRecebimentoNaoFiscal(a[0], D(a[1]), a.Length > 2 ? a[2] : ""));
                 case "fecharnf": return R(d.KCMS_FecharRecebimentoNaoFiscal(a.Length > 0 ? a[0] : ""));
                 case "cancelarnf": return R(d.KCMS_CancelarCupomNF());
+            }
+            return "comando desconhecido: " + verbo;
+        }
+
+        /// <summary>A receipt printer: titulo, linha, extendido, negrito (where the driver has it), traco, total.</summary>
+        private static string NaoFiscal(DLL_NF d, string verbo, string[] a)
+        {
+            string texto = string.Join("|", a);
+            switch (verbo)
+            {
+                case "titulo": return R(d.Titulo(texto));
+                case "linha": return R(d.LD(texto));
+                case "extendido": return R(d.Extendido(texto));
+                case "negrito":
+                    var negrito = d.GetType().GetMethod("Negrito", new[] { typeof(string) });
+                    return negrito == null ? "o driver não imprime em negrito" : R((bool)negrito.Invoke(d, new object[] { texto }));
+                case "traco": return R(d.Traco());
+                case "total": return R(d.Totaliza(D(a[0])));
             }
             return "comando desconhecido: " + verbo;
         }
