@@ -2,7 +2,7 @@
 export MONO_IOMAP := all
 CC ?= gcc
 CFLAGS ?= -O2 -Wall -Wno-unused-result
-STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL bin/DllG2.dll bin/DLLG2_Dataregis.dll bin/DLLG2_Gerador.dll
+STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL bin/DllG2.dll bin/DLLG2_Dataregis.dll bin/DLLG2_Gerador.dll bin/ECF32M.dll bin/ECF32M.DLL bin/ECFAFRAC.dll
 SWEDA = stubs/sweda/printer.c stubs/sweda/printer.h
 
 .PHONY: all build stubs test clean
@@ -40,6 +40,14 @@ bin/DllG2.dll bin/DLLG2_Dataregis.dll: stubs/dllg2/dllg2.c
 	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
 
 bin/DLLG2_Gerador.dll: stubs/dllg2/gerador.c
+	@mkdir -p bin
+	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+
+bin/ECF32M.dll bin/ECF32M.DLL: stubs/ecf32m/ecf32m.c
+	@mkdir -p bin
+	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+
+bin/ECFAFRAC.dll: stubs/ecf32m/ecfafrac.c
 	@mkdir -p bin
 	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
 

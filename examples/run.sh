@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Runs a driver from PdvHost against its stand-ins, reading host commands from a file or stdin.
 #   examples/run.sh DRIVER [LINK] [< commands]      e.g. examples/run.sh IT_SW71 serial < examples/dia-sweda.txt
-# DRIVER: IT_SW71, IT_SW7I6, IT_SW76, IT_SW75, IT_SW73, IT_SW91, IT_SWST100, IT_UR1, IT_UR1L, DataregisEcf, IT_EPNF, IT_BMNF_4200.
+# DRIVER: IT_SW71, IT_SW7I6, IT_SW76, IT_SW75, IT_SW73, IT_SW91, IT_SWST100, IT_UR1, IT_UR1L, DataregisEcf, QUALARIA, IT_EPNF, IT_BMNF_4200.
 # LINK (Sweda drivers): serial (default), swecf, swedanet, dos2win16.
 # The working directory is run/DRIVER (fresh each run); the printer's journal is left there.
 set -euo pipefail
@@ -14,6 +14,7 @@ case $drv in
   IT_UR1L) asm=IT_UR1L; cls=IT_UR1L.IT_UR1L; dev=dllg2; dll=DllG2.dll; chk=DLLG2.dll;;
   DataregisEcf) asm=DataregisEcf; cls=DataregisEcf.DataregisFiscalPrinter; dev=dllg2; dll=DLLG2_Dataregis.dll; chk=$dll;;
   IT_EPNF|IT_BMNF_4200) asm=$drv; cls=$drv.$drv; dev=nf;;
+  QUALARIA) asm=QUALARIA; cls=QUALARIA.QUALARIA; dev=ecf32m;;
   *) echo "driver desconhecido: $drv" >&2; exit 2;;
 esac
 wd=$top/run/$drv
@@ -48,6 +49,10 @@ fi
 if [ $dev = dllg2 ]; then
   export DLLG2_JOURNAL=$wd/dllg2.journal
   cp "$top/bin/$dll" "$chk"               # KCMS_AbrirPorta checks that it exists
+fi
+if [ $dev = ecf32m ]; then
+  export ECF32M_JOURNAL=$wd/ecf32m.journal
+  cp "$top/bin/ECF32M.dll" .              # KCMS_AbrirPorta logs its absence
 fi
 if [ $dev = nf ]; then
   # the receipt printer: the far end of a pty pair whose port end is ./COM4 records what it gets

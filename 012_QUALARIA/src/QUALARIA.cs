@@ -645,7 +645,7 @@ namespace QUALARIA
                         // EsperaResposta.
                         if (RetornoOEM(OEM.EcfPar("41")))
                         {
-                            StringBuilder sb = new StringBuilder("", 10);
+                            StringBuilder sb = new StringBuilder("", 2000);
                             if (RetornoOEM(OEM.EsperaResposta(sb)))
                             {
                                 // Takes six characters from offset 5. A shorter reply throws; the
@@ -719,9 +719,10 @@ namespace QUALARIA
                 {
                     try
                     {
-                        // A counter that does not fit an int leaves NrCupom at 0 but still opens
-                        // the receipt.
-                        NrCupom = Convert.ToInt32(COO);
+                        // The counter holds the last receipt, so the one opened here is the next
+                        // number. A counter that does not fit an int leaves NrCupom at 0 but still
+                        // opens the receipt.
+                        NrCupom = Convert.ToInt32(COO) + 1;
                     }
                     catch
                     {

@@ -3,7 +3,7 @@
  * FiscalPrinterBridge): a plain printer that keeps the receipt and the day's totals, reports
  * itself idle to TransStatus, answers EcfPar/EsperaResposta from its state and journals every
  * call to ECF32M_JOURNAL (default ecf32m.journal). 0 is success; errors are the DLL's negative
- * codes. Quantities and prices carry 3 implied decimals, amounts 2.
+ * codes. Quantities carry 3 implied decimals, prices and amounts 2.
  */
 #include <stdarg.h>
 #include <stdio.h>
@@ -87,7 +87,7 @@ int VendaItemStr(const char *fmt, const char *qtd, const char *punit, const char
     else if (trib[0] != 'I' && trib[0] != 'N' && trib[0] != 'F') r = -15;
     if (!r && st.itens >= 500) r = -41;
     if (!r) {
-        long long v = (q * u + 5000) / 10000;
+        long long v = (q * u + 500) / 1000;
         st.item[st.itens++] = v;
         st.subtotal += v;
         st.bruto += v;
@@ -146,7 +146,7 @@ int Pagamento(const char *reg, const char *valor, char subtr)
     else if (!st.totalizado) r = -51;
     else if (v < 0) r = -3;
     else st.pago += v;
-    return journal(r, "Pagamento(%s, %s, %c)", reg, valor, subtr ? subtr : '0');
+    return journal(r, "Pagamento(%s, %s, %c)", reg, valor, subtr >= 32 && subtr < 127 ? subtr : '?');
 }
 
 int FechaCupomFiscal(const char *tam, const char *msg)

@@ -1,0 +1,66 @@
+/*
+ * Stand-in for ECFAFRAC.dll with only the functions the 007 example calls: a printer that opens
+ * a receipt, sells items, takes a payment and closes when the payment covers the total. 1 is
+ * success, 0 failure; every call is journaled to ECFAFRAC_JOURNAL (default ecfafrac.journal).
+ */
+#include <stdarg.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+
+static int porta, cupom;
+static double total, pago;
+
+static int journal(int ret, const char *fmt, ...)
+{
+    const char *path = getenv("ECFAFRAC_JOURNAL");
+    FILE *f = fopen(path && *path ? path : "ecfafrac.journal", "a");
+    if (!f) return ret;
+    va_list ap;
+    va_start(ap, fmt);
+    vfprintf(f, fmt, ap);
+    va_end(ap);
+    fprintf(f, " -> %d\n", ret);
+    fclose(f);
+    return ret;
+}
+
+static double valor(const char *s)
+{
+    char b[64];
+    snprintf(b, sizeof b, "%s", s);
+    for (char *c = b; *c; c++) if (*c == ',') *c = '.';
+    return atof(b);
+}
+
+int AFRAC_AbrirPorta(const char *p) { porta = 1; return journal(1, "AFRAC_AbrirPorta(%s)", p); }
+int AFRAC_FecharPorta(void) { int r = porta && !cupom; if (r) porta = 0; return journal(r, "AFRAC_FecharPorta()"); }
+
+int AFRAC_AbrirCupom(void)
+{
+    int r = porta && !cupom;
+    if (r) { cupom = 1; total = pago = 0; }
+    return journal(r, "AFRAC_AbrirCupom()");
+}
+
+int AFRAC_VenderItem(const char *cod, const char *desc, const char *qtde, const char *unit, const char *ad, const char *pv,
+                     const char *vad, const char *vtot, const char *aliq, const char *un, const char *umaLinha)
+{
+    int r = cupom && valor(qtde) > 0;
+    if (r) total += valor(qtde) * valor(unit);
+    return journal(r, "AFRAC_VenderItem(%s, %s, %s, %s, %s, %s, %s, %s, %s, %s, %s)", cod, desc, qtde, unit, ad, pv, vad, vtot, aliq, un, umaLinha);
+}
+
+int AFRAC_FormaPagamento(const char *forma, const char *indice, const char *v, const char *msg)
+{
+    int r = cupom && valor(v) > 0;
+    if (r) pago += valor(v);
+    return journal(r, "AFRAC_FormaPagamento(%s, %s, %s, %s)", forma, indice, v, msg);
+}
+
+int AFRAC_FecharCupom(const char *vinculado, const char *adicional)
+{
+    int r = cupom && pago + 0.005 >= total;
+    if (r) cupom = 0;
+    return journal(r, "AFRAC_FecharCupom(%s, %s) total %.2f pago %.2f", vinculado, adicional, total, pago);
+}
