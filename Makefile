@@ -2,7 +2,7 @@
 export MONO_IOMAP := all
 CC ?= gcc
 CFLAGS ?= -O2 -Wall -Wno-unused-result
-STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL bin/DllG2.dll bin/DLLG2_Dataregis.dll bin/DLLG2_Gerador.dll bin/ECF32M.dll bin/ECF32M.DLL bin/ECFAFRAC.dll
+STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL bin/DllG2.dll bin/DLLG2_Dataregis.dll bin/DLLG2_Gerador.dll bin/ECF32M.dll bin/ECF32M.DLL bin/ECFAFRAC.dll bin/Elgin.dll
 SWEDA = stubs/sweda/printer.c stubs/sweda/printer.h
 
 .PHONY: all build stubs test clean
@@ -48,6 +48,10 @@ bin/ECF32M.dll bin/ECF32M.DLL: stubs/ecf32m/ecf32m.c
 	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
 
 bin/ECFAFRAC.dll: stubs/ecf32m/ecfafrac.c
+	@mkdir -p bin
+	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+
+bin/Elgin.dll: stubs/elgin/elgin.c
 	@mkdir -p bin
 	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
 

@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Runs a driver from PdvHost against its stand-ins, reading host commands from a file or stdin.
 #   examples/run.sh DRIVER [LINK] [< commands]      e.g. examples/run.sh IT_SW71 serial < examples/dia-sweda.txt
-# DRIVER: IT_SW71, IT_SW7I6, IT_SW76, IT_SW75, IT_SW73, IT_SW91, IT_SWST100, IT_UR1, IT_UR1L, DataregisEcf, QUALARIA, IT_EPNF, IT_BMNF_4200.
+# DRIVER: IT_SW71, IT_SW7I6, IT_SW76, IT_SW75, IT_SW73, IT_SW91, IT_SWST100, IT_UR1, IT_UR1L, DataregisEcf, QUALARIA, IT_ELG2E, IT_EPNF, IT_BMNF_4200.
 # LINK (Sweda drivers): serial (default), swecf, swedanet, dos2win16.
 # The working directory is run/DRIVER (fresh each run); the printer's journal is left there.
 set -euo pipefail
@@ -15,6 +15,7 @@ case $drv in
   DataregisEcf) asm=DataregisEcf; cls=DataregisEcf.DataregisFiscalPrinter; dev=dllg2; dll=DLLG2_Dataregis.dll; chk=$dll;;
   IT_EPNF|IT_BMNF_4200) asm=$drv; cls=$drv.$drv; dev=nf;;
   QUALARIA) asm=QUALARIA; cls=QUALARIA.QUALARIA; dev=ecf32m;;
+  IT_ELG2E) asm=IT_ELG2E; cls=IT_ELG2E.IT_ELG2E; dev=elgin;;
   *) echo "driver desconhecido: $drv" >&2; exit 2;;
 esac
 wd=$top/run/$drv
@@ -54,6 +55,7 @@ if [ $dev = ecf32m ]; then
   export ECF32M_JOURNAL=$wd/ecf32m.journal
   cp "$top/bin/ECF32M.dll" .              # KCMS_AbrirPorta logs its absence
 fi
+[ $dev = elgin ] && export ELGIN_JOURNAL=$wd/elgin.journal
 if [ $dev = nf ]; then
   # the receipt printer: the far end of a pty pair whose port end is ./COM4 records what it gets
   socat pty,raw,echo=0,link=COM4 OPEN:impressora.bin,creat,append 2>/dev/null & pids+=($!)
