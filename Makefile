@@ -2,6 +2,7 @@
 export MONO_IOMAP := all
 CC ?= gcc
 CFLAGS ?= -O2 -Wall -Wno-unused-result
+SO = @mkdir -p bin && $(CC) $(CFLAGS) -shared -fPIC -o $@ $(filter %.c,$^)
 STUBS = bin/sweda-serial bin/sweda-dos2win16 bin/SWecf.dll bin/SwedaNet.dll bin/libptyshim.so bin/USER32.DLL bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL bin/DllG2.dll bin/DLLG2_Dataregis.dll bin/DLLG2_Gerador.dll bin/ECF32M.dll bin/ECF32M.DLL bin/ECFAFRAC.dll bin/Elgin.dll
 SWEDA = stubs/sweda/printer.c stubs/sweda/printer.h
 
@@ -20,44 +21,34 @@ bin/sweda-dos2win16: stubs/sweda/dos2win16.c $(SWEDA)
 	$(CC) $(CFLAGS) -o $@ stubs/sweda/dos2win16.c stubs/sweda/printer.c
 
 bin/SWecf.dll: stubs/sweda/swecf.c $(SWEDA)
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ stubs/sweda/swecf.c stubs/sweda/printer.c
+	$(SO)
 
 bin/SwedaNet.dll: stubs/sweda/swedanet.c $(SWEDA)
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ stubs/sweda/swedanet.c stubs/sweda/printer.c
+	$(SO)
 
 bin/libptyshim.so: stubs/ptyshim.c
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ $< -ldl
+	$(SO)
 
-bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL: stubs/urano/dll1efc3.c
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL: stubs/urano/dll1efc3.c stubs/journal.h
+	$(SO)
 
-bin/DllG2.dll bin/DLLG2_Dataregis.dll: stubs/dllg2/dllg2.c
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+bin/DllG2.dll bin/DLLG2_Dataregis.dll: stubs/dllg2/dllg2.c stubs/journal.h
+	$(SO)
 
 bin/DLLG2_Gerador.dll: stubs/dllg2/gerador.c
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+	$(SO)
 
-bin/ECF32M.dll bin/ECF32M.DLL: stubs/ecf32m/ecf32m.c
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+bin/ECF32M.dll bin/ECF32M.DLL: stubs/ecf32m/ecf32m.c stubs/journal.h
+	$(SO)
 
-bin/ECFAFRAC.dll: stubs/ecf32m/ecfafrac.c
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+bin/ECFAFRAC.dll: stubs/ecf32m/ecfafrac.c stubs/journal.h
+	$(SO)
 
-bin/Elgin.dll: stubs/elgin/elgin.c
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+bin/Elgin.dll: stubs/elgin/elgin.c stubs/journal.h
+	$(SO)
 
 bin/USER32.DLL: stubs/user32.c
-	@mkdir -p bin
-	$(CC) $(CFLAGS) -shared -fPIC -o $@ $<
+	$(SO)
 
 build: stubs
 	dotnet build Kcms.slnx

@@ -10,6 +10,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include "../journal.h"
 
 #define NPAR 32
 enum { NENHUM = 0, CUPOM = 1, GERENCIAL = 2, CREDITODEBITO = 3, NAOFISCAL = 5 };
@@ -74,20 +75,15 @@ static long long numero(const char *s, int dec)
 
 static void journal(const char *cmd, int r)
 {
-    const char *path = getenv("DLLG2_JOURNAL");
-    FILE *f = fopen(path && *path ? path : "dllg2.journal", "a");
-    if (!f) return;
-    fprintf(f, "%s(", cmd);
-    for (int i = 0; i < npar; i++) {          /* control characters as \r, \n, one command a line */
-        fprintf(f, "%s%s=", i ? ", " : "", par[i].nome);
-        for (const char *c = par[i].valor; *c; c++)
-            if (*c == '\r') fputs("\\r", f); else if (*c == '\n') fputs("\\n", f); else fputc(*c, f);
-    }
-    fprintf(f, ") -> %d", r);
-    if (erro) fprintf(f, " erro %d", erro);
-    for (int i = 0; i < nret; i++) fprintf(f, " %s=%s", ret[i].nome, ret[i].valor);
-    fputc('\n', f);
-    fclose(f);
+    char b[16384];
+    size_t n = 0;
+    n += snprintf(b + n, sizeof b - n, "%s(", cmd);
+    for (int i = 0; i < npar && n < sizeof b; i++)
+        n += snprintf(b + n, sizeof b - n, "%s%s=%s", i ? ", " : "", par[i].nome, par[i].valor);
+    if (n < sizeof b) n += snprintf(b + n, sizeof b - n, ") -> %d", r);
+    if (erro && n < sizeof b) n += snprintf(b + n, sizeof b - n, " erro %d", erro);
+    for (int i = 0; i < nret && n < sizeof b; i++) n += snprintf(b + n, sizeof b - n, " %s=%s", ret[i].nome, ret[i].valor);
+    journal_linha("DLLG2_JOURNAL", "dllg2.journal", b);
 }
 
 static long long totalAberto(void) { return st.subtotal; }

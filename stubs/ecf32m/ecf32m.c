@@ -6,6 +6,7 @@
  * codes. Quantities carry 3 implied decimals, prices and amounts 2.
  */
 #include <stdarg.h>
+#include "../journal.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -21,15 +22,13 @@ static struct {
 
 static int journal(int ret, const char *fmt, ...)
 {
-    const char *path = getenv("ECF32M_JOURNAL");
-    FILE *f = fopen(path && *path ? path : "ecf32m.journal", "a");
-    if (!f) return ret;
+    char b[8192];
     va_list ap;
     va_start(ap, fmt);
-    vfprintf(f, fmt, ap);
+    int n = vsnprintf(b, sizeof b, fmt, ap);
     va_end(ap);
-    fprintf(f, " -> %d\n", ret);
-    fclose(f);
+    if (n >= 0 && n < (int)sizeof b) snprintf(b + n, sizeof b - n, " -> %d", ret);
+    journal_linha("ECF32M_JOURNAL", "ecf32m.journal", b);
     return ret;
 }
 

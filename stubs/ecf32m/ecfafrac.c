@@ -4,6 +4,7 @@
  * success, 0 failure; every call is journaled to ECFAFRAC_JOURNAL (default ecfafrac.journal).
  */
 #include <stdarg.h>
+#include "../journal.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -13,15 +14,13 @@ static double total, pago;
 
 static int journal(int ret, const char *fmt, ...)
 {
-    const char *path = getenv("ECFAFRAC_JOURNAL");
-    FILE *f = fopen(path && *path ? path : "ecfafrac.journal", "a");
-    if (!f) return ret;
+    char b[8192];
     va_list ap;
     va_start(ap, fmt);
-    vfprintf(f, fmt, ap);
+    int n = vsnprintf(b, sizeof b, fmt, ap);
     va_end(ap);
-    fprintf(f, " -> %d\n", ret);
-    fclose(f);
+    if (n >= 0 && n < (int)sizeof b) snprintf(b + n, sizeof b - n, " -> %d", ret);
+    journal_linha("ECFAFRAC_JOURNAL", "ecfafrac.journal", b);
     return ret;
 }
 

@@ -6,6 +6,7 @@
  * comma or a point as the decimal separator.
  */
 #include <stdarg.h>
+#include "../journal.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -21,19 +22,14 @@ static struct {
 
 static int journal(int ret, const char *fmt, ...)
 {
-    const char *path = getenv("ELGIN_JOURNAL");
-    FILE *f = fopen(path && *path ? path : "elgin.journal", "a");
-    st.erro = ret == 1 ? 0 : ret;
-    if (!f) return ret;
-    char b[4096];
+    char b[8192];
     va_list ap;
+    st.erro = ret == 1 ? 0 : ret;
     va_start(ap, fmt);
-    vsnprintf(b, sizeof b, fmt, ap);
+    int n = vsnprintf(b, sizeof b, fmt, ap);
     va_end(ap);
-    for (const char *c = b; *c; c++)          /* line breaks as \n, one call a line */
-        if (*c == '\n') fputs("\\n", f); else if (*c == '\r') fputs("\\r", f); else fputc(*c, f);
-    fprintf(f, " -> %d\n", ret);
-    fclose(f);
+    if (n >= 0 && n < (int)sizeof b) snprintf(b + n, sizeof b - n, " -> %d", ret);
+    journal_linha("ELGIN_JOURNAL", "elgin.journal", b);
     return ret;
 }
 

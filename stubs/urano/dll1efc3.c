@@ -7,6 +7,7 @@
  * binding documents.
  */
 #include <stdarg.h>
+#include "../journal.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -23,15 +24,13 @@ static struct {
 
 static int journal(int ret, const char *fmt, ...)
 {
-    const char *path = getenv("URANO_JOURNAL");
-    FILE *f = fopen(path && *path ? path : "urano.journal", "a");
-    if (!f) return ret;
+    char b[8192];
     va_list ap;
     va_start(ap, fmt);
-    vfprintf(f, fmt, ap);
+    int n = vsnprintf(b, sizeof b, fmt, ap);
     va_end(ap);
-    fprintf(f, " -> %d\n", ret);
-    fclose(f);
+    if (n >= 0 && n < (int)sizeof b) snprintf(b + n, sizeof b - n, " -> %d", ret);
+    journal_linha("URANO_JOURNAL", "urano.journal", b);
     return ret;
 }
 
