@@ -15,3 +15,24 @@ static void journal_linha(const char *variavel, const char *padrao, const char *
     fputc('\n', f);
     fclose(f);
 }
+
+#ifdef JOURNAL_VAR
+#include <stdarg.h>
+#ifndef JOURNAL_ANTES
+#define JOURNAL_ANTES(ret)
+#endif
+/* One call: the formatted call, " -> ", the value it returns (which is returned). The file is
+ * named by the environment variable JOURNAL_VAR, else JOURNAL_PADRAO. */
+static int journal(int ret, const char *fmt, ...)
+{
+    char b[8192];
+    va_list ap;
+    JOURNAL_ANTES(ret);
+    va_start(ap, fmt);
+    int n = vsnprintf(b, sizeof b, fmt, ap);
+    va_end(ap);
+    if (n >= 0 && n < (int)sizeof b) snprintf(b + n, sizeof b - n, " -> %d", ret);
+    journal_linha(JOURNAL_VAR, JOURNAL_PADRAO, b);
+    return ret;
+}
+#endif

@@ -5,12 +5,13 @@
  * call to ECF32M_JOURNAL (default ecf32m.journal). 0 is success; errors are the DLL's negative
  * codes. Quantities carry 3 implied decimals, prices and amounts 2.
  */
-#include <stdarg.h>
-#include "../journal.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#define JOURNAL_VAR "ECF32M_JOURNAL"
+#define JOURNAL_PADRAO "ecf32m.journal"
+#include "../journal.h"
 
 enum { NENHUM, CUPOM, VINCULADO, GERENCIAL, NAOVINCULADO };
 
@@ -19,18 +20,6 @@ static struct {
     long long item[500], subtotal, pago, ultimoCupom, par;
     long long gtInicial, bruto, descontos, acrescimos, cancelamentos, taxa[17], naoFiscais;
 } st = { .ultimoCancelado = 1 };
-
-static int journal(int ret, const char *fmt, ...)
-{
-    char b[8192];
-    va_list ap;
-    va_start(ap, fmt);
-    int n = vsnprintf(b, sizeof b, fmt, ap);
-    va_end(ap);
-    if (n >= 0 && n < (int)sizeof b) snprintf(b + n, sizeof b - n, " -> %d", ret);
-    journal_linha("ECF32M_JOURNAL", "ecf32m.journal", b);
-    return ret;
-}
 
 static long long digitos(const char *s)
 {

@@ -3,26 +3,15 @@
  * a receipt, sells items, takes a payment and closes when the payment covers the total. 1 is
  * success, 0 failure; every call is journaled to ECFAFRAC_JOURNAL (default ecfafrac.journal).
  */
-#include <stdarg.h>
-#include "../journal.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#define JOURNAL_VAR "ECFAFRAC_JOURNAL"
+#define JOURNAL_PADRAO "ecfafrac.journal"
+#include "../journal.h"
 
 static int porta, cupom;
 static double total, pago;
-
-static int journal(int ret, const char *fmt, ...)
-{
-    char b[8192];
-    va_list ap;
-    va_start(ap, fmt);
-    int n = vsnprintf(b, sizeof b, fmt, ap);
-    va_end(ap);
-    if (n >= 0 && n < (int)sizeof b) snprintf(b + n, sizeof b - n, " -> %d", ret);
-    journal_linha("ECFAFRAC_JOURNAL", "ecfafrac.journal", b);
-    return ret;
-}
 
 static double valor(const char *s)
 {

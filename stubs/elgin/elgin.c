@@ -5,8 +5,6 @@
  * library's negative code, which Elgin_RetornoImpressora reports afterwards. Amounts may use a
  * comma or a point as the decimal separator.
  */
-#include <stdarg.h>
-#include "../journal.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -20,18 +18,10 @@ static struct {
     long long gtInicial, bruto, cancel, descontos, acrescimos, aliq[16], isento, naoTrib, subst;
 } st = { .cro = 1, .ultimoCancelado = 1 };
 
-static int journal(int ret, const char *fmt, ...)
-{
-    char b[8192];
-    va_list ap;
-    st.erro = ret == 1 ? 0 : ret;
-    va_start(ap, fmt);
-    int n = vsnprintf(b, sizeof b, fmt, ap);
-    va_end(ap);
-    if (n >= 0 && n < (int)sizeof b) snprintf(b + n, sizeof b - n, " -> %d", ret);
-    journal_linha("ELGIN_JOURNAL", "elgin.journal", b);
-    return ret;
-}
+#define JOURNAL_VAR "ELGIN_JOURNAL"
+#define JOURNAL_PADRAO "elgin.journal"
+#define JOURNAL_ANTES(ret) st.erro = (ret) == 1 ? 0 : (ret)
+#include "../journal.h"
 
 /* "12,34", "12.34" or "12" in units of 10^-dec; -1 when it is not a number. */
 static long long numero(const char *s, int dec)

@@ -6,12 +6,13 @@
  * decimals implied (2 for money, 3 for quantities; a quantity may carry a decimal point), as the
  * binding documents.
  */
-#include <stdarg.h>
-#include "../journal.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#define JOURNAL_VAR "URANO_JOURNAL"
+#define JOURNAL_PADRAO "urano.journal"
+#include "../journal.h"
 
 enum { PERIODO = 118, ITEM = 119, PAGAMENTO = 120, LINHAS = 121, NAOVINC = 125, GERENCIAL = 126, VINCULADO = 127 };
 
@@ -21,18 +22,6 @@ static struct {
     int ultimoCancelado;
     long long gtInicial, bruto, descontos, acrescimos, cancelamentos, taxa[19], naoVinc[100];
 } st = { .estado = PERIODO, .coo = 1, .cooInicio = 1, .ultimoCancelado = 1 };
-
-static int journal(int ret, const char *fmt, ...)
-{
-    char b[8192];
-    va_list ap;
-    va_start(ap, fmt);
-    int n = vsnprintf(b, sizeof b, fmt, ap);
-    va_end(ap);
-    if (n >= 0 && n < (int)sizeof b) snprintf(b + n, sizeof b - n, " -> %d", ret);
-    journal_linha("URANO_JOURNAL", "urano.journal", b);
-    return ret;
-}
 
 /* Digits only, the last `dec` of them decimals; -1 when anything else is in the text. */
 static long long digitos(const char *s)
