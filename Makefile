@@ -32,7 +32,7 @@ bin/libptyshim.so: stubs/ptyshim.c
 bin/DLL1EFC3.DLL bin/DLL2EFC3.DLL: stubs/urano/dll1efc3.c stubs/journal.h
 	$(SO)
 
-bin/DllG2.dll bin/DLLG2_Dataregis.dll: stubs/dllg2/dllg2.c stubs/journal.h
+bin/DllG2.dll bin/DLLG2_Dataregis.dll: stubs/dllg2/dllg2.c stubs/journal.h stubs/numero.h
 	$(SO)
 
 bin/DLLG2_Gerador.dll: stubs/dllg2/gerador.c
@@ -44,7 +44,7 @@ bin/ECF32M.dll bin/ECF32M.DLL: stubs/ecf32m/ecf32m.c stubs/journal.h
 bin/ECFAFRAC.dll: stubs/ecf32m/ecfafrac.c stubs/journal.h
 	$(SO)
 
-bin/Elgin.dll: stubs/elgin/elgin.c stubs/journal.h
+bin/Elgin.dll: stubs/elgin/elgin.c stubs/journal.h stubs/numero.h
 	$(SO)
 
 bin/USER32.DLL: stubs/user32.c

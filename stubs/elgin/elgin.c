@@ -22,23 +22,7 @@ static struct {
 #define JOURNAL_PADRAO "elgin.journal"
 #define JOURNAL_ANTES(ret) st.erro = (ret) == 1 ? 0 : (ret)
 #include "../journal.h"
-
-/* "12,34", "12.34" or "12" in units of 10^-dec; -1 when it is not a number. */
-static long long numero(const char *s, int dec)
-{
-    long long inteira = 0, frac = 0, e = 1;
-    int casas = 0, ponto = 0;
-    if (!s || !*s) return -1;
-    for (; *s; s++) {
-        if (*s == ',' || *s == '.') { if (ponto++) return -1; continue; }
-        if (*s < '0' || *s > '9') return -1;
-        if (!ponto) inteira = inteira * 10 + (*s - '0');
-        else if (casas < dec) { frac = frac * 10 + (*s - '0'); casas++; }
-    }
-    while (casas++ < dec) frac *= 10;
-    for (int i = 0; i < dec; i++) e *= 10;
-    return inteira * e + frac;
-}
+#include "../numero.h"
 
 #define PORTA() if (!st.porta) return journal(-6, "%s", __func__)
 
