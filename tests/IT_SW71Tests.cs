@@ -31,6 +31,7 @@ namespace Tests
         public void PortOpensOnlyWithConvecfPresent()
         {
             Assert.Equal(new[] { "= True", "= True" }, b.Roda("abrirporta COM3", "fecharporta COM3"));
+            Assert.Equal("= False", b.Roda("abrirporta COM9"));
             File.Delete(Path.Combine(b.Dir, "Convecf.dll"));
             Assert.Equal("= False", b.Roda("abrirporta COM3"));
             Assert.Contains("Convecf.dll não encontrada", File.ReadAllText(Path.Combine(b.Dir, "Erros.log")));
@@ -118,13 +119,22 @@ namespace Tests
         }
 
         [Fact]
-        public void FooterWrapsAt40ColumnsAndEndsOnALast39CharacterLine()
+        public void FooterWrapsAt40ColumnsPadsA39CharacterLineAndSkipsTheNewlineAfterA40CharacterLine()
         {
-            b.Roda("abrirporta COM3", "abrircupom", "vender 1|CAFE|TA|1|UN|12,90|0", "pagar 12,90|1");
-            string l39 = new string('a', 39), l45 = new string('b', 45);
-            Assert.Equal("= True", b.Roda("fechar " + l45 + "|" + l39));
-            string fecha = Cmds().Last();
-            Assert.Equal("12SN0" + new string('-', 40) + "0" + new string('b', 40) + "0bbbbb" + new string(' ', 35) + "0" + l39 + "\\x0A", fecha);
+            string l39 = new string('a', 39), l40 = new string('c', 40), l45 = new string('b', 45);
+            string rodape = new string('-', 40) + "0" + new string('b', 40) + "0bbbbb" + new string(' ', 35) + "0" + l40 + "0" + l39 + " ";
+            string[] venda = { "abrircupom", "vender 1|CAFE|TA|1|UN|12,90|0", "pagar 12,90|1", "fechar " + l45 + "|" + l40 + "|" + l39 };
+            b.Roda("abrirporta COM3");
+            Assert.All(b.Roda(venda), x => Assert.StartsWith("= True", x));
+            Assert.Equal("12SN0" + rodape, Cmds().Last());
+            b.SwedaLink("swecf", "73").Cria("IT_SW73", "IT_SW73.IT_SW73");
+            b.Roda("abrirporta COM3");
+            Assert.All(b.Roda(venda), x => Assert.StartsWith("= True", x));
+            Assert.Equal("12SN0" + rodape, Cmds().Last());
+            b.SwedaLink("swedanet", "91").Cria("IT_SW91", "IT_SW91.IT_SW91");
+            b.Roda("abrirporta COM3");
+            Assert.All(b.Roda(venda), x => Assert.StartsWith("= True", x));
+            Assert.Equal("12N0" + rodape, Cmds().Last());
         }
 
         [Fact]

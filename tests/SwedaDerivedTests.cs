@@ -68,11 +68,10 @@ namespace Tests
             b.Roda("abrirporta COM3");
             Assert.Equal("= True RetornoStatus=Desligada", b.Roda("status Impressora"));
             Assert.StartsWith("= True NrCupom=", b.Roda("abrircupom"));
-            Assert.Equal("= True", b.Roda("vender 1|A|TA|1|UN|1,00|0"));
-            Assert.Equal("= True", b.Roda("cancelaritem 1"));
+            Assert.All(b.Roda("vender 1|A|TA|1|UN|1,00|0", "vender 2|B|TA|1|UN|2,00|0", "cancelaritem 1", "cancelaritem 0"), x => Assert.Equal("= True", x));
             Assert.Equal("= True RetornoStatus=AceitaProxCmd", b.Roda("status Impressora"));
             Assert.Equal("= True", b.Roda("cancelarcupom"));
-            Assert.Equal(new[] { "28", "28", "17", "27", "04001", "28", "05" }, Cmds().Where(x => !x.StartsWith("01")));
+            Assert.Equal(new[] { "28", "28", "17", "27", "04001", "04", "28", "05" }, Cmds().Where(x => !x.StartsWith("01")));
         }
 
         [Fact]
@@ -133,9 +132,9 @@ namespace Tests
         public void SWST100ClosesThePortAfterEachDocumentAndReopensItForTheNext()
         {
             b.SwedaSerial("ST100").Cria("IT_SWST100", "IT_SWST100.IT_SWST100");
-            b.Roda("abrirporta COM3", "abrircupom", "vender 1|A|TA|2|UN|10,50|0");
-            Assert.Equal("= True Valor=2100", b.Roda("valor SUBTOTAL_CUPOM"));
-            b.Roda("pagar 21,00|1", "fechar");
+            b.Roda("abrirporta COM3", "abrircupom", "vender 1|A|TA|1|UN|21,37|0");
+            Assert.Equal("= True Valor=21,37", b.Roda("valor SUBTOTAL_CUPOM"));
+            b.Roda("pagar 21,37|1", "fechar");
             Assert.Equal("= True NrCupom=2", b.Roda("abrircupom"));
             b.Roda("cancelarcupom");
             Assert.Equal("= True", b.Roda("sangria 50,00"));

@@ -362,7 +362,7 @@ namespace IT_SW71
                     InicializaSweda();
                     // The port number is the 4th character of the name, so "COM3" opens port 3.
                     // Ports with two digits, such as "COM10", read only the first digit, "1".
-                    SwedaDrv.AbrirPorta(Convert.ToInt32(porta.Substring(3, 1)));
+                    ret = SwedaDrv.AbrirPorta(Convert.ToInt32(porta.Substring(3, 1)));
                 }
                 else
                 {
@@ -755,7 +755,7 @@ namespace IT_SW71
                 String tempmens = "";
                 for (int i = 0; i < leng; i++)
                 {
-                    if (cols < col)
+                    if (cols < col || mens[i] == '\n')
                     {
                         if (mens[i] == '\n')
                         {
@@ -785,6 +785,7 @@ namespace IT_SW71
                         else
                         {
                             last = i + 2;
+                            i++;
                         }
                     }
                     cols = cols + 1;

@@ -154,9 +154,8 @@ namespace IT_SW73
                         oRetorno = base.ReturnSweda(SWC("17"));
                         decimal Nr = 0;
                         // The receipt number is read after the open command. It is stored both in
-                        // the ref argument and in Var.UltimoCupom, and the result of this read
-                        // replaces the open command's result.
-                        oRetorno = KCMS_LerValor(IT_ABS.DLL_IMP._TipoValor.NumeroDoCupom, ref Nr);
+                        // the ref argument and in Var.UltimoCupom, and both results must succeed.
+                        oRetorno &= KCMS_LerValor(IT_ABS.DLL_IMP._TipoValor.NumeroDoCupom, ref Nr);
                         NrCupom = Convert.ToInt32(Nr);
                         Var.UltimoCupom.NrCupom = NrCupom;
                     }
@@ -193,7 +192,7 @@ namespace IT_SW73
             bool oRetorno = false;
             try
             {
-                oRetorno = base.ReturnSweda(SWC("04" + NrItem.ToString("000")));
+                oRetorno = base.ReturnSweda(SWC(NrItem == 0 ? "04" : "04" + NrItem.ToString("000")));
             }
             catch { ExibeErro("KCMS_CancelarItem"); }
             return oRetorno;
@@ -303,7 +302,7 @@ namespace IT_SW73
                 // added, giving "0" plus 40 columns.
                 for (int i = 0; i < Tam; i++)
                 {
-                    if (Tam1 < NLinha)
+                    if (Tam1 < NLinha || St[i] == '\n')
                     {
                         if (St[i] == '\n')
                         {
@@ -322,10 +321,13 @@ namespace IT_SW73
                         Msg2 = "0" + St.Substring(Z, NLinha);
                         Str1 = Str1 + Msg2;
                         Tam1 = 0;
-                        if (St[i + 1] != '\n')
+                        if (i + 1 >= Tam || St[i + 1] != '\n')
                             Z = i + 1;
                         else
+                        {
                             Z = i + 2;
+                            i++;
+                        }
                     }
 
                     // After either reset Tam1 is 0, so this increment makes it count the next
@@ -367,24 +369,23 @@ namespace IT_SW73
                 // last payment method, written with 2 digits.
                 string Cupom = ConvertValue.ToString(NrCupom, 4);
                 string FPG = ConvertFormaPGTO(UltimaFormaPGTO);
-                // Each command overwrites oRetorno, so only the result of the final close command
-                // "120" is returned.
+                // Every command must succeed, through the final close command "120".
                 oRetorno = base.ReturnSweda(SWC("1900" + Cupom + FPG));
                 // A blank line is printed before and after the body. Empty lines are skipped, and
                 // each remaining line is cut or padded to 39 characters.
-                oRetorno = base.ReturnSweda(SWC("080D "));
+                oRetorno &= base.ReturnSweda(SWC("080D "));
 
                 for (int i = 0; i < Linhas.Count; i++)
                 {
                     string St = ConvertValue.ToString(Linhas[i]);
                     if (St != "")
                     {
-                        oRetorno = base.ReturnSweda(SWC("080D" + ConvertValue.ToString(St, 39)));
+                        oRetorno &= base.ReturnSweda(SWC("080D" + ConvertValue.ToString(St, 39)));
                     }
                 }
 
-                oRetorno = base.ReturnSweda(SWC("080D "));
-                oRetorno = base.ReturnSweda(SWC("120"));
+                oRetorno &= base.ReturnSweda(SWC("080D "));
+                oRetorno &= base.ReturnSweda(SWC("120"));
             }
             catch
             {

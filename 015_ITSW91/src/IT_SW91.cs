@@ -730,7 +730,7 @@ namespace IT_SW91
                 for (int i = 0; i < sLenght; i++)
                 {
 
-                    if (nCaract < nLin)
+                    if (nCaract < nLin || s[i] == '\n')
                     {
                         if (s[i] == '\n')
                         {
@@ -757,12 +757,10 @@ namespace IT_SW91
 
 
                         // After a full 40-character line, a '\n' immediately following is skipped
-                        // so it does not produce an empty line. Reading s[i + 1] throws when the
-                        // full line ends the text, and the catch below then reports the close as
-                        // failed.
-                        if (s[i + 1] != '\n')
+                        // so it does not produce an empty line.
+                        if (i + 1 >= sLenght || s[i + 1] != '\n')
                             index = i + 1;
-                        else index = i + 2;
+                        else { index = i + 2; i++; }
 
                     }
 
@@ -1210,8 +1208,8 @@ namespace IT_SW91
                             return true;
                         }
                     }
-                    // This returns true even when all five tries fail, with Valor left at 0.
-                    return true;
+                    // When all five tries fail, false is returned with Valor left at 0.
+                    return false;
                 }
 
                 if (TipoValor == _TipoValor.CancelamentosDiarios)
@@ -1250,7 +1248,7 @@ namespace IT_SW91
                             return true;
                         }
                     }
-                    return true;
+                    return false;
                 }
             }
             catch
@@ -1366,9 +1364,9 @@ namespace IT_SW91
         {
             String s = SwedaRetornaResp("28");
             statusPapel = _RetornoStatus.StatusGeralSemPapel;
-            // The result of Remove is discarded, so offset 95 is counted from the start of the raw
-            // reply. "S" means paper is present. Any other value reports no paper.
-            s.Remove(0, s.IndexOf("+"));
+            // Offset 95 is counted from the '+'. "S" means paper is present. Any other value
+            // reports no paper.
+            s = s.Remove(0, s.IndexOf("+"));
 
             if (s.Substring(95, 1) == "N")
             {

@@ -54,9 +54,9 @@ namespace IT_SWST100
                             try
                             {
                                 // The subtotal is read as six characters starting 72 characters
-                                // after the marker. A field that is too short or not numeric
-                                // yields 0, and the call still returns true.
-                                Valor = Convert.ToDecimal(msg.Substring(72, 6));
+                                // after the marker, with two implied decimals. A field that is too
+                                // short or not numeric yields 0, and the call still returns true.
+                                Valor = Convert.ToDecimal(msg.Substring(72, 6)) / 100;
                             }
                             catch
                             {

@@ -110,7 +110,7 @@ static void status28(char *reply, size_t cap)
     b[20] = 'F';
     put(b, 21, 12, st.cancelInicial);
     put(b, 33, 12, st.gtInicial);
-    b[95] = 'S';
+    b[96] = 'S';                      /* paper: offset 95 counted from the '+' */
     put(b, 97, 12, st.gnf);
     put(b, 109, 12, st.cancelInicial + st.cancelItens + st.cancelCupons);
     b[121] = '}';
