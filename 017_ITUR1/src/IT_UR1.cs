@@ -1174,8 +1174,8 @@ namespace IT_UR1
         }
 
         /// <summary>
-        /// The payment and close results are only logged. Once the document has opened, the return
-        /// value depends only on the paper feed.
+        /// The payment result is only logged. Once the document has opened, the return value depends
+        /// on the close and the paper feed.
         /// </summary>
         public override bool KCMS_Sangria(decimal Valor)
         {
@@ -1187,8 +1187,8 @@ namespace IT_UR1
                 if (RetornoUrano(DLL1EFC3.EmiteNaoVinculado("00", "SANGRIA", SetTamanho(Valor, 9))))
                 {
                     RetornoUrano(DLL1EFC3.Pagamento("00", "SANGRIA", SetTamanho(Valor, 9), "0"));
-                    RetornoUrano(DLL1EFC3.FechaCupom(" "));
-                    return Avanca();
+                    if (RetornoUrano(DLL1EFC3.FechaCupom(" ")))
+                        return Avanca();
                 }
             }
             catch
@@ -1205,8 +1205,8 @@ namespace IT_UR1
                 if (RetornoUrano(DLL1EFC3.EmiteNaoVinculado("00", "SUPRIMENTO", SetTamanho(Valor, 9))))
                 {
                     RetornoUrano(DLL1EFC3.Pagamento("00", "SUPRIMENTO", SetTamanho(Valor, 9), "0"));
-                    RetornoUrano(DLL1EFC3.FechaCupom(" "));
-                    return Avanca();
+                    if (RetornoUrano(DLL1EFC3.FechaCupom(" ")))
+                        return Avanca();
                 }
             }
             catch
@@ -1223,8 +1223,8 @@ namespace IT_UR1
                 if (RetornoUrano(DLL1EFC3.EmiteNaoVinculado("00", "CONTRA-VALE", SetTamanho(Valor, 9))))
                 {
                     RetornoUrano(DLL1EFC3.Pagamento("00", "CONTRA-VALE", SetTamanho(Valor, 9), "0"));
-                    RetornoUrano(DLL1EFC3.FechaCupom(" "));
-                    return Avanca();
+                    if (RetornoUrano(DLL1EFC3.FechaCupom(" ")))
+                        return Avanca();
                 }
             }
             catch

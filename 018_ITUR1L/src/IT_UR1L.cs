@@ -98,6 +98,11 @@ namespace IT_UR1L
             }
             else situacaoLog[5] = false;
 
+            if ((vlflag - 512) >= 0)
+            {
+                vlflag = vlflag - 512;
+            }
+
             if ((vlflag - 256) >= 0)
             {
                 vlflag = vlflag - 256;
@@ -1036,10 +1041,8 @@ namespace IT_UR1L
             bool Result = false;
             try
             {
-                // The result of closing the driver is logged through RetornoUrano, but it is then
-                // replaced by true. Only an exception makes this method return false.
+                // The result of closing the driver is logged through RetornoUrano and returned.
                 Result = RetornoUrano(DLLG2.DLLG2_EncerraDriver(Ihandle));
-                Result = true;
             }
             catch
             {
@@ -1069,7 +1072,7 @@ namespace IT_UR1L
                 // return false.
                 if (nRes > 0)
                 {
-                    Result = RetornoUrano(DLLG2.DLLG2_Retorno(Ihandle, 0, "ValorInteiro", 100, sbValor, 50));
+                    RetornoUrano(DLLG2.DLLG2_Retorno(Ihandle, 0, "ValorInteiro", 100, sbValor, 50));
                     if (sbValor.ToString().Trim() != "")
                     {
                         // Index 5 is read as the drawer-open flag and index 7 as the low-paper
@@ -1129,13 +1132,11 @@ namespace IT_UR1L
         /// <returns>Se pegar o valor ou não</returns>
         public override bool KCMS_LerValor(_TipoValor TipoValor, ref  decimal Valor)
         {
-            // Returns true for every TipoValor, but only NrCupom is actually read. For other types
-            // Valor is left unchanged.
+            // Only NrCupom is read. Every other type returns false and leaves Valor unchanged.
             bool Result = false;
 
             try
             {
-                Result = true;
                 if (TipoValor == _TipoValor.NrCupom)
                 {
                     try
@@ -1246,7 +1247,7 @@ namespace IT_UR1L
 
                 // The receipt number read here is the COO just after opening. If the read fails,
                 // NrCupom is 0.
-                Result = KCMS_LerValor(_TipoValor.NrCupom, ref ultimoCupom);
+                Result &= KCMS_LerValor(_TipoValor.NrCupom, ref ultimoCupom);
                 try
                 {
                     NrCupom = Convert.ToInt32(ultimoCupom);
@@ -1255,9 +1256,6 @@ namespace IT_UR1L
                 {
                     NrCupom = 0;
                 }
-                // Returns true whenever no exception occurs, even if opening or reading the number
-                // failed.
-                Result = true;
             }
             catch
             {
@@ -1335,10 +1333,9 @@ namespace IT_UR1L
             {
                 DLLG2.DLLG2_LimpaParams(Ihandle);
                 DLLG2.DLLG2_AdicionaParam(Ihandle, "Operador", " ", 7);
-                // Cancels the current receipt. The returned value is that of the paper advance, so
-                // a failed cancel can still return true.
+                // Cancels the current receipt, then advances the paper. Both must succeed.
                 Result = RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "CancelaCupom"));
-                Result = Avanca();
+                Result &= Avanca();
             }
             catch
             {
@@ -1359,15 +1356,15 @@ namespace IT_UR1L
             bool Result = false;
             try
             {
-                // A surcharge is applied to the subtotal only when it is nonzero. Its result is
-                // not checked, so this method returns true even if the device refuses the
-                // surcharge.
+                // A surcharge is applied to the subtotal only when it is nonzero. If the device
+                // refuses it, this method returns false.
                 if (VlrAdicional != 0)
                 {
                     DLLG2.DLLG2_LimpaParams(Ihandle);
                     DLLG2.DLLG2_AdicionaParam(Ihandle, "Cancelar", "0", 10);
                     DLLG2.DLLG2_AdicionaParam(Ihandle, "ValorAcrescimo", VlrAdicional.ToString(), 6);
-                    DLLG2.DLLG2_ExecutaComando(Ihandle, "AcresceSubtotal");
+                    if (!RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "AcresceSubtotal")))
+                        return false;
                 }
                 // Stores the purchase total for later use. Nothing is sent to the printer here.
                 UltimoPGTO.VlrCompra = VlrCompra;
@@ -1439,10 +1436,9 @@ namespace IT_UR1L
                 DLLG2.DLLG2_LimpaParams(Ihandle);
                 DLLG2.DLLG2_AdicionaParam(Ihandle, "TextoPromocional", Msg, 7);
 
-                // Closes the document. The returned value is the paper advance's, so a refused
-                // close can still return true.
+                // Closes the document, then advances the paper. Both must succeed.
                 Result = RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "EncerraDocumento"));
-                Result = Avanca();
+                Result &= Avanca();
             }
             catch
             {
@@ -1462,10 +1458,9 @@ namespace IT_UR1L
             {
                 DLLG2.DLLG2_LimpaParams(Ihandle);
                 DLLG2.DLLG2_AdicionaParam(Ihandle, "Operador", " ", 7);
-                // Cancels the current receipt. The returned value is the paper advance's, not the
-                // cancel's.
+                // Cancels the current receipt, then advances the paper. Both must succeed.
                 Result = RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "CancelaCupom"));
-                Result = Avanca();
+                Result &= Avanca();
             }
             catch
             {
@@ -1561,7 +1556,7 @@ namespace IT_UR1L
                         case 40:
                             DLLG2.DLLG2_LimpaParams(Ihandle);
                             DLLG2.DLLG2_AdicionaParam(Ihandle, "TextoLivre", Texto, 7);
-                            Result = RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "ImprimeTexto"));
+                            Result &= RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "ImprimeTexto"));
                             System.Threading.Thread.Sleep(100);
                             Texto = "";
                             break;
@@ -1585,15 +1580,15 @@ namespace IT_UR1L
                     }
                     DLLG2.DLLG2_LimpaParams(Ihandle);
                     DLLG2.DLLG2_AdicionaParam(Ihandle, "TextoLivre", Retorno, 7);
-                    Result = RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "ImprimeTexto"));
+                    Result &= RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "ImprimeTexto"));
                     System.Threading.Thread.Sleep(100);                   
                 }
 
                 DLLG2.DLLG2_LimpaParams(Ihandle);
-                // Closes the report with "KCMS" as the operator. Result reflects this close, not
-                // the paper advance.
+                // Closes the report with "KCMS" as the operator. Result reflects the open, the
+                // text and this close, not the paper advance.
                 DLLG2.DLLG2_AdicionaParam(Ihandle, "Operador", "KCMS", 7);
-                Result = RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "EncerraDocumento"));
+                Result &= RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "EncerraDocumento"));
                 System.Threading.Thread.Sleep(100);
                 Avanca();
                 System.Threading.Thread.Sleep(100);
@@ -1676,14 +1671,12 @@ namespace IT_UR1L
         /// <returns>Verdadeiro ou falso</returns>
         public override bool KCMS_MapaResumo(ref MapaResumo MP)
         {
-            // Returns true even when an exception prevents the map from being filled. The failure
-            // only shows up in the log.
-            bool Result = true;
+            bool Result = false;
             try
             {
                 // Arguments are read one after another in this order. Each value that fails to
                 // read comes in as an empty conversion rather than stopping the fill.
-                MP.PreencheMapaResumo(
+                Result = MP.PreencheMapaResumo(
                     LeDTG(DTGCmd.LeData, "data").ToDateTime(),
                     LeDTG(DTGCmd.LeInteiro, "ECF").ToInt(),
                     LeDTG(DTGCmd.LeInteiro, "CRZ").ToInt(),
@@ -1739,7 +1732,7 @@ namespace IT_UR1L
                 DLLG2.DLLG2_AdicionaParam(Ihandle, "Destino", "I", 7);
                 DLLG2.DLLG2_AdicionaParam(Ihandle, "Operador", " ", 7);
                 Result = RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "EmiteLeituraX"));
-                Result = Avanca();
+                Result &= Avanca();
             }
             catch
             {
