@@ -100,6 +100,12 @@ namespace Tests
         {
             Assert.Equal("= False", b.Roda("cancelaritem 9"));
             Assert.Contains("-1 erro 8000", Comandos().Last());
+            // each refusal reaches the host: a second open, a discount of the whole receipt, X and close while it is
+            // open, values and statuses never read, a report over an open receipt, a second cancel, a second close
+            Assert.All(b.Roda("abrircupom", "vender 1|A|TA|1|UN|10,00|0"), x => Assert.StartsWith("= True", x));
+            Assert.All(b.Roda("abrircupom", "totalizar 10,00|-10,00", "leiturax", "fechar", "valor SUBTOTAL", "status IMPRESSORA"), x => Assert.StartsWith("= False", x));
+            Assert.Equal(new[] { "= True", "= False", "= True", "= False", "= False", "= True", "= False" }, b.Roda("pagar 10,00|1", "relatorio Caixa",
+                "cancelarcupom", "cancelarcupom", "fechamentoespecial", "fecharporta COM1", "fecharporta COM1"));
             var d = (IT_UR1L.IT_UR1L)b.Driver;
             Assert.True(d.RetornoUrano(1));
             Assert.False(d.RetornoUrano(-1));
@@ -195,6 +201,9 @@ namespace Tests
             Assert.Equal("= False", b.Roda("cancelaritem 9"));
             Assert.Contains("Índice do item inexistente no contexto.", Erros());
             b.Roda("cancelarcupom");
+            // a refused item, a value or status never read fail; a sangria over an open receipt is retried and succeeds
+            Assert.Equal(new[] { "False", "False", "False", "True", "True" },
+                b.Roda("sangria 0", "valor NrCupom", "status Papel", "abrirnf", "sangria 10,00").Select(x => x.Split(' ')[1]));
         }
     }
 }

@@ -67,7 +67,7 @@ namespace IT_DBIF113
         [DllImport("ECF32M.DLL", EntryPoint = "TotalizarCupomParcial")]
         public static extern int TotalizarCupomParcial();
         [DllImport("ECF32M.DLL", EntryPoint = "Pagamento")]
-        public static extern int Pagamento(string reg,string vpagto,string subtr);
+        public static extern int Pagamento(string reg,string vpagto,char subtr);
         [DllImport("ECF32M.DLL", EntryPoint = "CancelamentoItem")]
         public static extern int CancelamentoItem(string numitem);
         [DllImport("ECF32M.DLL", EntryPoint = "FechaCupomFiscal")]

@@ -1222,7 +1222,8 @@ namespace DataregisEcf
                     return false;
                 }
                 // DrawerStatus always reports the drawer as open, and PaperStatus always reports
-                // no error, whatever the indicator word contains.
+                // no error, whatever the indicator word contains. Any other status is not read
+                // and returns false.
                 if (Status == IT_ABS.DLL_IMP._Status.DrawerStatus)
                 {
                     RetornoStatus = IT_ABS.DLL_IMP._RetornoStatus.GavetaAberta;
@@ -1231,6 +1232,8 @@ namespace DataregisEcf
                 {
                     RetornoStatus = IT_ABS.DLL_IMP._RetornoStatus.SemErro;
                 }
+                else if (Status != IT_ABS.DLL_IMP._Status.FiscalStatus && Status != IT_ABS.DLL_IMP._Status.ECFStatus)
+                    return false;
                 return true;
             }
             catch
@@ -1244,7 +1247,7 @@ namespace DataregisEcf
             try
             {
                 // TotalBrutoDocumento and StatusMFD return the document gross total. Any other
-                // type leaves Valor unchanged and returns true.
+                // type leaves Valor unchanged and returns false.
                 if (TipoValor == IT_ABS.DLL_IMP._TipoValor.COO)
                 {
                     Valor = LeDTG(DTGCmd.LeInteiro, "COO").ToDecimal();
@@ -1258,6 +1261,8 @@ namespace DataregisEcf
                 {
                     Valor = this.TotalDocBruto();
                 }
+                else
+                    return false;
 
                 return true;
             }
@@ -1463,6 +1468,7 @@ namespace DataregisEcf
             {
                 if (this.Emite_Item_Nao_Fiscal(codigo, aux))
                 {
+                    Retorno = true;
                     // A withdrawal (SANGRIA) is closed without a payment line. The other receipt
                     // types are paid with meio 0 for the full value, and the result of that
                     // payment is not checked.
@@ -1476,23 +1482,15 @@ namespace DataregisEcf
                     Retorno = false;
                 }
 
-                // Retorno depends only on whether the document closed, so a failed item still
-                // returns true if EncerraDocumento succeeds.
-                if (this.Encerra_Documento())
-                {
-                    Retorno = true;
-                }
-                else
-                {
-                    Retorno = false;
-                }
+                // The document is closed either way, and Retorno is true only when the item was
+                // accepted and the document closed.
+                Retorno &= this.Encerra_Documento();
             }
             else
             {
                 // Path taken when the non-fiscal receipt could not be opened. If a document is
                 // still open, it is closed and cancelled, and the whole receipt is retried by
-                // calling this method again. The retry's own result is discarded, so this call
-                // still returns false.
+                // calling this method again, whose result is returned.
                 if (CupomAberto())
                 {
                     if (TipoDocEmEmissao() == (int)_tipo_documento.CUPOM_NAO_FISCAL_ENTRADA)
@@ -1500,7 +1498,7 @@ namespace DataregisEcf
                         if (this.Encerra_Documento())
                         {
                             CancelaCupom();
-                            Emite_Comprovante_Nao_Fiscal(Codigo, Valor);
+                            Retorno = Emite_Comprovante_Nao_Fiscal(Codigo, Valor);
                         }
                         else
                         {
@@ -1518,7 +1516,7 @@ namespace DataregisEcf
                             if (this.Encerra_Documento())
                             {
                                 CancelaCupom();
-                                Emite_Comprovante_Nao_Fiscal(Codigo, Valor);
+                                Retorno = Emite_Comprovante_Nao_Fiscal(Codigo, Valor);
                             }
                             else
                             {
@@ -1531,7 +1529,7 @@ namespace DataregisEcf
                         if (this.Encerra_Documento())
                         {
                             CancelaCupom();
-                            Emite_Comprovante_Nao_Fiscal(Codigo, Valor);
+                            Retorno = Emite_Comprovante_Nao_Fiscal(Codigo, Valor);
                         }
                         else
                         {

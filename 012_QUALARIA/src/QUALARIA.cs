@@ -576,9 +576,10 @@ namespace QUALARIA
             try
             {
                 // One status read serves every branch; each _Status value checks a single
-                // character position ('1' means the flag is set).
+                // character position ('1' means the flag is set). A failed read returns false.
                 StringBuilder sb = new StringBuilder("888888888888888888888888888888888888888", 39);
-                RetornoOEM(OEM.TransStatus(0, sb));
+                if (!RetornoOEM(OEM.TransStatus(0, sb)))
+                    return false;
 
                 // Position 7 is read for ECF, 22 for FAB, 2 for ALERTAUT and 6 for COMPL. Any
                 // other _Status leaves RetornoStatus unchanged and returns false.
@@ -930,10 +931,7 @@ namespace QUALARIA
                         if (Linha != "")
                             RetornoOEM(OEM.ImprimeLinhaNaoFiscalTexto("0", SetTamanho(Linha, 48)));
                     }
-                    // The close result is only logged, so true is returned whenever the report
-                    // opened.
-                    RetornoOEM(OEM.EncerraCupomNaoFiscal());
-                    return true;
+                    return RetornoOEM(OEM.EncerraCupomNaoFiscal());
                 }
             }
             catch

@@ -13,7 +13,7 @@ namespace Bindings007
             Console.WriteLine("  AbreCupomFiscal = {0}", FiscalPrinterBridge.AbreCupomFiscal());
             Console.WriteLine("  VendaItemStr = {0}", FiscalPrinterBridge.VendaItemStr("0", "002000", "00000001050", "T01", "%", "0000", "un", "7891000100103", "1", "ARROZ 5KG", ""));
             Console.WriteLine("  TotCupomSemDescAcres = {0}", FiscalPrinterBridge.TotCupomSemDescAcres());
-            Console.WriteLine("  Pagamento = {0}", FiscalPrinterBridge.Pagamento("00", "000000000002100", "0"));
+            Console.WriteLine("  Pagamento = {0}", FiscalPrinterBridge.Pagamento("00", "000000000002100", '0'));
             Console.WriteLine("  FechaCupomFiscal = {0}", FiscalPrinterBridge.FechaCupomFiscal("S020", "Obrigado"));
             FiscalPrinterBridge.CloseCif();
             Console.WriteLine("ECFAFRAC (ECFAFRAC.dll)");
