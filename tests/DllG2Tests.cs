@@ -92,7 +92,7 @@ namespace Tests
             Assert.Equal("= True", b.Roda("leiturax"));
             Assert.StartsWith("EmiteLeituraX(Destino=I, Operador= ) -> 1", Comandos().Reverse().Skip(1).First());
             var v = Valores(b.Roda("mapa"));
-            Assert.Equal(new[] { "27,00", "6,00", "21,00", "6,00", "21,00" }, new[] { v[2], v[3], v[5], v[8], v[9] });
+            Assert.Equal(new[] { "27,00", "6,00", "21,00", "0,00", "21,00" }, new[] { v[2], v[3], v[5], v[8], v[9] });
         }
 
         [Fact]
@@ -159,7 +159,10 @@ namespace Tests
             Assert.Equal(new[] { "AbreCupomNaoFiscal() -> 1", "EmiteItemNaoFiscal(CodNaoFiscal=1, Valor=50,00) -> 1", "EncerraDocumento() -> 1",
                 "AbreCupomNaoFiscal() -> 1", "EmiteItemNaoFiscal(CodNaoFiscal=2, Valor=100,00) -> 1", "PagaCupom(CodMeioPagamento=0, Valor=100,00) -> 1",
                 "EncerraDocumento() -> 1" }, c);
-            Assert.Equal("150,00", Valores(b.Roda("mapa"))[26]);
+            b.Roda("abrircupom", "vender 1|A|TA|1|UN|5,00|0", "pagar 5,00|1", "fechar", "cancelarcupom");
+            var v = Valores(b.Roda("mapa"));
+            // non-fiscal total, cancellations, rate 00 (its receipt cancelled)
+            Assert.Equal(new[] { "150,00", "5,00", "0,00" }, new[] { v[26], v[3], v[9] });
         }
 
         [Fact]

@@ -97,8 +97,8 @@ namespace Tests
             Assert.Equal("= True", b.Roda("leiturax"));
             var mapa = b.Roda("mapa");
             var v = mapa.Split('\n').First(l => l.Contains("Valores=")).Split('=')[1].Split(' ');
-            // gross, cancellations, discounts, net, exempt (sold, the cancellation counts apart), rate 01
-            Assert.Equal(new[] { "28,35", "7,35", "1,00", "20,00", "7,35", "21,00" }, new[] { v[2], v[3], v[4], v[5], v[6], v[9] });
+            // gross, cancellations, discounts, net, exempt (its item cancelled), rate 01
+            Assert.Equal(new[] { "28,35", "7,35", "1,00", "20,00", "0,00", "21,00" }, new[] { v[2], v[3], v[4], v[5], v[6], v[9] });
             Assert.StartsWith("Elgin_ReducaoZ(" + DateTime.Now.ToString("dd/MM/yy"), b.Linhas("elgin.journal").Last(x => x.StartsWith("Elgin_ReducaoZ")));
         }
 

@@ -106,16 +106,18 @@ namespace Tests
         [Fact]
         public void ReadingXMapAndReductionZ()
         {
-            b.Roda("abrirporta COM3", "abrircupom", "vender 1|CAFE|TA|2|UN|10,50|0", "vender 2|PAO|I|1|UN|7,35|0", "cancelaritem 2", "totalizar 21,00|-1,00");
-            b.Roda("cancelarcupom");
+            b.Roda("abrirporta COM3", "abrircupom", "vender 1|CAFE|TA|2|UN|10,50|0", "vender 2|PAO|I|1|UN|7,35|0", "cancelaritem 2", "totalizar 21,00|-1,00",
+                "pagar 20,00|1", "fechar", "abrircupom", "vender 3|OLEO|TB|1|UN|6,00|0", "pagar 6,00|1", "fechar");
+            Assert.Equal("= True", b.Roda("cancelarcupom"));
             Assert.Equal("= True", b.Roda("leiturax"));
             string mapa = b.Roda("mapa");
             Assert.StartsWith("= True", mapa);
-            Assert.Contains("Contadores=0 1 1 1 2 1", mapa);
-            Assert.Contains("Valores=0,00 28,35 28,35 1,00 0,00 0,00 0,00 0,00 7,35 21,00 0,00 0,00 0,00 0,00 0,00 0,00 0,00 21,00 0,00 0,00 0,00 0,00 0,00 0,00 0,00 7,35 0,00 20,00 0,00 27,35", mapa);
+            Assert.Contains("Contadores=0 1 1 1 3 1", mapa);
+            // the rates keep only what was not cancelled: T01 21,00; the exempt item and the cancelled T02 receipt are off
+            Assert.Contains("Valores=20,00 34,35 14,35 1,00 0,00 0,00 0,00 0,00 0,00 21,00 0,00 0,00 0,00 0,00 0,00 0,00 0,00 21,00 0,00 0,00 0,00 0,00 0,00 0,00 0,00 7,35 0,00 6,00 0,00 13,35", mapa);
             Assert.StartsWith("= True", b.Roda("reducaoz 14/12/2026"));
             Assert.Equal("14N141226", Cmds().Last());
-            Assert.Contains("Contadores=1 0 0 0 3 1", b.Roda("mapa"));
+            Assert.Contains("Contadores=1 0 0 0 4 1", b.Roda("mapa"));
         }
 
         [Fact]

@@ -115,7 +115,7 @@ namespace Tests
             Assert.Contains("Valores=", mapa);
             var v = mapa.Split('\n').First(l => l.Contains("Valores=")).Split('=')[1].Split(' ');
             // movement, discounts, cancellations, net, exempt, substitution, rate TA
-            Assert.Equal(new[] { "34,35", "1,35", "6,00", "27,00", "7,35", "6,00", "21,00" }, new[] { v[2], v[3], v[4], v[5], v[6], v[8], v[9] });
+            Assert.Equal(new[] { "34,35", "1,35", "6,00", "27,00", "7,35", "0,00", "21,00" }, new[] { v[2], v[3], v[4], v[5], v[6], v[8], v[9] });
             Assert.Equal(DateTime.Today.ToString("dd/MM/yyyy"), mapa.Split('\n')[1].Split('=')[1]);
         }
 

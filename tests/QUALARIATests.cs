@@ -86,14 +86,15 @@ namespace Tests
         public void ReadingXMapFromTheParametersAndReductionZ()
         {
             Assert.StartsWith("= True", b.Roda("reducaoz"));
-            b.Roda("abrircupom", "vender 1|A|TA|2|UN|10,50|0", "vender 2|B|TB|1|UN|6,00|0", "totalizar 27,00|-1,35", "pagar 25,65|1", "fechar");
+            b.Roda("abrircupom", "vender 1|A|TA|2|UN|10,50|0", "vender 2|B|TB|1|UN|6,00|0", "vender 3|C|TB|1|UN|4,00|0", "cancelaritem 3",
+                "totalizar 27,00|-1,35", "pagar 25,65|1", "fechar");
             Assert.Equal("= True", b.Roda("leiturax"));
             Assert.Equal("LeituraX(0) -> 0", Chamadas().Last());
             string mapa = b.Roda("mapa");
             Assert.Contains("DataMovimento=" + DateTime.Today.ToString("dd/MM/yyyy"), mapa);
             var v = mapa.Split('\n').First(l => l.Contains("Valores=")).Split('=')[1].Split(' ');
-            // gross (par 38), discounts (32), rate registers 1 and 2
-            Assert.Equal(new[] { "27,00", "1,35", "21,00", "6,00" }, new[] { v[3], v[6], v[9], v[10] });
+            // gross (par 38), discounts (32), rate registers 1 and 2 (without the cancelled item)
+            Assert.Equal(new[] { "31,00", "1,35", "21,00", "6,00" }, new[] { v[3], v[6], v[9], v[10] });
         }
     }
 }

@@ -26,6 +26,8 @@ static struct {
     long long item[500], subtotal, pago, ultimoCupom, docBruto;
     long long gtInicial, bruto, cancel, descontos, acrescimos, isento, naoTrib, subst, aliq[16];
     long long naoFiscais, acrescNF, descNF, cancelNF, troco;
+    int aliqItem[500];               /* each fiscal item's CodAliquota */
+    long long cupomTaxa[20];         /* the live items of the last fiscal receipt by rate (CodAliquota + 4) */
 } st = { .cro = 1, .cooInicio = 1, .ultimoCancelado = 1 };
 
 static const char *p(const char *nome)
@@ -69,6 +71,14 @@ static void journal(const char *cmd, int r)
 }
 
 static long long totalAberto(void) { return st.subtotal; }
+
+static long long *taxa(int al) { return al >= 0 ? &st.aliq[al] : al == -2 ? &st.subst : al == -3 ? &st.isento : &st.naoTrib; }
+
+/* A cancelled fiscal receipt: its items not cancelled before come off their rates. */
+static void tiraTaxas(void)
+{
+    for (int a = -4; a < 16; a++) { *taxa(a) -= st.cupomTaxa[a + 4]; st.cupomTaxa[a + 4] = 0; }
+}
 
 static int le(const char *cmd)
 {
@@ -143,7 +153,7 @@ static int executa(const char *cmd)
         || !strcmp(cmd, "EstornaCreditoDebito")) return 0;
     if (!strcmp(cmd, "AbreCupomFiscal")) {
         int r = abre(CUPOM);
-        if (!r) st.cfc++;
+        if (!r) { st.cfc++; memset(st.cupomTaxa, 0, sizeof st.cupomTaxa); }
         return r;
     }
     if (!strcmp(cmd, "AbreCupomNaoFiscal")) return abre(NAOFISCAL);
@@ -160,13 +170,12 @@ static int executa(const char *cmd)
         if (al < -4 || al > 15 || al == -1) return 8058;
         if (st.itens >= 500) return 8000;
         x = (q * u + 500) / 1000;
+        st.aliqItem[st.itens] = al;
+        *taxa(al) += x;
+        st.cupomTaxa[al + 4] += x;
         st.item[st.itens++] = x;
         st.subtotal += x;
         st.bruto += x;
-        if (al >= 0) st.aliq[al] += x;
-        else if (al == -2) st.subst += x;
-        else if (al == -3) st.isento += x;
-        else st.naoTrib += x;
         return 0;
     }
     if (!strcmp(cmd, "EmiteItemNaoFiscal")) {
@@ -184,16 +193,20 @@ static int executa(const char *cmd)
         if (st.doc != (cmd[11] == 'F' ? CUPOM : NAOFISCAL)) return 8000;
         if (i < 1 || i > st.itens || st.item[i - 1] < 0) return 8044;
         st.subtotal -= st.item[i - 1];
-        if (st.doc == CUPOM) st.cancel += st.item[i - 1]; else st.cancelNF += st.item[i - 1];
+        if (st.doc == CUPOM) {
+            st.cancel += st.item[i - 1];
+            *taxa(st.aliqItem[i - 1]) -= st.item[i - 1];
+            st.cupomTaxa[st.aliqItem[i - 1] + 4] -= st.item[i - 1];
+        } else st.cancelNF += st.item[i - 1];
         st.item[i - 1] = -1;
         return 0;
     }
     if (!strcmp(cmd, "AcresceSubtotal")) {
         if (st.doc != CUPOM && st.doc != NAOFISCAL) return 8000;
         if ((v = p("ValorAcrescimo"))) x = numero(v, 2);
-        else if ((v = p("ValorPercentual"))) { x = numero(v, 2); if (x != -1) x = st.subtotal * x / 10000; }
+        else if ((v = p("ValorPercentual"))) { x = numero(v, 2); if (x != NAO_NUMERO) x = st.subtotal * x / 10000; }
         else return 8060;
-        if (x == -1 || x == 0 || -x >= st.subtotal) return 8051;
+        if (x == NAO_NUMERO || x == 0 || -x >= st.subtotal) return 8051;
         st.subtotal += x;
         if (st.doc == CUPOM) { if (x < 0) st.descontos -= x; else st.acrescimos += x; }
         else { if (x < 0) st.descNF -= x; else st.acrescNF += x; }
@@ -219,9 +232,9 @@ static int executa(const char *cmd)
         return 0;
     }
     if (!strcmp(cmd, "CancelaCupom")) {
-        if (st.doc == CUPOM) { st.cancel += totalAberto(); st.ultimoCancelado = 1; }
+        if (st.doc == CUPOM) { st.cancel += totalAberto(); tiraTaxas(); st.ultimoCancelado = 1; }
         else if (st.doc == NAOFISCAL) st.cancelNF += totalAberto();
-        else if (!st.doc && !st.ultimoCancelado) { st.cancel += st.ultimoCupom; st.ultimoCancelado = 1; }
+        else if (!st.doc && !st.ultimoCancelado) { st.cancel += st.ultimoCupom; tiraTaxas(); st.ultimoCancelado = 1; }
         else return 8086;
         st.doc = NENHUM;
         return 0;

@@ -18,6 +18,7 @@ enum { NENHUM, CUPOM, VINCULADO, GERENCIAL, NAOVINCULADO };
 static struct {
     int aberto, doc, itens, totalizado, ccf, cof, cnf, crz, ultimoCancelado;
     long long item[500], subtotal, pago, ultimoCupom, par;
+    int taxaItem[500];               /* each item's rate register (0: I, N, F) */
     long long gtInicial, bruto, descontos, acrescimos, cancelamentos, taxa[17], naoFiscais;
 } st = { .ultimoCancelado = 1 };
 
@@ -30,6 +31,13 @@ static long long digitos(const char *s)
 }
 
 static long long total(void) { return st.subtotal; }
+
+/* A cancelled receipt: its items not cancelled before come off their rates. */
+static void tiraTaxas(void)
+{
+    for (int i = 0; i < st.itens; i++)
+        if (st.item[i] > 0) st.taxa[st.taxaItem[i]] -= st.item[i];
+}
 
 int OpenCif(void) { st.aberto = 1; return journal(0, "OpenCif()"); }
 void CloseCif(void) { st.aberto = 0; journal(0, "CloseCif()"); }
@@ -51,7 +59,7 @@ static int abre(int doc)
     if (st.doc) return -25;
     st.doc = doc;
     st.cof++;
-    st.itens = st.totalizado = 0;
+    st.totalizado = 0;
     st.subtotal = st.pago = 0;
     return 0;
 }
@@ -59,7 +67,7 @@ static int abre(int doc)
 int AbreCupomFiscal(void)
 {
     int r = abre(CUPOM);
-    if (!r) st.ccf++;
+    if (!r) { st.ccf++; st.itens = 0; }  /* the items stay until the next receipt, which may cancel them */
     return journal(r, "AbreCupomFiscal()");
 }
 
@@ -76,6 +84,7 @@ int VendaItemStr(const char *fmt, const char *qtd, const char *punit, const char
     if (!r && st.itens >= 500) r = -41;
     if (!r) {
         long long v = (q * u + 500) / 1000;
+        st.taxaItem[st.itens] = trib[0] == 'T' ? t : 0;
         st.item[st.itens++] = v;
         st.subtotal += v;
         st.bruto += v;
@@ -92,7 +101,12 @@ int CancelamentoItem(const char *num)
     else {
         if (n == 0) n = st.itens;                 /* 000: the last item */
         if (n < 1 || n > st.itens || st.item[n - 1] < 0) r = -31;
-        else { st.subtotal -= st.item[n - 1]; st.cancelamentos += st.item[n - 1]; st.item[n - 1] = -1; }
+        else {
+            st.subtotal -= st.item[n - 1];
+            st.cancelamentos += st.item[n - 1];
+            st.taxa[st.taxaItem[n - 1]] -= st.item[n - 1];
+            st.item[n - 1] = -1;
+        }
     }
     return journal(r, "CancelamentoItem(%s)", num);
 }
@@ -100,8 +114,8 @@ int CancelamentoItem(const char *num)
 int CancelaCupomFiscal(void)
 {
     int r = 0;
-    if (st.doc == CUPOM) { st.cancelamentos += total(); st.doc = NENHUM; st.ultimoCancelado = 1; }
-    else if (!st.doc && !st.ultimoCancelado) { st.cancelamentos += st.ultimoCupom; st.ultimoCancelado = 1; }
+    if (st.doc == CUPOM) { st.cancelamentos += total(); tiraTaxas(); st.doc = NENHUM; st.ultimoCancelado = 1; }
+    else if (!st.doc && !st.ultimoCancelado) { st.cancelamentos += st.ultimoCupom; tiraTaxas(); st.ultimoCancelado = 1; }
     else r = -32;
     return journal(r, "CancelaCupomFiscal()");
 }

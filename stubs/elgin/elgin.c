@@ -15,6 +15,7 @@ enum { LIVRE, VENDA, FECHAMENTO, VINCULADO, GERENCIAL };
 static struct {
     int porta, estado, itens, coo, ccf, crz, cro, gnf, erro, gaveta, ultimoCancelado;
     long long item[500], subtotal, ajuste, pago, ultimoCupom;
+    long long *taxaItem[500];        /* the day total of each item's rate */
     long long gtInicial, bruto, cancel, descontos, acrescimos, aliq[16], isento, naoTrib, subst;
 } st = { .cro = 1, .ultimoCancelado = 1 };
 
@@ -27,6 +28,13 @@ static struct {
 #define PORTA() if (!st.porta) return journal(-6, "%s", __func__)
 
 static long long totalCupom(void) { return st.subtotal + st.ajuste; }
+
+/* A cancelled receipt: its items not cancelled before come off their rates. */
+static void tiraTaxas(void)
+{
+    for (int i = 0; i < st.itens; i++)
+        if (st.item[i] > 0) *st.taxaItem[i] -= st.item[i];
+}
 
 int Elgin_AbrePortaSerial(void) { st.porta = 1; return journal(1, "Elgin_AbrePortaSerial()"); }
 int Elgin_FechaPortaSerial(void) { PORTA(); st.porta = 0; return journal(1, "Elgin_FechaPortaSerial()"); }
@@ -112,11 +120,12 @@ int Elgin_VendeItem(const char *cod, const char *desc, const char *aliq, const c
     else if (q <= 0 || u < 0 || d < 0 || (tipoQtd[0] != 'I' && tipoQtd[0] != 'F')) r = -2;
     if (r == 1) {
         long long v = (q * u + 500) / 1000 - d;
+        st.taxaItem[st.itens] = a < 16 ? &st.aliq[a] : a == 16 ? &st.isento : a == 17 ? &st.naoTrib : &st.subst;
+        *st.taxaItem[st.itens] += v;
         st.item[st.itens++] = v;
         st.subtotal += v;
         st.bruto += v + d;
         st.descontos += d;
-        if (a < 16) st.aliq[a] += v; else if (a == 16) st.isento += v; else if (a == 17) st.naoTrib += v; else st.subst += v;
     }
     return journal(r, "Elgin_VendeItem(%s, %s, %s, %s, %s, %d, %s, %s, %s)", cod, desc, aliq, tipoQtd, qtd, casas, unit, tipoDesc, desconto);
 }
@@ -126,7 +135,7 @@ int Elgin_CancelaItemGenerico(const char *num)
     PORTA();
     int i = atoi(num), r = 1;
     if (st.estado != VENDA || i < 1 || i > st.itens || st.item[i - 1] < 0) r = -2;
-    else { st.subtotal -= st.item[i - 1]; st.cancel += st.item[i - 1]; st.item[i - 1] = -1; }
+    else { st.subtotal -= st.item[i - 1]; st.cancel += st.item[i - 1]; *st.taxaItem[i - 1] -= st.item[i - 1]; st.item[i - 1] = -1; }
     return journal(r, "Elgin_CancelaItemGenerico(%s)", num);
 }
 
@@ -134,8 +143,8 @@ int Elgin_CancelaCupom(void)
 {
     PORTA();
     int r = 1;
-    if (st.estado == VENDA || st.estado == FECHAMENTO) { st.cancel += totalCupom(); st.estado = LIVRE; st.ultimoCancelado = 1; }
-    else if (st.estado == LIVRE && !st.ultimoCancelado) { st.cancel += st.ultimoCupom; st.ultimoCancelado = 1; }
+    if (st.estado == VENDA || st.estado == FECHAMENTO) { st.cancel += totalCupom(); tiraTaxas(); st.estado = LIVRE; st.ultimoCancelado = 1; }
+    else if (st.estado == LIVRE && !st.ultimoCancelado) { st.cancel += st.ultimoCupom; tiraTaxas(); st.ultimoCancelado = 1; }
     else r = -2;
     return journal(r, "Elgin_CancelaCupom()");
 }

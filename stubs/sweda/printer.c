@@ -17,8 +17,9 @@
 
 static struct {
     int coo, crz, cro, canceladosCupom, descontosQtd, itens;
-    int emVenda, emDoc, rel;         /* receipt open; document/report/slip open; report by 13 */
+    int emVenda, emDoc, rel, fechado; /* receipt open; document/report/slip open; report by 13; receipt just closed */
     long long item[MAXITENS];        /* cents of each item of the open receipt, -1 once cancelled */
+    long long *taxa[MAXITENS];       /* the day total of each item's rate (NULL: none) */
     long long subtotal, acrescimo, desconto, pago;
     long long bruto, cancelItens, cancelCupons, descontos, acrescimos;
     long long aliquota[16];          /* T01..T16 */
@@ -74,6 +75,15 @@ static long long totalAberto(void)
     for (int i = 0; i < st.itens; i++)
         if (st.item[i] > 0) t += st.item[i];
     return t;
+}
+
+static long long devido(void) { return totalAberto() + st.acrescimo - st.desconto; }
+
+/* A cancelled receipt: its items not cancelled before come off their rates. */
+static void tiraTaxas(void)
+{
+    for (int i = 0; i < st.itens; i++)
+        if (st.item[i] > 0 && st.taxa[i]) *st.taxa[i] -= st.item[i];
 }
 
 static void fechaDia(void)
@@ -171,7 +181,7 @@ static void leitura27(const char *cmd, char *reply, size_t cap)
         put(b, 15, 4, st.descontosQtd);
     } else if (sub == 'H') {              /* open receipt subtotal */
         registro(b, 80);
-        put(b, 72, 6, totalAberto() + st.acrescimo - st.desconto);
+        put(b, 72, 6, devido());
     } else if (sub >= '7' && sub <= 'E') { /* non-fiscal totalizers: 277 holds 1-2, 278 on 3-9 ... */
         registro(b, 120);
         int base = sub <= '9' ? sub - '7' : sub - 'A' + 3;
@@ -200,7 +210,7 @@ void sweda_exec(const char *cmd, char *reply, size_t cap)
     else if (!strcmp(c, "17")) {
         if (st.emVenda || st.emDoc) erro(reply, cap, "003", "ERRO-OPERACAO NAO ENCERRADA");
         else {
-            st.emVenda = 1; st.coo++; st.itens = 0;
+            st.emVenda = 1; st.fechado = 0; st.coo++; st.itens = 0;
             st.subtotal = st.acrescimo = st.desconto = st.pago = 0;
         }
     } else if (!strcmp(c, "01")) {
@@ -209,17 +219,24 @@ void sweda_exec(const char *cmd, char *reply, size_t cap)
             long long q = num(cmd, 15, 7), u = num(cmd, 23, 8);
             long long v = (q * u + 5000) / 10000;          /* 3+3 decimals to cents, half up */
             char aliq[4] = { cmd[67], cmd[68], cmd[69], 0 };
-            st.item[st.itens++] = v;
+            long long *t = NULL;
             st.bruto += v;
-            if (aliq[0] == 'T') { int a = atoi(aliq + 1); if (a >= 1 && a <= 16) st.aliquota[a - 1] += v; }
-            else if (aliq[0] == 'I') st.isento += v;
-            else if (aliq[0] == 'N') st.naoTrib += v;
-            else if (aliq[0] == 'F') st.subst += v;
+            if (aliq[0] == 'T') { int a = atoi(aliq + 1); if (a >= 1 && a <= 16) t = &st.aliquota[a - 1]; }
+            else if (aliq[0] == 'I') t = &st.isento;
+            else if (aliq[0] == 'N') t = &st.naoTrib;
+            else if (aliq[0] == 'F') t = &st.subst;
+            if (t) *t += v;
+            st.taxa[st.itens] = t;
+            st.item[st.itens++] = v;
         }
     } else if (!strcmp(c, "04")) {
         int i = n >= 5 ? (int)num(cmd, 2, 3) : st.itens;  /* bare 04: the last item */
         if (!st.emVenda || i < 1 || i > st.itens || st.item[i - 1] < 0) erro(reply, cap, "005", "ERRO-ITEM INEXISTE");
-        else { st.cancelItens += st.item[i - 1]; st.item[i - 1] = -1; }
+        else {
+            st.cancelItens += st.item[i - 1];
+            if (st.taxa[i - 1]) *st.taxa[i - 1] -= st.item[i - 1];
+            st.item[i - 1] = -1;
+        }
     } else if (!strcmp(c, "03") || !strcmp(c, "11")) {
         /* the amount ends right before the closing "S": 12 digits (discount), 11 (surcharge) */
         int w = !strcmp(c, "03") ? 12 : 11;
@@ -231,32 +248,34 @@ void sweda_exec(const char *cmd, char *reply, size_t cap)
         if (!st.emVenda && !st.emDoc) erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
         else st.pago += num(cmd, 4, 12);
     } else if (!strcmp(c, "12")) {
-        if (st.emVenda) st.emVenda = 0;
+        if (st.emVenda && st.pago < devido()) erro(reply, cap, "008", "ERRO-CUPOM NAO TOTALIZADO");
+        else if (st.emVenda) { st.emVenda = 0; st.fechado = 1; }
         else if (st.emDoc) st.emDoc = 0;
         else erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
-    } else if (!strcmp(c, "05")) {
-        if (st.emVenda) {
-            st.cancelCupons += totalAberto() + st.acrescimo - st.desconto;
-            st.emVenda = 0;
+    } else if (!strcmp(c, "05")) {    /* the open receipt, or the one just closed */
+        if (st.emVenda || st.fechado) {
+            st.cancelCupons += devido();
+            tiraTaxas();
+            st.emVenda = st.fechado = 0;
             st.canceladosCupom++;
         } else erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
     } else if (!strcmp(c, "19")) {
         if (st.emVenda) erro(reply, cap, "003", "ERRO-OPERACAO NAO ENCERRADA");
-        else { st.emDoc = 1; st.coo++; st.pago = 0; }
+        else { st.emDoc = 1; st.fechado = 0; st.coo++; st.pago = 0; }
     } else if (!strcmp(c, "07")) {
         int id = (int)num(cmd, 2, 2);
         if (!st.emDoc || id < 0 || id >= NTOT) erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
         else { st.naoFiscal[id] += num(cmd, 4, 12); st.gnf += num(cmd, 4, 12); }
     } else if (!strcmp(c, "13")) {
         if (st.emVenda) erro(reply, cap, "003", "ERRO-OPERACAO NAO ENCERRADA");
-        else if (cmd[2] == 'S' || !strcmp(cmd, "13")) { st.emDoc = st.rel = 1; st.coo++; }
-        else st.coo++;                                 /* 13N: X reading */
+        else if (cmd[2] == 'S' || !strcmp(cmd, "13")) { st.emDoc = st.rel = 1; st.fechado = 0; st.coo++; }
+        else { st.fechado = 0; st.coo++; }             /* 13N: X reading */
     } else if (!strcmp(c, "08")) {
         if (!st.emDoc) erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
         else if (cmd[2] == '}' || !strcmp(cmd + 2, "9D1")) st.emDoc = st.rel = 0;
     } else if (!strcmp(c, "14")) {
         if (st.emVenda || st.emDoc) erro(reply, cap, "003", "ERRO-OPERACAO NAO ENCERRADA");
-        else { st.coo++; fechaDia(); }
+        else { st.fechado = 0; st.coo++; fechaDia(); }
     } else if (!strcmp(c, "24")) ;
     else erro(reply, cap, "001", "ERRO-COMANDO INVALIDO");
     journal(cmd, reply);

@@ -19,6 +19,7 @@ enum { PERIODO = 118, ITEM = 119, PAGAMENTO = 120, LINHAS = 121, NAOVINC = 125, 
 static struct {
     int iniciada, estado, coo, cooInicio, cfc, crz, itens;
     long long item[500], subtotal, pago, ultimoCupom;
+    int taxaItem[500];               /* each item's rate */
     int ultimoCancelado;
     long long gtInicial, bruto, descontos, acrescimos, cancelamentos, taxa[19], naoVinc[100];
 } st = { .estado = PERIODO, .coo = 1, .cooInicio = 1, .ultimoCancelado = 1 };
@@ -52,6 +53,13 @@ static long long quantidade(const char *s)
 static void dinheiro(char *b, long long v) { sprintf(b, "%lld,%02lld", v / 100, v % 100); }
 
 static long long totalCupom(void) { return st.subtotal; }
+
+/* A cancelled receipt: its items not cancelled before come off their rates. */
+static void tiraTaxas(void)
+{
+    for (int i = 0; i < st.itens; i++)
+        if (st.item[i] > 0) st.taxa[st.taxaItem[i]] -= st.item[i];
+}
 
 static void fechaVenda(void)
 {
@@ -100,6 +108,7 @@ int VendaItem(const char *cod, const char *desc, const char *quant, const char *
     if (!r) {
         if (st.estado == PERIODO) { st.itens = 0; st.subtotal = st.pago = 0; }
         long long total = (q * v + 500) / 1000;
+        st.taxaItem[st.itens] = (int)t;
         st.item[st.itens++] = total;
         st.subtotal += total;
         st.bruto += total;
@@ -119,6 +128,7 @@ int CancelaItem(const char *desc, const char *item)
     else if (st.item[i - 1] < 0) r = 85;
     if (!r) {
         st.cancelamentos += st.item[i - 1];
+        st.taxa[st.taxaItem[i - 1]] -= st.item[i - 1];
         st.subtotal -= st.item[i - 1];
         st.item[i - 1] = -1;
     }
@@ -189,6 +199,7 @@ int CancelaVenda(const char *op)
     int r = 0;
     if (st.estado == ITEM || st.estado == PAGAMENTO || st.estado == LINHAS) {
         st.cancelamentos += st.subtotal;
+        tiraTaxas();
         st.subtotal = 0;
         st.ultimoCancelado = 1;
         st.estado = PERIODO;
@@ -202,10 +213,12 @@ int CancelaCupom(const char *aut, const char *op)
     int r = 0;
     if (st.estado == ITEM || st.estado == PAGAMENTO || st.estado == LINHAS) {
         st.cancelamentos += st.subtotal;
+        tiraTaxas();
         st.ultimoCancelado = 1;
         st.estado = PERIODO;
     } else if (st.estado == PERIODO && !st.ultimoCancelado) {
         st.cancelamentos += st.ultimoCupom;
+        tiraTaxas();
         st.ultimoCancelado = 1;
     } else r = 63;
     return journal(r, "CancelaCupom(%s, %s)", aut, op);
