@@ -62,4 +62,10 @@ if [ $dev = nf ]; then
   for _ in $(seq 50); do [ -e COM4 ] && break; sleep 0.1; done
   export LD_PRELOAD=$top/bin/libptyshim.so
 fi
-xvfb-run -a mono "$top/bin/PdvHost.exe" "$asm" "$cls"
+# The Sweda drivers ask on screen whether to resend a refused command: the user's display when
+# there is one, else Xvfb (where nobody can answer).
+if [ -n "${DISPLAY:-}" ]; then
+  mono "$top/bin/PdvHost.exe" "$asm" "$cls"
+else
+  xvfb-run -a mono "$top/bin/PdvHost.exe" "$asm" "$cls"
+fi

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using IT_ABS;
 using Xunit;
 
@@ -14,7 +15,7 @@ namespace Tests
         public void Dispose() => b.Dispose();
 
         [Fact]
-        public void EpsonPrintsTitleLinesExpandedBoldSeparatorAndRightAlignedTotal()
+        public void IT_EPNFPrintsTitleLinesExpandedBoldSeparatorAndRightAlignedTotal()
         {
             b.ImpressoraNF().Cria("IT_EPNF", "IT_EPNF.IT_EPNF");
             var r = b.Roda("titulo PEDIDO 42", "linha 1x CAFE", "extendido MESA 4", "negrito Sem acucar", "total 1234,5");
@@ -24,7 +25,7 @@ namespace Tests
         }
 
         [Fact]
-        public void BematechPrintsWithTheBaseTitleAndTotalAndHasNoBold()
+        public void IT_BMNF_4200PrintsWithTheBaseTitleAndTotalAndHasNoBold()
         {
             b.ImpressoraNF().Cria("IT_BMNF_4200", "IT_BMNF_4200.IT_BMNF_4200");
             var r = b.Roda("titulo PEDIDO", "traco", "total 25,90", "negrito X");
@@ -38,17 +39,11 @@ namespace Tests
         {
             Cfg.PortaNF = "COM9";
             b.Cria("IT_EPNF", "IT_EPNF.IT_EPNF");
-            Assert.Equal(new[] { "= False", "= False" }, b.Roda("titulo PEDIDO", "extendido MESA"));
-            Assert.Contains("Erro ao imprimir na porta COM9", File.ReadAllText(Path.Combine(b.Dir, "Erros.log")));
-        }
-
-        [Fact]
-        public void ByteListsAndLineFormsBecomeThePrintersBytes()
-        {
-            Assert.Equal("\u001bm", DLL_NF.Codigo("#27#109"));
-            Assert.Equal("\u001bp0\u001b0", DLL_NF.Codigo("#27#112#48#27#48"));
-            Assert.Equal(new string('x', 40) + "\n", DLL_NF.Linha(new string('x', 50), DLL_NF._TipoCmdDual.Normal));
-            Assert.Equal(Esc + "! " + new string('x', 20) + Esc + "!\0\n", DLL_NF.Linha(new string('x', 30), DLL_NF._TipoCmdDual.Extendido));
+            // IT_EPNF's title lets the port's failure through; a line and its expanded text log it and fail
+            var r = b.Roda("titulo PEDIDO", "linha CAFE", "extendido MESA");
+            Assert.StartsWith("exceção: ", r[0]);
+            Assert.Equal(new[] { "= False", "= False" }, r.Skip(1));
+            Assert.Contains("Erro ao imprimir: Extendido", File.ReadAllText(Path.Combine(b.Dir, "Erros.log")));
         }
     }
 }

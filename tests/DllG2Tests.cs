@@ -44,7 +44,8 @@ namespace Tests
         [Fact]
         public void SaleSendsConsumerItemsAdjustmentPaymentAndPromoLines()
         {
-            var r = b.Roda("consumidor 123|Maria", "abrircupom", "vender 789|ARROZ|TA|2|UN|10,50|0", "vender 790|PAO|I|1|UN|7,35|0",
+            // the consumer goes with the opening; its address is not printed apart from the name
+            var r = b.Roda("consumidor 123|Maria|Rua A", "abrircupom", "vender 789|ARROZ|TA|2|UN|10,50|0", "vender 790|PAO|I|1|UN|7,35|0",
                 "cancelaritem 2", "totalizar 21,00|-1,00", "pagar 20,00|3", "fechar Volte sempre|Obrigado");
             Assert.All(r, x => Assert.StartsWith("= True", x));
             Assert.Equal(new[] {

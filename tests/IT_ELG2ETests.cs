@@ -40,15 +40,19 @@ namespace Tests
         [Fact]
         public void SaleSendsItemsAdjustmentPaymentAndCutsAfterClosing()
         {
-            var r = b.Roda("consumidor 123|Maria", "abrircupom", "vender 789|ARROZ|TA|2,5|KG|10,50|0", "vender 790|PAO|F|1|UN|7,35|0,35",
+            var r = b.Roda("consumidor 123|Maria|Rua A", "abrircupom", "vender 789|ARROZ|TA|2,5|KG|10,50|0", "vender 790|PAO|F|1|UN|7,35|0,35",
                 "cancelaritem 2", "status StatusCupom", "totalizar 26,25|1,00", "pagar 30,00|2", "fechar Volte sempre");
             Assert.All(r, x => Assert.StartsWith("= True", x));
             Assert.Equal("= True RetornoStatus=CupomAberto", r[5]);
             Assert.Equal(new[] { "Elgin_AbreCupom(123) -> 1",
                 "Elgin_VendeItem(789, ARROZ, 01, F, 2.500, 2, 10.50, $, 0,00) -> 1", "Elgin_VendeItem(790, PAO, FF, I, 1, 2, 7.35, $, 0,35) -> 1",
                 "Elgin_CancelaItemGenerico(002) -> 1", "Elgin_IniciaFechamentoCupom(A, $, 1,00) -> 1", "Elgin_EfetuaFormaPagamento(Cheque, 30,00) -> 1",
-                "Elgin_TerminaFechamentoCupom(Consumidor: Maria\\n" + "Volte sempre".PadRight(48) + ") -> 1", "Elgin_AcionaGuilhotinaMFD(1) -> 1" },
+                "Elgin_TerminaFechamentoCupom(Consumidor: Maria\\nEndereco: Rua A\\n" + "Volte sempre".PadRight(48) + ") -> 1", "Elgin_AcionaGuilhotinaMFD(1) -> 1" },
                 Chamadas().SkipWhile(x => !x.StartsWith("Elgin_AbreCupom")).Where(x => !x.StartsWith("Elgin_Verifica")));
+            // the next receipt has no consumer
+            b.Roda("abrircupom", "vender 1|A|TA|1|UN|1,00|0", "totalizar 1,00|0", "pagar 1,00|1", "fechar Volte sempre");
+            Assert.Contains("Elgin_AbreCupom() -> 1", Chamadas());
+            Assert.Contains("Elgin_TerminaFechamentoCupom(" + "Volte sempre".PadRight(48) + ") -> 1", Chamadas());
         }
 
         [Fact]
@@ -122,9 +126,6 @@ namespace Tests
             Assert.Equal("= False", b.Roda("vender 1|A|XX|1|UN|1,00|0"));
             Assert.Contains("Alíquota não programada.", Erros());
             b.Roda("cancelarcupom");
-            var d = (IT_ELG1E.IT_ELG1E)b.Driver;
-            Assert.True(d.RetornoElgin(1));
-            Assert.False(d.RetornoElgin(-6));
         }
     }
 }

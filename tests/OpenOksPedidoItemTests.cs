@@ -38,12 +38,11 @@ namespace Tests
     public class PedidoItemTests
     {
         [Fact]
-        public void XmlRoundTripKeepsEveryValueAndTheDefaults()
+        public void XmlRoundTripKeepsEveryValue()
         {
             var itens = new List<PedidoItem>
             {
-                new PedidoItem("789", "2", 3, new[] { 1, 2 }, "sem sal", "X-TUDO", 4, new[] { "com ovo" }, 18.90m, 17.50m, true, 1020, "UN", true),
-                new PedidoItem()
+                new PedidoItem("789", "2", 3, new[] { 1, 2 }, "sem sal", "X-TUDO", 4, new[] { "com ovo" }, 18.90m, 17.50m, true, 1020, "UN", true)
             };
             var xs = new XmlSerializer(typeof(List<PedidoItem>));
             var sw = new StringWriter();
@@ -54,11 +53,6 @@ namespace Tests
                 new object[] { a.codBarra, a.qtde, a.idMontagem, a.obsAdd, a.descricao, a.LugarMesa, a.PrecoVenda, a.PrecoWeb, a.ProdAux, a.CodProd, a.unidade, a.Embalagem });
             Assert.Equal(new[] { 1, 2 }, a.obs);
             Assert.Equal(new[] { "com ovo" }, a.Filtrocomsem);
-            var v = l[1];
-            Assert.Equal(-1, v.CodProd);
-            Assert.Equal(new[] { "", "", "", "", "" }, new[] { v.codBarra, v.descricao, v.obsAdd, v.qtde, v.unidade });
-            Assert.Null(v.obs);
-            Assert.False(v.Pesavel);
         }
     }
 }

@@ -54,6 +54,15 @@ namespace Tests
         }
 
         [Fact]
+        public void SW76CancelsAnItemByNumberOrTheLastWithABare04()
+        {
+            b.SwedaLink("swecf", "76").Cria("IT_SW76", "IT_SW76.IT_SW76");
+            var r = b.Roda("abrirporta COM3", "abrircupom", "vender 1|A|TA|1|UN|1,00|0", "vender 2|B|TA|1|UN|2,00|0", "cancelaritem 1", "cancelaritem 0", "cancelarcupom");
+            Assert.All(r, x => Assert.StartsWith("= True", x));
+            Assert.Equal(new[] { "04001", "04", "05" }, Cmds().Skip(Cmds().Length - 3));
+        }
+
+        [Fact]
         public void SW75OverTheSerialLineOpensTheDrawerWith42()
         {
             b.SwedaSerial("75").Cria("IT_SW75", "IT_SW75.IT_SW75");
@@ -88,6 +97,20 @@ namespace Tests
         }
 
         [Fact]
+        public void SW73TotalsWithADiscountOrASurchargeAndIssuesCashMovementsAsNonFiscalReceipts()
+        {
+            b.SwedaLink("swecf", "73").Cria("IT_SW73", "IT_SW73.IT_SW73");
+            var r = b.Roda("abrirporta COM3", "abrircupom", "vender 1|A|TA|1|UN|10,00|0", "totalizar 10,00|-1,00", "pagar 9,00|1", "fechar",
+                "abrircupom", "vender 1|A|TA|1|UN|10,00|0", "totalizar 10,00|0,50", "pagar 10,50|1", "fechar", "sangria 5,00", "suprimento 10,00", "contravale 2,00");
+            Assert.All(r, x => Assert.StartsWith("= True", x));
+            var c = Cmds().Where(x => !x.StartsWith("2")).ToArray();
+            Assert.Equal(new[] { "03Desconto  000000000100S", "1151050000000000050S" }, c.Where(x => x.StartsWith("03") || x.StartsWith("11")));
+            Assert.Equal(new[] { "0701000000000500Sangria", "0702000000001000Suprimento", "0703000000000200Contra Vale" },
+                c.Where(x => x.StartsWith("07")).Select(x => x.TrimEnd()));
+            Assert.Equal(new[] { "19", "07", "12" }, c.Skip(c.Length - 3).Select(x => x.Substring(0, 2)));
+        }
+
+        [Fact]
         public void SW73MapTakesEachAmountWithItsOwnCents()
         {
             b.SwedaLink("swecf", "73").Cria("IT_SW73", "IT_SW73.IT_SW73");
@@ -118,6 +141,21 @@ namespace Tests
         }
 
         [Fact]
+        public void SW91SaleSlipReportCashMovementsAndTheDaysReadings()
+        {
+            b.SwedaLink("swedanet", "91").Cria("IT_SW91", "IT_SW91.IT_SW91");
+            var r = b.Roda("abrirporta COM3", "abrircupom", "vender 1|A|TA|2|UN|10,50|0", "totalizar 21,00|-1,00", "pagar 20,00|1", "fechar Volte sempre",
+                "vinculado 1||Comprovante", "relatorio Caixa", "suprimento 100,00", "contravale 5,00", "leiturax", "mapa", "reducaoz");
+            Assert.All(r, x => Assert.StartsWith("= True", x));
+            var c = Cmds().Where(x => !x.StartsWith("2")).ToArray();
+            Assert.Equal(new[] { "030000000000000100S", "1001000000002000" }, c.Skip(2).Take(2));
+            Assert.Equal("12N0" + new string('-', 40) + "0" + "Volte sempre".PadRight(40), c[4]);
+            Assert.Equal(new[] { "13S", "080" + "Comprovante".PadRight(40), "08}", "13S", "080" + "Caixa".PadRight(40), "08}" }, c.Skip(5).Take(6));
+            Assert.Equal(new[] { "0702000000010000", "0703000000000500" }, c.Where(x => x.StartsWith("07")).Select(x => x.TrimEnd()));
+            Assert.Equal(new[] { "13N", "14N" + DateTime.Now.ToString("ddMMyy") }, c.Skip(c.Length - 2));
+        }
+
+        [Fact]
         public void SW91RejectedCommandsFailWithThePrintersMessage()
         {
             b.SwedaLink("swedanet", "91").Cria("IT_SW91", "IT_SW91.IT_SW91");
@@ -129,7 +167,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SWST100ClosesThePortAfterEachDocumentAndReopensItForTheNext()
+        public void SWST100ReadsTheSubtotalInCentsOpensTheNextReceiptAndPrintsCashMovementsAsReports()
         {
             b.SwedaSerial("ST100").Cria("IT_SWST100", "IT_SWST100.IT_SWST100");
             b.Roda("abrirporta COM3", "abrircupom", "vender 1|A|TA|1|UN|21,37|0");

@@ -30,7 +30,8 @@ namespace IT_EPNF
 
         public override bool Titulo(string Texto)
         {
-            return LD(Texto);
+            LD(Texto);
+            return true;
         }
 
         public override bool Totaliza(decimal VlrTotal)
@@ -68,7 +69,8 @@ namespace IT_EPNF
                 {
                     Texto = Texto.Substring(0, Texto.Length - 1);
                 }
-                return LD(Texto, _TipoCmdDual.Extendido);
+                LD(Texto, _TipoCmdDual.Extendido);
+                return true;
             }
             catch
             {
@@ -90,7 +92,8 @@ namespace IT_EPNF
                 {
                     Texto = Texto.Substring(0, Texto.Length - 1);
                 }
-                return LD(Texto, _TipoCmdDual.Negrito);
+                LD(Texto, _TipoCmdDual.Negrito);
+                return true;
             }
             catch
             {

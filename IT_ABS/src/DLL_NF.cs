@@ -58,13 +58,13 @@ namespace IT_ABS
             return Texto.Length > Tamanho ? Texto.Substring(0, Tamanho) : Texto;
         }
 
-        public bool LD(string Texto)
+        public void LD(string Texto)
         {
-            return LD(Texto, _TipoCmdDual.Normal);
+            LD(Texto, _TipoCmdDual.Normal);
         }
 
-        /// <summary>Prints one line; false (and the error logged) when the port fails.</summary>
-        public bool LD(string Texto, _TipoCmdDual Tipo)
+        /// <summary>Prints one line; a port that cannot be opened or written throws, and the next line opens it again.</summary>
+        public void LD(string Texto, _TipoCmdDual Tipo)
         {
             try
             {
@@ -72,20 +72,27 @@ namespace IT_ABS
                     portaAberta = DraberixW32.Porta.Abrir(Cfg.PortaNF, Cfg.ConfigPortaNF);
                 DraberixW32.Porta.Escrever(Linha(Texto, Tipo));
                 DraberixW32.Porta.Executar();
-                return true;
             }
-            catch (Exception e)
+            catch
             {
                 portaAberta = false;
-                ExibeErro("Erro ao imprimir na porta " + Cfg.PortaNF + ": " + e.Message);
+                throw;
             }
-            return false;
         }
 
         /// <summary>A line of dashes across the paper.</summary>
         public bool Traco()
         {
-            return LD(new string('-', Colunas));
+            try
+            {
+                LD(new string('-', Colunas));
+                return true;
+            }
+            catch
+            {
+                ExibeErro("Erro ao imprimir: Traco");
+            }
+            return false;
         }
 
         public void ExibeErro(string MsgErro)
@@ -96,21 +103,48 @@ namespace IT_ABS
         /// <summary>A title: centered and bold.</summary>
         public virtual bool Titulo(string Texto)
         {
-            int esquerda = Math.Max(0, (Colunas - Texto.Length) / 2);
-            return LD(new string(' ', esquerda) + Texto, _TipoCmdDual.Negrito);
+            try
+            {
+                int esquerda = Math.Max(0, (Colunas - Texto.Length) / 2);
+                LD(new string(' ', esquerda) + Texto, _TipoCmdDual.Negrito);
+                return true;
+            }
+            catch
+            {
+                ExibeErro("Erro ao imprimir: Titulo");
+            }
+            return false;
         }
 
         public virtual bool Extendido(string Texto)
         {
-            return LD(Texto, _TipoCmdDual.Extendido);
+            try
+            {
+                LD(Texto, _TipoCmdDual.Extendido);
+                return true;
+            }
+            catch
+            {
+                ExibeErro("Erro ao imprimir: Extendido");
+            }
+            return false;
         }
 
         /// <summary>A separator, then "TOTAL" with the amount at the right margin.</summary>
         public virtual bool Totaliza(decimal VlrTotal)
         {
-            Traco();
-            string valor = VlrTotal.ToString("#,##0.00");
-            return LD("TOTAL" + valor.PadLeft(Colunas - 5));
+            try
+            {
+                Traco();
+                string valor = VlrTotal.ToString("#,##0.00");
+                LD("TOTAL" + valor.PadLeft(Colunas - 5));
+                return true;
+            }
+            catch
+            {
+                ExibeErro("Erro na Totalização");
+            }
+            return false;
         }
     }
 }

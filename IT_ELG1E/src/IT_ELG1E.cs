@@ -8,10 +8,11 @@ using Kcms.Class;
 namespace IT_ELG1E
 {
     /// <summary>
-    /// First-generation Elgin fiscal printer driver over Elgin.dll. Elgin.dll keeps the port that
+    /// First-generation Elgin fiscal printer driver over Elgin.dll, the base of IT_ELG2E, which
+    /// sells items, authenticates and prints cheques its own way. Elgin.dll keeps the port that
     /// KCMS_AbrirPorta opens, so a derived driver can mix its own Elgin calls with these.
     /// </summary>
-    public class IT_ELG1E : DLL_IMP
+    public abstract class IT_ELG1E : DLL_IMP
     {
         /// <summary>Payment method of the last receipt, for its linked slip.</summary>
         private string UltimaFormaPGTO = "Dinheiro";
@@ -70,23 +71,6 @@ namespace IT_ELG1E
             }
             ExibeErro(Texto);
             return false;
-        }
-
-        private string ConvertAliquota(string Tipo)
-        {
-            switch (Tipo)
-            {
-                case "TA": return "01";
-                case "TB": return "02";
-                case "TC": return "03";
-                case "TD": return "04";
-                case "TE": return "05";
-                case "TF": return "06";
-                case "I": return "II";
-                case "N": return "NN";
-                case "F": return "FF";
-            }
-            return "";
         }
 
         private string ConvertFormaPGTO(int FormaPGTO)
@@ -304,23 +288,6 @@ namespace IT_ELG1E
             return false;
         }
 
-        /// <summary>The quantity goes with 3 decimals, the price with Cfg.NrCasasVlrUnit; VlrAdicional is a value discount.</summary>
-        public override bool KCMS_VenderItem(string Codigo, string Descricao, string Aliquota, decimal Qtde, string Unidade, decimal VlrUntario, decimal VlrAdicional)
-        {
-            try
-            {
-                System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.InvariantCulture;
-                return RetornoElgin(Elgin.Elgin_VendeItem(SetTamanho(Codigo, 13), SetTamanho(Descricao, 29), ConvertAliquota(Aliquota), "F",
-                    Qtde.ToString("0.000", ci).Replace(".", ","), Cfg.NrCasasVlrUnit, VlrUntario.ToString("0." + new string('0', Cfg.NrCasasVlrUnit), ci).Replace(".", ","),
-                    "$", SetTamanho(VlrAdicional)));
-            }
-            catch
-            {
-                ExibeErro("Erro ao Vender um Item");
-            }
-            return false;
-        }
-
         public override bool KCMS_CancelarItem(int NrItem)
         {
             try
@@ -377,7 +344,7 @@ namespace IT_ELG1E
                 }
                 if (RetornoElgin(Elgin.Elgin_TerminaFechamentoCupom(SetTamanho(Msg, 384))))
                 {
-                    Consumidor.Cpf_Cnpj = "";
+                    Consumidor = new DadosConsumidor();
                     return true;
                 }
             }
@@ -388,30 +355,32 @@ namespace IT_ELG1E
             return false;
         }
 
-        public override bool KCMS_CancelarCupom()
+        /// <summary>Cancels the receipt; the consumer went with it.</summary>
+        private bool CancelaCupom(string Erro)
         {
             try
             {
-                return RetornoElgin(Elgin.Elgin_CancelaCupom());
+                if (RetornoElgin(Elgin.Elgin_CancelaCupom()))
+                {
+                    Consumidor = new DadosConsumidor();
+                    return true;
+                }
             }
             catch
             {
-                ExibeErro("Erro ao Cancelar o Cupom");
+                ExibeErro(Erro);
             }
             return false;
         }
 
+        public override bool KCMS_CancelarCupom()
+        {
+            return CancelaCupom("Erro ao Cancelar o Cupom");
+        }
+
         public override bool KCMS_FechamentoEspecial()
         {
-            try
-            {
-                return RetornoElgin(Elgin.Elgin_CancelaCupom());
-            }
-            catch
-            {
-                ExibeErro("Erro no Fechamento Especial");
-            }
-            return false;
+            return CancelaCupom("Erro no Fechamento Especial");
         }
 
         #endregion
@@ -581,22 +550,6 @@ namespace IT_ELG1E
         public override bool KCMS_Nfp(DateTime DtMovto)
         {
             return true; //Não implementado na Elgin
-        }
-
-        #endregion
-
-        #region Autenticação e cheque (impressoras MFD)
-
-        public override bool KCMS_AutenticarDocumento(string TextoAutenticacao)
-        {
-            ExibeErro("Autenticação não disponível nesta impressora");
-            return false;
-        }
-
-        public override bool KCMS_ImpressaoDeCheque(string NumeroBanco, string Valor, string Favorecido, string Cidade, string Mensagem)
-        {
-            ExibeErro("Impressão de cheque não disponível nesta impressora");
-            return false;
         }
 
         #endregion

@@ -129,7 +129,17 @@ namespace PdvHost
             switch (verbo)
             {
                 case "titulo": return R(d.Titulo(texto));
-                case "linha": return R(d.LD(texto));
+                case "linha":   // LD throws when it cannot print; the host logs it as the drivers do
+                    try
+                    {
+                        d.LD(texto);
+                        return R(true);
+                    }
+                    catch (Exception e)
+                    {
+                        d.ExibeErro("Erro ao imprimir: " + e.Message);
+                        return R(false);
+                    }
                 case "extendido": return R(d.Extendido(texto));
                 case "negrito":
                     var negrito = d.GetType().GetMethod("Negrito", new[] { typeof(string) });
