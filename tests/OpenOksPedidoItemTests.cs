@@ -55,4 +55,37 @@ namespace Tests
             Assert.Equal(new[] { "com ovo" }, a.Filtrocomsem);
         }
     }
+    /// <summary>The vendor DLL bindings of 007 and 019, run from their examples against the stand-ins.</summary>
+    public class BindingsTests
+    {
+        private static string[] Exemplo(string programa, params string[] journals)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "exemplo-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var psi = new ProcessStartInfo("mono", Path.Combine(Bancada.Bin, programa)) { UseShellExecute = false, WorkingDirectory = dir };
+            foreach (string j in journals)
+                psi.EnvironmentVariables[j] = Path.Combine(dir, "journal");
+            using (var p = Process.Start(psi)) { p.WaitForExit(); Assert.Equal(0, p.ExitCode); }
+            var linhas = File.ReadAllLines(Path.Combine(dir, "journal"));
+            Directory.Delete(dir, true);
+            return linhas;
+        }
+
+        [Fact]
+        public void The007BindingsSellThroughECF32MAndECFAFRAC()
+        {
+            var j = Exemplo("Bindings007.exe", "ECF32M_JOURNAL", "ECFAFRAC_JOURNAL");
+            Assert.Contains("Pagamento(00, 000000000002100, 0) -> 0", j);
+            Assert.Contains("FechaCupomFiscal(S020, Obrigado) -> 0", j);
+            Assert.Contains("AFRAC_FecharCupom(N, N) total 21.00 pago 21.00 -> 1", j);
+        }
+
+        [Fact]
+        public void The019BindingsSellThroughDLL2EFC3()
+        {
+            var j = Exemplo("Urano2.exe", "URANO_JOURNAL");
+            Assert.Contains("LeRegistrador(00) = 21,00 -> 0", j);
+            Assert.Contains("CancelaVenda( ) -> 0", j);
+        }
+    }
 }
