@@ -80,19 +80,25 @@ namespace IT_ABS
             }
         }
 
-        /// <summary>A line of dashes across the paper.</summary>
-        public bool Traco()
+        /// <summary>Prints one line as LD does; false, with Erro logged, when the port fails.</summary>
+        private bool Imprime(string Texto, _TipoCmdDual Tipo, string Erro)
         {
             try
             {
-                LD(new string('-', Colunas));
+                LD(Texto, Tipo);
                 return true;
             }
             catch
             {
-                ExibeErro("Erro ao imprimir: Traco");
+                ExibeErro(Erro);
             }
             return false;
+        }
+
+        /// <summary>A line of dashes across the paper.</summary>
+        public bool Traco()
+        {
+            return Imprime(new string('-', Colunas), _TipoCmdDual.Normal, "Erro ao imprimir: Traco");
         }
 
         public void ExibeErro(string MsgErro)
@@ -103,48 +109,21 @@ namespace IT_ABS
         /// <summary>A title: centered and bold.</summary>
         public virtual bool Titulo(string Texto)
         {
-            try
-            {
-                int esquerda = Math.Max(0, (Colunas - Texto.Length) / 2);
-                LD(new string(' ', esquerda) + Texto, _TipoCmdDual.Negrito);
-                return true;
-            }
-            catch
-            {
-                ExibeErro("Erro ao imprimir: Titulo");
-            }
-            return false;
+            int esquerda = Math.Max(0, (Colunas - Texto.Length) / 2);
+            return Imprime(new string(' ', esquerda) + Texto, _TipoCmdDual.Negrito, "Erro ao imprimir: Titulo");
         }
 
         public virtual bool Extendido(string Texto)
         {
-            try
-            {
-                LD(Texto, _TipoCmdDual.Extendido);
-                return true;
-            }
-            catch
-            {
-                ExibeErro("Erro ao imprimir: Extendido");
-            }
-            return false;
+            return Imprime(Texto, _TipoCmdDual.Extendido, "Erro ao imprimir: Extendido");
         }
 
         /// <summary>A separator, then "TOTAL" with the amount at the right margin.</summary>
         public virtual bool Totaliza(decimal VlrTotal)
         {
-            try
-            {
-                Traco();
-                string valor = VlrTotal.ToString("#,##0.00");
-                LD("TOTAL" + valor.PadLeft(Colunas - 5));
-                return true;
-            }
-            catch
-            {
-                ExibeErro("Erro na Totalização");
-            }
-            return false;
+            Traco();
+            string valor = VlrTotal.ToString("#,##0.00");
+            return Imprime("TOTAL" + valor.PadLeft(Colunas - 5), _TipoCmdDual.Normal, "Erro na Totalização");
         }
     }
 }
