@@ -1639,6 +1639,7 @@ namespace DataregisEcf
                 // A blank Operador is sent with the cancel. Success is then reported through the
                 // paper advance.
                 DataregisNative.DLLG2_AdicionaParam(Ihandle, "Operador", " ", 7);
+                this.Consumidor.Endereco = "";
                 if (RetornoDataRegis("CancelaCupom", DataregisNative.DLLG2_ExecutaComando(Ihandle, "CancelaCupom")))
                 {
                     return this.Avanca();
@@ -1706,6 +1707,7 @@ namespace DataregisEcf
                 bool retu = this.IdentificaConsumidor();
                 string infSup = "";
                 infSup = base.KCMS_getInfoSup();
+                this.Consumidor.Endereco = "";
                 for (int i = 0; i < MensagemPromocional.Count; i++)
                 {
                     try
@@ -1749,6 +1751,7 @@ namespace DataregisEcf
                 // result is ignored. EncerraDocumento then runs with the COO parameter still
                 // loaded, and only the final CancelaCupom decides the outcome.
                 DataregisNative.DLLG2_LimpaParams(Ihandle);
+                this.Consumidor.Endereco = "";
                 int nrcupom = 0;
                 decimal nrc = new decimal(0);
                 bool retu = this.KCMS_LerValor(_TipoValor.COO, ref nrc);

@@ -968,6 +968,7 @@ namespace IT_UR1
                     RetornoUrano(DLL1EFC3.IdComprador(Consumidor.Nome, "0", Consumidor.Cpf_Cnpj, "", ""));
                     Consumidor.Nome = "";
                     Consumidor.Cpf_Cnpj = "";
+                    Consumidor.Endereco = "";
                 }
                 // 384 characters equals eight 48-column lines. Text past that is cut off.
                 Msg = SetTamanho(Msg, 384);

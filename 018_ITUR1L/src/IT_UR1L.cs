@@ -1333,6 +1333,7 @@ namespace IT_UR1L
             {
                 DLLG2.DLLG2_LimpaParams(Ihandle);
                 DLLG2.DLLG2_AdicionaParam(Ihandle, "Operador", " ", 7);
+                Consumidor.Endereco = "";
                 // Cancels the current receipt, then advances the paper. Both must succeed.
                 Result = RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "CancelaCupom"));
                 Result &= Avanca();
@@ -1421,6 +1422,7 @@ namespace IT_UR1L
                 // The supplementary info from the base class comes first. Promotional lines follow,
                 // each fitted to a 48-column line.
                 Msg = base.KCMS_getInfoSup();
+                Consumidor.Endereco = "";
 
                 for (int i = 0; i < MensagemPromocional.Count; i++)
                 {
@@ -1458,6 +1460,7 @@ namespace IT_UR1L
             {
                 DLLG2.DLLG2_LimpaParams(Ihandle);
                 DLLG2.DLLG2_AdicionaParam(Ihandle, "Operador", " ", 7);
+                Consumidor.Endereco = "";
                 // Cancels the current receipt, then advances the paper. Both must succeed.
                 Result = RetornoUrano(DLLG2.DLLG2_ExecutaComando(Ihandle, "CancelaCupom"));
                 Result &= Avanca();

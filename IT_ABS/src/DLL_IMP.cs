@@ -62,15 +62,13 @@ namespace IT_ABS
 
         /// <summary>
         /// Supplementary text printed before the promotional lines of a receipt: the consumer's
-        /// name, and the address that goes with it, when the host identified one. Each line ends
-        /// with a newline.
+        /// name and address when the host identified one. Each line ends with a newline.
         /// </summary>
         public virtual string KCMS_getInfoSup()
         {
             string info = "";
-            if (string.IsNullOrEmpty(Consumidor.Nome))
-                return info;
-            info += "Consumidor: " + Consumidor.Nome + "\n";
+            if (!string.IsNullOrEmpty(Consumidor.Nome))
+                info += "Consumidor: " + Consumidor.Nome + "\n";
             if (!string.IsNullOrEmpty(Consumidor.Endereco))
                 info += "Endereco: " + Consumidor.Endereco + "\n";
             return info;
