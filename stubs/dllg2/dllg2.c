@@ -250,6 +250,7 @@ static int executa(const char *cmd)
         memset(st.aliq, 0, sizeof st.aliq);
         st.cfc = 0;
         st.cooInicio = st.coo + 1;
+        st.ultimoCancelado = 1;
         return 0;
     }
     return 8000;

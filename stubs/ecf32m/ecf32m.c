@@ -197,6 +197,7 @@ int ReducaoZ(char rel)
         st.gtInicial += st.bruto;
         st.bruto = st.descontos = st.acrescimos = st.cancelamentos = st.naoFiscais = 0;
         memset(st.taxa, 0, sizeof st.taxa);
+        st.ultimoCancelado = 1;
     }
     return journal(r, "ReducaoZ(%c)", rel);
 }

@@ -253,6 +253,7 @@ int Elgin_ReducaoZ(const char *data, const char *hora)
         st.gtInicial += st.bruto;
         st.bruto = st.cancel = st.descontos = st.acrescimos = st.isento = st.naoTrib = st.subst = 0;
         memset(st.aliq, 0, sizeof st.aliq);
+        st.ultimoCancelado = 1;
     }
     return journal(r, "Elgin_ReducaoZ(%s, %s)", data, hora);
 }

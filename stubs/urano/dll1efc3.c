@@ -140,7 +140,7 @@ static int ajusta(const char *nome, int erro, int sinal, const char *op, const c
     long long v = digitos(valor);
     int r = 0;
     if (st.estado != ITEM) r = 53;
-    else if (v <= 0) r = erro;
+    else if (v <= 0 || (sinal < 0 && v >= st.subtotal)) r = erro;
     if (!r) {
         st.subtotal += sinal * v;
         if (sinal > 0) st.acrescimos += v; else st.descontos += v;
@@ -264,6 +264,7 @@ int Relatorio_XZ(const char *tipo)
         memset(st.naoVinc, 0, sizeof st.naoVinc);
         st.cfc = 0;
         st.cooInicio = st.coo + 1;
+        st.ultimoCancelado = 1;
     }
     return journal(r, "Relatorio_XZ(%s)", tipo);
 }
