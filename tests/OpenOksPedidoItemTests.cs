@@ -77,6 +77,7 @@ namespace Tests
             var j = Exemplo("Bindings007.exe", "ECF32M_JOURNAL", "ECFAFRAC_JOURNAL");
             Assert.Contains("Pagamento(00, 000000000002100, 0) -> 0", j);
             Assert.Contains("FechaCupomFiscal(S020, Obrigado) -> 0", j);
+            Assert.Contains("LeituraX(0) -> 0", j);
             Assert.Contains("AFRAC_FecharCupom(N, N) total 21.00 pago 21.00 -> 1", j);
         }
 

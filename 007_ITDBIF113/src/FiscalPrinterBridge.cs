@@ -45,9 +45,9 @@ namespace IT_DBIF113
         [DllImport("ECF32M.DLL", EntryPoint = "DescontoItem")]
         public static extern int DescontoItem(string toper,string valor,string legop);        
         [DllImport("ECF32M.DLL", EntryPoint = "LeituraX")]
-        public static extern int LeituraX(string RelGer);
+        public static extern int LeituraX(char RelGer);
         [DllImport("ECF32M.DLL", EntryPoint = "ReducaoZ")]
-        public static extern int ReducaoZ(string Relger);
+        public static extern int ReducaoZ(char Relger);
         [DllImport("ECF32M.DLL", EntryPoint = "DescontoItemPorcentagem")]
         public static extern int DescontoItemPorcentagem(string porcentagem,string legop);
         [DllImport("ECF32M.DLL", EntryPoint = "DescontoItemValor")]
@@ -128,7 +128,7 @@ namespace IT_DBIF113
         [DllImport("ECF32M.DLL", EntryPoint = "TransTotCont")]
         public static extern int TransTotCont();
         [DllImport("ECF32M.DLL", EntryPoint = "TransStatus")]        
-        public static extern int TransStatus(int bittest, string bufStat);
+        public static extern int TransStatus(int bittest, StringBuilder bufStat);
         [DllImport("ECF32M.DLL", EntryPoint = "TransDataHora")]
         public static extern int TransDataHora();
         [DllImport("ECF32M.DLL", EntryPoint = "EcfPar")]

@@ -3,7 +3,7 @@ using IT_DBIF113;
 
 namespace Bindings007
 {
-    /// <summary>A receipt opened, sold and closed through each of 007's bindings.</summary>
+    /// <summary>A receipt opened, sold and closed through each of 007's bindings, then an X reading.</summary>
     public static class Program
     {
         public static int Main()
@@ -15,6 +15,7 @@ namespace Bindings007
             Console.WriteLine("  TotCupomSemDescAcres = {0}", FiscalPrinterBridge.TotCupomSemDescAcres());
             Console.WriteLine("  Pagamento = {0}", FiscalPrinterBridge.Pagamento("00", "000000000002100", '0'));
             Console.WriteLine("  FechaCupomFiscal = {0}", FiscalPrinterBridge.FechaCupomFiscal("S020", "Obrigado"));
+            Console.WriteLine("  LeituraX = {0}", FiscalPrinterBridge.LeituraX('0'));
             FiscalPrinterBridge.CloseCif();
             Console.WriteLine("ECFAFRAC (ECFAFRAC.dll)");
             Console.WriteLine("  AFRAC_AbrirPorta = {0}", ECFAFRAC.AFRAC_AbrirPorta("COM1"));
