@@ -44,7 +44,7 @@ namespace Tests
         [Fact]
         public void SaleSendsConsumerItemsAdjustmentPaymentAndPromoLines()
         {
-            // the consumer goes with the opening; its address is not printed apart from the name
+            // the consumer goes with the opening, its address with the close of that receipt alone
             var r = b.Roda("consumidor 123|Maria|Rua A", "abrircupom", "vender 789|ARROZ|TA|2|UN|10,50|0", "vender 790|PAO|I|1|UN|7,35|0",
                 "cancelaritem 2", "totalizar 21,00|-1,00", "pagar 20,00|3", "fechar Volte sempre|Obrigado");
             Assert.All(r, x => Assert.StartsWith("= True", x));
@@ -54,8 +54,10 @@ namespace Tests
                 "VendeItem(CodAliquota=-3, CodProduto=790, NomeProduto=PAO, PrecoUnitario=7,35, Quantidade=1, Unidade=UN) -> 1",
                 "CancelaItemFiscal(NumItem=2) -> 1", "AcresceSubtotal(Cancelar=0, ValorAcrescimo=-1,00) -> 1",
                 "PagaCupom(CodMeioPagamento=01, Valor=20,00) -> 1",
-                "EncerraDocumento(TextoPromocional=" + "Volte sempre".PadRight(48) + "Obrigado".PadRight(48) + ") -> 1", "AvancaPapel(Avanco=200) -> 1" },
+                "EncerraDocumento(TextoPromocional=Endereco: Rua A\\n" + "Volte sempre".PadRight(48) + "Obrigado".PadRight(48) + ") -> 1", "AvancaPapel(Avanco=200) -> 1" },
                 Comandos().SkipWhile(x => !x.StartsWith("AbreCupomFiscal")));
+            b.Roda("abrircupom", "vender 789|ARROZ|TA|1|UN|10,50|0", "pagar 10,50|1", "fechar Volte sempre");
+            Assert.Equal("EncerraDocumento(TextoPromocional=" + "Volte sempre".PadRight(48) + ") -> 1", Comandos().Reverse().Skip(1).First());
         }
 
         [Fact]
@@ -148,6 +150,8 @@ namespace Tests
             Assert.Equal("= True RetornoStatus=CupomAberto", b.Roda("status FiscalStatus"));
             Assert.Equal("= True", b.Roda("cancelarcupom"));
             Assert.Equal("= True RetornoStatus=SemErro", b.Roda("status FiscalStatus"));
+            Assert.All(b.Roda("abrircupom", "vender 1|CAFE|TA|1|UN|12,90|0", "fechamentoespecial"), x => Assert.StartsWith("= True", x));
+            Assert.Equal("CancelaCupom(Operador= ) -> 1", Comandos().Reverse().Skip(1).First());
             Assert.Equal("= True", b.Roda("gaveta"));
         }
 

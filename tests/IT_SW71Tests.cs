@@ -61,6 +61,8 @@ namespace Tests
             var r = b.Roda("abrirporta COM3", "abrircupom", "vender 1|CAFE|TA|1|UN|12,90|0", "cancelarcupom");
             Assert.All(r, x => Assert.StartsWith("= True", x));
             Assert.Equal("05", Cmds().Last());
+            Assert.All(b.Roda("abrircupom", "vender 1|CAFE|TA|1|UN|12,90|0", "fechamentoespecial"), x => Assert.StartsWith("= True", x));
+            Assert.Equal("05", Cmds().Last());
         }
 
         [Fact]

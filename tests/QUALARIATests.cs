@@ -61,6 +61,8 @@ namespace Tests
             b.Roda("abrircupom", "vender 1|CAFE|TA|1|UN|12,90|0");
             Assert.Equal("= True", b.Roda("cancelarcupom"));
             Assert.Equal("CancelaCupomFiscal() -> 0", Chamadas().Last());
+            Assert.All(b.Roda("abrircupom", "vender 1|CAFE|TA|1|UN|12,90|0", "fechamentoespecial"), x => Assert.StartsWith("= True", x));
+            Assert.Equal("CancelaCupomFiscal() -> 0", Chamadas().Last());
             Assert.Equal("= False", b.Roda("cancelarcupom"));
             Assert.Contains("Cupom anterior não pode ser cancelado", File.ReadAllText(Path.Combine(b.Dir, "Erros.log")));
             var d = (QUALARIA.QUALARIA)b.Driver;

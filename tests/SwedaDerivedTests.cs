@@ -81,6 +81,8 @@ namespace Tests
             Assert.Equal("= True RetornoStatus=AceitaProxCmd", b.Roda("status Impressora"));
             Assert.Equal("= True", b.Roda("cancelarcupom"));
             Assert.Equal(new[] { "28", "28", "17", "27", "04001", "04", "28", "05" }, Cmds().Where(x => !x.StartsWith("01")));
+            Assert.All(b.Roda("abrircupom", "vender 1|A|TA|1|UN|1,00|0", "fechamentoespecial"), x => Assert.StartsWith("= True", x));
+            Assert.Equal("05", Cmds().Last());
         }
 
         [Fact]
@@ -135,9 +137,10 @@ namespace Tests
             Assert.Equal("= True RetornoStatus=StatusImpressoraATIVA", b.Roda("status ModoFiscal"));
             decimal Valor(string tipo) => decimal.Parse(b.Roda("valor " + tipo).Split('=')[2]);
             decimal gnf = Valor("GNF"), canc = Valor("CancelamentosDiarios");
-            b.Roda("sangria 12,34", "abrircupom", "vender 1|A|TA|1|UN|5,55|0", "cancelarcupom");
+            b.Roda("sangria 12,34", "abrircupom", "vender 1|A|TA|1|UN|5,55|0", "cancelarcupom", "abrircupom", "vender 1|A|TA|1|UN|1,00|0");
+            Assert.Equal("= True", b.Roda("fechamentoespecial"));
             Assert.Equal(gnf + 12.34m, Valor("GNF"));
-            Assert.Equal(canc + 5.55m, Valor("CancelamentosDiarios"));
+            Assert.Equal(canc + 6.55m, Valor("CancelamentosDiarios"));
         }
 
         [Fact]
@@ -178,6 +181,9 @@ namespace Tests
             Assert.Equal("= True", b.Roda("sangria 50,00"));
             Assert.Equal(new[] { "13S", "080" + new string('-', 40), "080" + "SANGRIA".PadLeft(22).PadRight(40), "080" + new string('-', 40),
                 "080" + "VALOR : 50,00".PadRight(40), "08}" }, Cmds().Skip(Cmds().Length - 6));
+            // its own slip is a report, and its Z reads the map (27x) first
+            Assert.All(b.Roda("vinculado 1||Comprovante", "leiturax", "reducaoz"), x => Assert.StartsWith("= True", x));
+            Assert.Equal(new[] { "13S", "080" + "Comprovante".PadRight(40), "08}", "13N", "14N" + DateTime.Now.ToString("ddMMyy") }, Cmds().Where(x => !x.StartsWith("27")).Reverse().Take(5).Reverse());
         }
     }
 }
