@@ -116,6 +116,14 @@ namespace Tests
 
         public string Roda(string linha) => PdvHost.Program.Executa(Driver, linha);
 
+        /// <summary>Runs one command line; the test fails if it has not answered within the time.</summary>
+        public string RodaAte(int segundos, string linha)
+        {
+            var t = System.Threading.Tasks.Task.Run(() => Roda(linha));
+            Assert.True(t.Wait(segundos * 1000), linha + ": no answer in " + segundos + " s");
+            return t.Result;
+        }
+
         public void Dispose()
         {
             foreach (var p in processos)

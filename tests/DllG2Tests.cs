@@ -181,6 +181,9 @@ namespace Tests
             Assert.Equal("AbreCreditoDebito(CodMeioPagamento=03, Valor=10,00) -> 1", c[0]);
             Assert.Contains("AbreGerencial(CodGerencial=00) -> 1", c);
             Assert.Contains("EmiteLeituraX() -> 1", c);
+            // a long report goes out at most ten 48-column lines at a time
+            Assert.Equal("= True", b.Roda("relatorio " + string.Join("|", Enumerable.Repeat(new string('x', 46), 40))));
+            Assert.All(Comandos().Where(x => x.StartsWith("ImprimeTexto")), x => Assert.True(x.Split(new[] { "\\r\\n" }, StringSplitOptions.None).Length <= 11));
         }
 
         [Fact]

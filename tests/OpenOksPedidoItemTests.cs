@@ -62,13 +62,14 @@ namespace Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "exemplo-" + System.Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            var psi = new ProcessStartInfo("mono", Path.Combine(Bancada.Bin, programa)) { UseShellExecute = false, WorkingDirectory = dir };
+            var psi = new ProcessStartInfo("mono", Path.Combine(Bancada.Bin, programa)) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
             foreach (string j in journals)
                 psi.EnvironmentVariables[j] = Path.Combine(dir, "journal");
-            using (var p = Process.Start(psi)) { p.WaitForExit(); Assert.Equal(0, p.ExitCode); }
+            string saida;
+            using (var p = Process.Start(psi)) { saida = p.StandardOutput.ReadToEnd(); p.WaitForExit(); Assert.Equal(0, p.ExitCode); }
             var linhas = File.ReadAllLines(Path.Combine(dir, "journal"));
             Directory.Delete(dir, true);
-            return linhas;
+            return linhas.Concat(saida.Split('\n')).ToArray();
         }
 
         [Fact]
@@ -79,6 +80,7 @@ namespace Tests
             Assert.Contains("FechaCupomFiscal(S020, Obrigado) -> 0", j);
             Assert.Contains("LeituraX(0) -> 0", j);
             Assert.Contains("AFRAC_FecharCupom(N, N) total 21.00 pago 21.00 -> 1", j);
+            Assert.Contains("  AFRAC_VerificarEstado = 1 (1)", j);
         }
 
         [Fact]

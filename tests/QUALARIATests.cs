@@ -35,6 +35,10 @@ namespace Tests
             Assert.Equal("= True statusPapel=PoucoPapel", b.Roda("papel"));
             Assert.Equal("= True", b.Roda("gaveta"));
             Assert.Equal("AcionarGaveta() -> 0", Chamadas().Last());
+            // with the port closed the status cannot be read: the wait ends and the read fails
+            b.Roda("fecharporta COM1");
+            Assert.StartsWith("= False", b.RodaAte(30, "status ECF"));
+            b.Roda("abrirporta COM1");
         }
 
         [Fact]

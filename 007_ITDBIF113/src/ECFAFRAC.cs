@@ -35,7 +35,7 @@ namespace IT_DBIF113
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_EmitirLeituraMemoriaFiscal", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int  AFRAC_EmitirLeituraMemoriaFiscal(string Tipo, string Inicio, string Final);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_LerInformacaoImpressora", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_LerInformacaoImpressora(string CodInformacao, out string Retorno);
+        public static extern int AFRAC_LerInformacaoImpressora(string CodInformacao, System.Text.StringBuilder Retorno);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_AbrirCupom", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_AbrirCupom();
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_VenderItem", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
@@ -51,7 +51,7 @@ namespace IT_DBIF113
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_InformarVendedor", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_InformarVendedor(string Vendedor);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_RetornarFeatures", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_RetornarFeatures(String Retorno);
+        public static extern int AFRAC_RetornarFeatures(System.Text.StringBuilder Retorno);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_FecharCupom", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_FecharCupom(string Vinculado,string CupomAdicional);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_AcrescimoDescontoItem", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
@@ -79,9 +79,9 @@ namespace IT_DBIF113
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_FecharRelatorioGerencial", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_FecharRelatorioGerencial();
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_PegarCodigoErro", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_PegarCodigoErro(string CodigoErro, string Mensagem, string AcaoSugerida);
+        public static extern int AFRAC_PegarCodigoErro(System.Text.StringBuilder CodigoErro, System.Text.StringBuilder Mensagem, System.Text.StringBuilder AcaoSugerida);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_VerificarEstado", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_VerificarEstado(string Retorno);
+        public static extern int AFRAC_VerificarEstado(System.Text.StringBuilder Retorno);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_Autenticar", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_Autenticar(string Linha, string Msg);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_RepetirAutenticacao", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
@@ -91,19 +91,19 @@ namespace IT_DBIF113
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_GravarLeituraMemoriaFiscal", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_GravarLeituraMemoriaFiscal(string Tipo, string Inicio, string Final, string nomearq);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_LerAliquotas", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_LerAliquotas(string Retorno);
+        public static extern int AFRAC_LerAliquotas(System.Text.StringBuilder Retorno);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_LerTodasFormasPagamento", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_LerTodasFormasPagamento(string Retorno);
+        public static extern int AFRAC_LerTodasFormasPagamento(System.Text.StringBuilder Retorno);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_LerFormasDePagamento", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_LerFormasDePagamento(string Indice, string Descricao);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_LerValorTotalAliquotas", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_LerValorTotalAliquotas(string Retorno);
+        public static extern int AFRAC_LerValorTotalAliquotas(System.Text.StringBuilder Retorno);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_LerTotalizadoresNSICMS", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_LerTotalizadoresNSICMS(string Retorno);
+        public static extern int AFRAC_LerTotalizadoresNSICMS(System.Text.StringBuilder Retorno);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_LerValorTotalizadorNSICMS", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_LerValorTotalizadorNSICMS(string Indice, string Descricao, string Valor);
+        public static extern int AFRAC_LerValorTotalizadorNSICMS(string Indice, System.Text.StringBuilder Descricao, System.Text.StringBuilder Valor);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_LerValorFormaPagamento", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_LerValorFormaPagamento(string Indice, string Descricao, string Valor);
+        public static extern int AFRAC_LerValorFormaPagamento(string Indice, System.Text.StringBuilder Descricao, System.Text.StringBuilder Valor);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_ProgramarTributacao", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_ProgramarTributacao(string Tributacao);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_AjustarRelogio", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
@@ -117,7 +117,7 @@ namespace IT_DBIF113
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_AbrirGaveta", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_AbrirGaveta();
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_VerificarGaveta", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
-        public static extern int AFRAC_VerificarGaveta(string Estado);
+        public static extern int AFRAC_VerificarGaveta(System.Text.StringBuilder Estado);
         [System.Runtime.InteropServices.DllImport("ECFAFRAC.dll", EntryPoint = "AFRAC_AbrirDia", SetLastError = false, CharSet = System.Runtime.InteropServices.CharSet.Ansi, ExactSpelling = false)]
         public static extern int AFRAC_AbrirDia(string Data);
 

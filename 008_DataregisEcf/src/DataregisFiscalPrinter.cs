@@ -1808,10 +1808,9 @@ namespace DataregisEcf
                             corpo += aux;
                         }
                     }
-                    // The text built so far is sent to the printer after lines 8, 16, 24, 36 and
-                    // 40. No flush happens between 24 and 36 or after line 40. Lines from those
-                    // stretches, and any trailing lines, go out in the loop below.
-                    if (i == 8 || i == 16 || i == 24 || i == 36 || i == 40)
+                    // The text built so far is sent to the printer after lines 8, 16, 24, 32 and
+                    // 40. Lines after line 40 go out in the loop below.
+                    if (i == 8 || i == 16 || i == 24 || i == 32 || i == 40)
                     {
 
                         DataregisNative.DLLG2_LimpaParams(Ihandle);

@@ -74,12 +74,12 @@ namespace DataregisEcf
         public static extern int DLLG2_ObtemCodErro(int Handle);
 
         [DllImport("DLLG2_Dataregis.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern string DLLG2_ObtemRetornos(
-            int Handle, string Retornos, int TamRetorno);
+        public static extern System.IntPtr DLLG2_ObtemRetornos(
+            int Handle, StringBuilder Retornos, int TamRetorno);
 
         [DllImport("DLLG2_Dataregis.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern string DLLG2_ObtemNomeErro(
-            int Handle, string NomeErro, int TamNomeErro);
+        public static extern System.IntPtr DLLG2_ObtemNomeErro(
+            int Handle, StringBuilder NomeErro, int TamNomeErro);
 
         /// <summary>
         /// The native side writes into ValorRetorno, so its capacity must be at least

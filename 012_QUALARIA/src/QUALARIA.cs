@@ -49,9 +49,9 @@ namespace QUALARIA
                 {
                     i++;
                     // Polling backoff: the first 20 polls run back to back, then 0.5 s each up to
-                    // poll 40, 1 s up to 80, 2 s up to 160 and 4 s after that. There is no upper
-                    // bound: the loop only exits once TransStatus succeeds and position 16 reads
-                    // '0', so the caller blocks until then.
+                    // poll 40, 1 s up to 80, 2 s up to 160 and 4 s after that. The loop exits once
+                    // position 16 reads '0', or at once when TransStatus fails (the printer is
+                    // disconnected or the port is not open).
                     if (i > 160)
                         System.Threading.Thread.Sleep(4000);
                     else
@@ -68,9 +68,8 @@ namespace QUALARIA
                     // The check reads index 16, so the buffer must stay at least 17 characters
                     // long.
                     sb = new StringBuilder("888888888888888888888888888888888888888", 39);
-                    if (OEM.TransStatus(0, sb) >= 0)
-                        if (sb[16] == '0')
-                            break;
+                    if (OEM.TransStatus(0, sb) < 0 || sb[16] == '0')
+                        break;
 
                 } while (true);
                 // DoEvents runs only after the wait has ended, so the form does not repaint while
@@ -91,7 +90,8 @@ namespace QUALARIA
             bool func = (Ret >= 0);
 
             // Every command result passes through here, so each command blocks until the printer
-            // reports position 16 as '0', even when Ret is already an error.
+            // reports position 16 as '0' or its status cannot be read, even when Ret is already an
+            // error.
             AguardaProcessamento();
             try
             {

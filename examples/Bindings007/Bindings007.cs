@@ -3,7 +3,7 @@ using IT_DBIF113;
 
 namespace Bindings007
 {
-    /// <summary>A receipt opened, sold and closed through each of 007's bindings, then an X reading.</summary>
+    /// <summary>A receipt opened, sold and closed through each of 007's bindings, then an X reading; ECFAFRAC's state read with it open.</summary>
     public static class Program
     {
         public static int Main()
@@ -20,6 +20,8 @@ namespace Bindings007
             Console.WriteLine("ECFAFRAC (ECFAFRAC.dll)");
             Console.WriteLine("  AFRAC_AbrirPorta = {0}", ECFAFRAC.AFRAC_AbrirPorta("COM1"));
             Console.WriteLine("  AFRAC_AbrirCupom = {0}", ECFAFRAC.AFRAC_AbrirCupom());
+            var estado = new System.Text.StringBuilder(256);
+            Console.WriteLine("  AFRAC_VerificarEstado = {0} ({1})", ECFAFRAC.AFRAC_VerificarEstado(estado), estado);
             Console.WriteLine("  AFRAC_VenderItem = {0}", ECFAFRAC.AFRAC_VenderItem("7891000100103", "ARROZ 5KG", "2", "10,50", "D", "$", "0", "21,00", "T01", "UN", "S"));
             Console.WriteLine("  AFRAC_FormaPagamento = {0}", ECFAFRAC.AFRAC_FormaPagamento("Dinheiro", "01", "21,00", ""));
             Console.WriteLine("  AFRAC_FecharCupom = {0}", ECFAFRAC.AFRAC_FecharCupom("N", "N"));

@@ -1,7 +1,8 @@
 /*
  * Stand-in for ECFAFRAC.dll with only the functions the 007 example calls: a printer that opens
- * a receipt, sells items, takes a payment and closes when the payment covers the total. 1 is
- * success, 0 failure; every call is journaled to ECFAFRAC_JOURNAL (default ecfafrac.journal).
+ * a receipt, sells items, takes a payment, closes when the payment covers the total and writes
+ * its state into the caller's buffer. 1 is success, 0 failure; every call is journaled to
+ * ECFAFRAC_JOURNAL (default ecfafrac.journal).
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -29,6 +30,13 @@ int AFRAC_AbrirCupom(void)
     int r = porta && !cupom;
     if (r) { cupom = 1; total = pago = 0; }
     return journal(r, "AFRAC_AbrirCupom()");
+}
+
+/* The state: "1" with a receipt open, "0" without. */
+int AFRAC_VerificarEstado(char *ret)
+{
+    strcpy(ret, cupom ? "1" : "0");
+    return journal(porta, "AFRAC_VerificarEstado(%s)", ret);
 }
 
 int AFRAC_VenderItem(const char *cod, const char *desc, const char *qtde, const char *unit, const char *ad, const char *pv,
