@@ -102,7 +102,7 @@ namespace Tests
             Assert.Equal("= True", b.Roda("vinculado 7|2|Comprovante|Cartao 1234"));
             Assert.Equal("= True", b.Roda("relatorio Caixa 01"));
             Assert.Equal(new[] { "1900000001XXXXXXXXXXXXXXXXXXXX02", "080 ", "080" + "Comprovante".PadRight(40), "080" + "Cartao 1234".PadRight(40),
-                "080 ", "12SN0", "13S", "080" + "Caixa 01".PadRight(40), "08}" }, Cmds());
+                "080 ", "12SN0", "13S", "080" + "Caixa 01".PadRight(40), "08" }, Cmds());
         }
 
         [Fact]
@@ -120,6 +120,9 @@ namespace Tests
             Assert.StartsWith("= True", b.Roda("reducaoz 14/12/2026"));
             Assert.Equal("14N141226", Cmds().Last());
             Assert.Contains("Contadores=1 0 0 0 4 1", b.Roda("mapa"));
+            // a printer that does not answer fails the map
+            b.Roda("fecharporta COM3");
+            Assert.StartsWith("= False", b.RodaAte(60, "mapa"));
         }
 
         [Fact]

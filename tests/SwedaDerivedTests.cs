@@ -153,7 +153,7 @@ namespace Tests
             var c = Cmds().Where(x => !x.StartsWith("2")).ToArray();
             Assert.Equal(new[] { "030000000000000100S", "1001000000002000" }, c.Skip(2).Take(2));
             Assert.Equal("12N0" + new string('-', 40) + "0" + "Volte sempre".PadRight(40), c[4]);
-            Assert.Equal(new[] { "13S", "080" + "Comprovante".PadRight(40), "08}", "13S", "080" + "Caixa".PadRight(40), "08}" }, c.Skip(5).Take(6));
+            Assert.Equal(new[] { "13S", "080" + "Comprovante".PadRight(40), "08", "13S", "080" + "Caixa".PadRight(40), "08" }, c.Skip(5).Take(6));
             Assert.Equal(new[] { "0702000000010000", "0703000000000500" }, c.Where(x => x.StartsWith("07")).Select(x => x.TrimEnd()));
             Assert.Equal(new[] { "13N", "14N" + DateTime.Now.ToString("ddMMyy") }, c.Skip(c.Length - 2));
         }
@@ -161,12 +161,19 @@ namespace Tests
         [Fact]
         public void SW91RejectedCommandsFailWithThePrintersMessage()
         {
+            PdvParam.PdvParam.SwSangria = 99;   // a totalizer the printer does not have
             b.SwedaLink("swedanet", "91").Cria("IT_SW91", "IT_SW91.IT_SW91");
+            PdvParam.PdvParam.SwSangria = 1;
             b.Roda("abrirporta COM3");
+            Assert.Equal("= False", b.Roda("sangria 1,00"));
             Assert.Equal("= False", b.Roda("cancelaritem 9"));
             Assert.Contains("No comando <ESC>.04, o item informado é maior", File.ReadAllText(Path.Combine(b.Dir, "Erros.log")));
             Assert.Equal("= True", b.Roda("cheque 001|150,00|Joao|Curitiba|Pagamento"));
             Assert.Equal("24001000000015000N" + "Pagamento".PadRight(120) + "4" + DateTime.Now.ToString("ddMMyyyy"), Cmds().Last());
+            // a printer that does not answer fails the paper check and the map
+            b.Roda("fecharporta COM3");
+            Assert.StartsWith("= False", b.Roda("papel"));
+            Assert.StartsWith("= False", b.RodaAte(60, "mapa"));
         }
 
         [Fact]
@@ -180,10 +187,10 @@ namespace Tests
             b.Roda("cancelarcupom");
             Assert.Equal("= True", b.Roda("sangria 50,00"));
             Assert.Equal(new[] { "13S", "080" + new string('-', 40), "080" + "SANGRIA".PadLeft(22).PadRight(40), "080" + new string('-', 40),
-                "080" + "VALOR : 50,00".PadRight(40), "08}" }, Cmds().Skip(Cmds().Length - 6));
+                "080" + "VALOR : 50,00".PadRight(40), "08" }, Cmds().Skip(Cmds().Length - 6));
             // its own slip is a report, and its Z reads the map (27x) first
             Assert.All(b.Roda("vinculado 1||Comprovante", "leiturax", "reducaoz"), x => Assert.StartsWith("= True", x));
-            Assert.Equal(new[] { "13S", "080" + "Comprovante".PadRight(40), "08}", "13N", "14N" + DateTime.Now.ToString("ddMMyy") }, Cmds().Where(x => !x.StartsWith("27")).Reverse().Take(5).Reverse());
+            Assert.Equal(new[] { "13S", "080" + "Comprovante".PadRight(40), "08", "13N", "14N" + DateTime.Now.ToString("ddMMyy") }, Cmds().Where(x => !x.StartsWith("27")).Reverse().Take(5).Reverse());
         }
     }
 }

@@ -6,8 +6,8 @@ namespace IT_SW76
     {
         public override bool KCMS_AbrirGaveta()
         {
-            // If SWC or ReturnSweda throws, the error is shown and this still returns true.
-            bool ret = true;
+            // If SWC or ReturnSweda throws, the error is shown and this returns false.
+            bool ret = false;
 
             try
             {

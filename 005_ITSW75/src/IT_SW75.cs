@@ -7,7 +7,7 @@ namespace IT_SW75{
     /// </summary>
     public class IT_SW75: IT_SW71.IT_SW71 {
         public override bool KCMS_AbrirGaveta() {
-			bool bRetorno = true;
+			bool bRetorno = false;
 
             try
             {

@@ -877,7 +877,12 @@ namespace IT_SW71
         {
             try
             {
-                while ((SendCommand("271").IndexOf(".+C") == -1)) ;
+                // The registers are read until complete, at most five times: a printer that does
+                // not answer fails the map.
+                int tentativas = 0;
+                while ((SendCommand("271").IndexOf(".+C") == -1))
+                    if (++tentativas == 5)
+                        return false;
 
                 //Leitura de Totalizadores Parciais                
                 String CRZ, CRO, CDA, GT, BD, CCF, DtMovto, TotResPosit, TotResNeg, TotPosi, TotNeg, TIssqn, TNIssqn, TICMS, TNICMS, NVinc, TotVinc, ICanceladoI, ICanceladoF, Cancelado, TCancelado, Desconto, CupomCancelado, TotAplNaoTribu = "";
@@ -1007,9 +1012,9 @@ namespace IT_SW71
                         {
                             if (!ReturnSweda(SendCommand("080" + ConvertValue.ToString(Linhas[I], 40))))
                             {
-                                // "08}" is sent after a failed line to end the report before
+                                // "08" is sent after a failed line to end the report before
                                 // returning false.
-                                ReturnSweda(SendCommand("08}"));
+                                ReturnSweda(SendCommand("08"));
                                 return false;
                             }
                         }
@@ -1017,7 +1022,7 @@ namespace IT_SW71
                         {
                         }
                     }
-                    return ReturnSweda(SendCommand("08}"));
+                    return ReturnSweda(SendCommand("08"));
                 }
             }
             catch
@@ -1070,19 +1075,19 @@ namespace IT_SW71
         {
             try
             {
-                // The result of each step is ignored, and the method returns true unless an
-                // exception occurs. The pauses between steps give the printer time to process.
-                ReturnSweda(SendCommand("19" + IdHead.ToString("00") + ConvertValue.ToString(" ", 7))); //cabeçalho
+                // Every step must succeed; each is sent even after a refused one. The pauses
+                // between steps give the printer time to process.
+                bool Retorno = ReturnSweda(SendCommand("19" + IdHead.ToString("00") + ConvertValue.ToString(" ", 7))); //cabeçalho
                 Utils.Sleep(3);
-                ReturnSweda(SendCommand("07" + IdDoc.ToString("00") + ConvertValue.ToString(Valor, 2, 12) + ConvertValue.ToString(" ", 32))); //Documento não fiscal
+                Retorno &= ReturnSweda(SendCommand("07" + IdDoc.ToString("00") + ConvertValue.ToString(Valor, 2, 12) + ConvertValue.ToString(" ", 32))); //Documento não fiscal
                 Utils.Sleep(1);
                 // The payment line always uses method "01", with 2 decimals as in the "07" line.
-                ReturnSweda(SendCommand("1001" + ConvertValue.ToString(Valor, 2, 12))); //Valor
+                Retorno &= ReturnSweda(SendCommand("1001" + ConvertValue.ToString(Valor, 2, 12))); //Valor
                 Utils.Sleep(1);
                 // "12NN" closes the voucher without the card option.
-                ReturnSweda(SendCommand("12NN")); //Rodapé, não imprime cartão
+                Retorno &= ReturnSweda(SendCommand("12NN")); //Rodapé, não imprime cartão
                 Utils.Sleep(1);
-                return true;
+                return Retorno;
             }
             catch
             {

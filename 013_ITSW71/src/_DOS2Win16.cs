@@ -58,8 +58,9 @@ namespace IT_SW71
                 {
                 }
                 this.ApagaArquivos();
-                // Retries until the .tmp file exists. The .cmd copy is made last so the helper
-                // sees a finished command.
+                // Retries until the .tmp file exists and has been copied. The .cmd copy is made last
+                // so the helper sees a finished command; a failed copy drops the .tmp file so that
+                // both are made again.
                 while (!File.Exists(@"c:\temp\sw_envia.tmp"))
                 {
                     try
@@ -69,6 +70,10 @@ namespace IT_SW71
                     }
                     catch
                     {
+                        if (File.Exists(@"c:\temp\sw_envia.tmp"))
+                        {
+                            File.Delete(@"c:\temp\sw_envia.tmp");
+                        }
                     }
                 }
                 // The helper deleting sw_envia.cmd is taken as the sign that it picked up the

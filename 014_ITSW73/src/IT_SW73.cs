@@ -31,7 +31,7 @@ namespace IT_SW73
 
         public override bool KCMS_AbrirGaveta()
         {
-            bool oRetorno = true;
+            bool oRetorno = false;
             try
             {
                 oRetorno = ReturnSweda(SWC("42"));
@@ -532,17 +532,15 @@ namespace IT_SW73
             try
             {
 
-                // The three commands open, register and close the document. Their results are
-                // ignored, so this returns true unless an exception is thrown.
-                base.ReturnSweda(SWC("19                      "));
+                // The three commands open, register and close the document, and each must
+                // succeed.
+                oRetorno = base.ReturnSweda(SWC("19                      "));
                 // A short pause is made between opening the document and sending its entry.
                 Utils.Sleep(1);
                 // The document id is written with 2 digits, the amount with 2 decimals in 12
                 // positions, and the text in 40 characters.
-                base.ReturnSweda(SWC("07" + IdDoc.ToString("00") + ConvertValue.ToString(Valor, 2, 12) + ConvertValue.ToString(xTexto, 40)));
-                base.ReturnSweda(SWC("12"));
-
-                oRetorno = true;
+                oRetorno &= base.ReturnSweda(SWC("07" + IdDoc.ToString("00") + ConvertValue.ToString(Valor, 2, 12) + ConvertValue.ToString(xTexto, 40)));
+                oRetorno &= base.ReturnSweda(SWC("12"));
             }
             catch
             {

@@ -846,8 +846,12 @@ namespace IT_SW91
                 String reducaoZ, TotDiario, totTrans, desAcr, aliquota, contador;
 
                 // FAZ O LOOP POIS AS REGISTRADORAS DEVEM ESTAR COMPLETAS
+                // At most five reads: a printer that does not answer fails the map.
+                int tentativas = 0;
                 while (SwedaRetornaResp("271").IndexOf(".+C") == -1)
                 {
+                    if (++tentativas == 5)
+                        return false;
                 }
 
                 // **********
@@ -990,7 +994,7 @@ namespace IT_SW91
                             {
                                 // The report is closed even on failure, so the printer is not left
                                 // inside an open report.
-                                Sweda("08}"); // Finaliza a operacao 
+                                Sweda("08"); // Finaliza a operacao 
                                 return false;
                             }
 
@@ -998,7 +1002,7 @@ namespace IT_SW91
                         catch { }
                     }
 
-                    bool r = Sweda("08}"); // Finaliza a operacao 
+                    bool r = Sweda("08"); // Finaliza a operacao 
                     return r;
                 }
             }
@@ -1049,8 +1053,8 @@ namespace IT_SW91
 
         /// <summary>
         /// This emits a non-fiscal slip in the order open (1901), register value, payment, close.
-        /// Only the open is checked. Once it succeeds, the result is always true, whatever the
-        /// later replies were.
+        /// Every step must succeed; once the open succeeds, each later step is sent even after a
+        /// refused one.
         /// </summary>
         protected virtual bool DocNaoVinculado(decimal Valor, int acumuladorNaoFilscal, int formaPagamento)
         {
@@ -1067,13 +1071,12 @@ namespace IT_SW91
 
                     // The accumulator is two digits, followed by a 12-character value and 40 blank
                     // description characters.
-                    Sweda("07" + acumuladorNaoFilscal.ToString("00") + ValorNT + "                                        ");
+                    Retorno = Sweda("07" + acumuladorNaoFilscal.ToString("00") + ValorNT + "                                        ");
                     Kcms.Functions.Utils.Sleep(1);
-                    Sweda("10" + formaPagamento.ToString("00") + ValorNT); // forma de pagamento 01 
+                    Retorno &= Sweda("10" + formaPagamento.ToString("00") + ValorNT); // forma de pagamento 01 
                     Kcms.Functions.Utils.Sleep(1);
-                    Sweda("12N"); // Finalizar a venda 
+                    Retorno &= Sweda("12N"); // Finalizar a venda 
                     Kcms.Functions.Utils.Sleep(1);
-                    Retorno = true;
                 }
                 else
                 {
@@ -1366,6 +1369,9 @@ namespace IT_SW91
             statusPapel = _RetornoStatus.StatusGeralSemPapel;
             // Offset 95 is counted from the '+'. "S" means paper is present. Any other value
             // reports no paper.
+            // A reply without the '+' or too short to hold the flag (printer off) fails the check.
+            if (s.IndexOf("+") == -1 || s.Length - s.IndexOf("+") < 96)
+                return false;
             s = s.Remove(0, s.IndexOf("+"));
 
             if (s.Substring(95, 1) == "N")

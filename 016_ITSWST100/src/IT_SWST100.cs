@@ -30,8 +30,8 @@ namespace IT_SWST100
             // The name is kept so that SWC and the closing overrides can reopen or close the same
             // port later.
             Porta = porta;
-            PortaAberta = true;
-            return base.KCMS_AbrirPorta(porta);
+            PortaAberta = base.KCMS_AbrirPorta(porta);
+            return PortaAberta;
         }
 
         public override bool KCMS_LerValor(IT_ABS.DLL_IMP._TipoValor TipoValor, ref decimal Valor)

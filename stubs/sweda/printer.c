@@ -272,7 +272,7 @@ void sweda_exec(const char *cmd, char *reply, size_t cap)
         else { st.fechado = 0; st.coo++; }             /* 13N: X reading */
     } else if (!strcmp(c, "08")) {
         if (!st.emDoc) erro(reply, cap, "006", "ERRO-COMANDO NAO PERMITIDO");
-        else if (cmd[2] == '}' || !strcmp(cmd + 2, "9D1")) st.emDoc = st.rel = 0;
+        else if (!cmd[2] || !strcmp(cmd + 2, "9D1")) st.emDoc = st.rel = 0;   /* bare 08 ends a report */
     } else if (!strcmp(c, "14")) {
         if (st.emVenda || st.emDoc) erro(reply, cap, "003", "ERRO-OPERACAO NAO ENCERRADA");
         else { st.fechado = 0; st.coo++; fechaDia(); }
