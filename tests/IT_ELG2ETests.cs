@@ -125,6 +125,9 @@ namespace Tests
             b.Roda("abrircupom");
             Assert.Equal("= False", b.Roda("vender 1|A|XX|1|UN|1,00|0"));
             Assert.Contains("Alíquota não programada.", Erros());
+            // a quantity wider than its field is not sent cut
+            Assert.Equal("= False", b.Roda("vender 1|A|TA|12345|UN|1,00|0"));
+            Assert.DoesNotContain(Chamadas(), x => x.StartsWith("Elgin_VendeItem(1, A, 01"));
             b.Roda("cancelarcupom");
         }
     }

@@ -86,9 +86,9 @@ namespace IT_ELG2E
             var RetornoString = Valor.ToString("0.00");
             if (RetornoString.Length > Tamanho)
             {
-                // Overflow keeps the rightmost characters, so the highest digits are dropped
-                // without any error: 123456.78 in 8 characters becomes "23456.78".
-                RetornoString = RetornoString.Substring(RetornoString.Length - Tamanho, Tamanho);
+                // A value wider than the field throws, so the sale fails instead of sending it
+                // without its highest digits (123456.78 does not fit 8 characters).
+                throw new OverflowException(RetornoString);
             }
             return RetornoString;
         }
@@ -108,9 +108,9 @@ namespace IT_ELG2E
             var RetornoString = Valor.ToString(Mascara);
             if (RetornoString.Length > Tamanho)
             {
-                RetornoString = RetornoString.Substring(RetornoString.Length - Tamanho, Tamanho);
+                throw new OverflowException(RetornoString);
             }
-            // The dot replaces the culture's decimal comma only after truncation, so the length
+            // The dot replaces the culture's decimal comma only after the length check, so the
             // limit counts the comma.
             RetornoString = RetornoString.Replace(",", ".");
 

@@ -670,9 +670,8 @@ namespace IT_UR1
                 }
                 else if (Status == _Status.PAPEL)
                 {
-                    // State 50 appears in the error table as "closing not done". This branch
-                    // reports it as out of paper.
-                    if (EstadoAtual == 50)
+                    // State 87 appears in the error table as "Falta Papel" (out of paper).
+                    if (EstadoAtual == 87)
                     {
                         RetornoStatus = _RetornoStatus.SEM_PAPEL;
                     }

@@ -50,7 +50,7 @@ namespace IT_UR1L
 		public static extern int DLLG2_ObtemCodErro( int Handle );
 
 		[DllImport("DllG2.dll",EntryPoint="DLLG2_ObtemNomeErro")]
-		public static extern string DLLG2_ObtemNomeErro( int Handle, string NomeErro, int TamNomeErro );
+		public static extern System.IntPtr DLLG2_ObtemNomeErro( int Handle, StringBuilder NomeErro, int TamNomeErro );
 
 		/// <summary>
 		/// NomeRetorno is only sent in; the value comes back through ValorRetorno, sized by

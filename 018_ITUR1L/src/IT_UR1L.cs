@@ -1340,8 +1340,7 @@ namespace IT_UR1L
             }
             catch
             {
-                // The empty message is dropped by ExibeErro, so an exception here is not logged.
-                this.ExibeErro("");
+                this.ExibeErro("Erro ao Cancelar o Cupom");
             }
             return Result;
         }
@@ -1547,7 +1546,7 @@ namespace IT_UR1L
                             Texto += Valor;
                         }
                     }
-                    // Text is sent in batches after list indexes 8, 16, 24, 36 and 40. Example: a
+                    // Text is sent in batches after list indexes 8, 16, 24, 32 and 40. Example: a
                     // list of 10 lines sends entries 0 to 8 together, and entry 9 is left for the
                     // loop below.
                     switch (i)
@@ -1555,7 +1554,7 @@ namespace IT_UR1L
                         case 8:
                         case 16:
                         case 24:
-                        case 36:
+                        case 32:
                         case 40:
                             DLLG2.DLLG2_LimpaParams(Ihandle);
                             DLLG2.DLLG2_AdicionaParam(Ihandle, "TextoLivre", Texto, 7);
