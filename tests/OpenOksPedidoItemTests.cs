@@ -55,7 +55,7 @@ namespace Tests
             Assert.Equal(new[] { "com ovo" }, a.Filtrocomsem);
         }
     }
-    /// <summary>The vendor DLL bindings of 007 and 019, run from their examples against the stand-ins.</summary>
+    /// <summary>The vendor DLL bindings of IT_DBIF113 and IT_UR2, run from their examples against the stand-ins.</summary>
     public class BindingsTests
     {
         private static string[] Exemplo(string programa, params string[] journals)
@@ -73,9 +73,9 @@ namespace Tests
         }
 
         [Fact]
-        public void The007BindingsSellThroughECF32MAndECFAFRAC()
+        public void TheIT_DBIF113BindingsSellThroughECF32MAndECFAFRAC()
         {
-            var j = Exemplo("Bindings007.exe", "ECF32M_JOURNAL", "ECFAFRAC_JOURNAL");
+            var j = Exemplo("Dbif113.exe", "ECF32M_JOURNAL", "ECFAFRAC_JOURNAL");
             Assert.Contains("Pagamento(00, 000000000002100, 0) -> 0", j);
             Assert.Contains("FechaCupomFiscal(S020, Obrigado) -> 0", j);
             Assert.Contains("LeituraX(0) -> 0", j);
@@ -84,7 +84,7 @@ namespace Tests
         }
 
         [Fact]
-        public void The019BindingsSellThroughDLL2EFC3()
+        public void TheIT_UR2BindingsSellThroughDLL2EFC3()
         {
             var j = Exemplo("Urano2.exe", "URANO_JOURNAL");
             Assert.Contains("LeRegistrador(00) = 21,00 -> 0", j);

@@ -1,5 +1,5 @@
 /*
- * Stand-in for ECFAFRAC.dll with only the functions the 007 example calls: a printer that opens
+ * Stand-in for ECFAFRAC.dll with only the functions the IT_DBIF113 example calls: a printer that opens
  * a receipt, sells items, takes a payment, closes when the payment covers the total and writes
  * its state into the caller's buffer. 1 is success, 0 failure; every call is journaled to
  * ECFAFRAC_JOURNAL (default ecfafrac.journal).

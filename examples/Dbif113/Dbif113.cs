@@ -1,9 +1,9 @@
 using System;
 using IT_DBIF113;
 
-namespace Bindings007
+namespace Dbif113
 {
-    /// <summary>A receipt opened, sold and closed through each of 007's bindings, then an X reading; ECFAFRAC's state read with it open.</summary>
+    /// <summary>A receipt opened, sold and closed through each of IT_DBIF113's bindings, then an X reading; ECFAFRAC's state read with it open.</summary>
     public static class Program
     {
         public static int Main()
