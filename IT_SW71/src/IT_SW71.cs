@@ -261,10 +261,10 @@ namespace IT_SW71
                     // Input is unblocked before the dialog so the operator can click it even if
                     // input was blocked earlier. Input is not blocked again afterwards.
                     BlockInput(false);
-                    DialogResult Yes = MessageBox.Show("Houve um problema no envio de comandos para a impressora,\n ela pode estar ocupada ou sem comunicação.\n Deseja reenviar novamente o mesmo comando?\n Comando enviado : " + Comando, "Atenção", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
+                    DialogResult Escolha = MessageBox.Show("Houve um problema no envio de comandos para a impressora,\n ela pode estar ocupada ou sem comunicação.\n Deseja reenviar novamente o mesmo comando?\n Comando enviado : " + Comando, "Atenção", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
                     // Answering No ends the loop and returns the failed reply. The caller still
                     // sees the ".-" through ReturnSweda.
-                    Resposta = Yes == DialogResult.No;
+                    Resposta = Escolha == DialogResult.No;
                 }
             }
             while (!Resposta);
@@ -280,9 +280,8 @@ namespace IT_SW71
             try
             {
                 string[] cmds = { "7", "8", "9", "A", "B", "C", "D", "E" };
-                List<String> lstCmds = new List<String>(cmds);
                 String retorno;
-                foreach (string cmd in lstCmds)
+                foreach (string cmd in cmds)
                 {
                     retorno = SendCommand("27" + cmd);
                     Files.Write(Directory.GetCurrentDirectory() + "\\MapaSweda.log", "27" + cmd + " : " + retorno, true);
@@ -332,8 +331,7 @@ namespace IT_SW71
             // digits at 91..100 and the cents at 101..102 become "dddddddddd,cc".
             int startvalue = 11 + (index * 16);
             String tmpvalstr = retorno.Substring(startvalue, 10) + "," + retorno.Substring(startvalue + 10, 2);
-            decimal dec = ConvertValue.ToDecimal(tmpvalstr);
-            return dec;
+            return ConvertValue.ToDecimal(tmpvalstr);
         }
         #endregion
         #region Métodos Públicos
@@ -618,8 +616,8 @@ namespace IT_SW71
                 string Sit = ConvertValue.ToString(ConvertAliquota(Aliquota), 3);
                 // Field layout: "01", code(13), quantity(7, 3 dec), "0", unit price(8, 3 dec),
                 // total(12, 2 dec), "~", description(23), rate(3).
-                string str = "01" + c + Quant + "0" + Preco + VlrTotal + "~" + desc + Sit;
-                return ReturnSweda(SendCommand(str));
+                string Comando = "01" + c + Quant + "0" + Preco + VlrTotal + "~" + desc + Sit;
+                return ReturnSweda(SendCommand(Comando));
             }
             catch
             {
@@ -733,7 +731,7 @@ namespace IT_SW71
                 {
                     try
                     {
-                        if ((MensagemPromocional[i] != null) && MensagemPromocional[i].ToString() != "")
+                        if ((MensagemPromocional[i] != null) && MensagemPromocional[i] != "")
                         {
                             mens = mens + MensagemPromocional[i] + "\n";
                         }
@@ -885,7 +883,7 @@ namespace IT_SW71
                         return false;
 
                 //Leitura de Totalizadores Parciais                
-                String CRZ, CRO, CDA, GT, BD, CCF, DtMovto, TotResPosit, TotResNeg, TotPosi, TotNeg, TIssqn, TNIssqn, TICMS, TNICMS, NVinc, TotVinc, ICanceladoI, ICanceladoF, Cancelado, TCancelado, Desconto, CupomCancelado, TotAplNaoTribu = "";
+                String CRZ, CRO, CDA, GT, BD, CCF, DtMovto, TotResPosit, TotResNeg, TotPosi, TotNeg, TIssqn, TNIssqn, TICMS, TNICMS, NVinc, TotVinc, ICanceladoI, ICanceladoF, Cancelado, TCancelado, Desconto, TotAplNaoTribu = "";
                 String Tot_Subst_ST, Trib_ST, NTrib_ST, Isen_ST, Canc_Sub_ST, Desc_Sub_ST, Aliq_ST = "";
                 String RZCDA, Result, Final;
                 Result = SendCommand("271");

@@ -82,16 +82,16 @@ namespace IT_SW71
                 {
                 }
                 Thread.Sleep(500);
-                string path = "";
+                string resposta = "";
                 // Polls without a delay or a limit until sw_resp.cmd gives a non-empty reply, and
                 // read errors are ignored.
-                while (path == "")
+                while (resposta == "")
                 {
                     try
                     {
                         if (File.Exists(@"c:\temp\sw_resp.cmd"))
                         {
-                            Files.Read(@"c:\temp\sw_resp.cmd", ref path);
+                            Files.Read(@"c:\temp\sw_resp.cmd", ref resposta);
                         }
                     }
                     catch
@@ -99,7 +99,7 @@ namespace IT_SW71
                     }
                 }
                 this.ApagaArquivos();
-                return path;
+                return resposta;
             }
             catch
             {

@@ -38,7 +38,7 @@ namespace IT_SW71
                 ECFWrite(Comando);
                 // 1000-character buffer for the reply, while ECFRead is given 500 as its length
                 // argument.
-                StringBuilder ptrRetorno = new StringBuilder(0x3e8);
+                StringBuilder ptrRetorno = new StringBuilder(1000);
                 if (ECFRead(ptrRetorno, 500) == 0)
                 {
                     return ptrRetorno.ToString();

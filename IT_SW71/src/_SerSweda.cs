@@ -36,12 +36,12 @@ namespace IT_SW71
             }
             // The reply comes back as a string marshalled from native code, and the log records it
             // exactly as received.
-            string str = NativeSendCommand(Comando);
+            string resposta = NativeSendCommand(Comando);
             if (base.LogECF)
             {
-                base.GravaLog("Retorno : " + str);
+                base.GravaLog("Retorno : " + resposta);
             }
-            return str;
+            return resposta;
         }
 
         public override bool FecharPorta(int Porta)

@@ -32,8 +32,7 @@ namespace IT_SW71
         {
             try
             {
-                string str = "";
-                int num = 15;
+                string resposta = "";
                 if (base.LogECF)
                 {
                     base.GravaLog(Comando);
@@ -42,20 +41,20 @@ namespace IT_SW71
                 DraberixW32.Porta.Executar();
                 // Up to 15 reads, 500 ms apart, so a silent printer gives up after about 7.5
                 // seconds and returns an empty string.
-                num = 15;
-                while (num > 0)
+                int tentativas = 15;
+                while (tentativas > 0)
                 {
-                    num--;
+                    tentativas--;
                     Thread.Sleep(500);
-                    str = DraberixW32.Porta.Ler();
+                    resposta = DraberixW32.Porta.Ler();
                     if (base.LogECF)
                     {
-                        base.GravaLog("Retorno : " + str);
+                        base.GravaLog("Retorno : " + resposta);
                     }
                     // Replies made only of whitespace count as no reply yet, and polling goes on.
-                    if (str.Trim() != "")
+                    if (resposta.Trim() != "")
                     {
-                        return str;
+                        return resposta;
                     }
                 }
                 return "";
