@@ -268,76 +268,75 @@ namespace IT_SW73
             bool oRetorno = false;
             try
             {
-                string St = "";
                 // Text from KCMS_getInfoSup comes first. Each non-empty promotional message
                 // follows it and is ended with '\n', which the wrapping loop below relies on to
                 // break lines.
-                St=KCMS_getInfoSup();
+                string Texto = KCMS_getInfoSup();
 
                 for (int i = 0; i < MensagemPromocional.Count; i++)
                 {
                     try
                     {
                         if (MensagemPromocional[i] != null)
-                            if (MensagemPromocional[i].ToString() != "")
-                                St = St + (MensagemPromocional[i]) + "\n";
+                            if (MensagemPromocional[i] != "")
+                                Texto = Texto + (MensagemPromocional[i]) + "\n";
                     }
                     catch
                     { }
                 }
 
-                int NLinha = 40;
-                int Tam = St.Length;
+                int Largura = 40;
+                int Tam = Texto.Length;
 
-                int Tam1 = 1;
-                int Z = 0;
+                int Coluna = 1;
+                int Inicio = 0;
                 // The buffer starts with 40 dashes, which prints a separator line before the
                 // footer messages.
-                string Str1 = "----------------------------------------";
-                string Msg2 = "";
+                string Rodape = "----------------------------------------";
+                string Linha = "";
 
                 // Splits the footer text into printer lines of 40 columns, each prefixed with "0".
                 // A line ending in '\n' is padded with spaces to the full width. For example,
-                // "Obrigado\n" reaches '\n' with Tam1 = 9, so 8 characters are taken and 32 spaces
+                // "Obrigado\n" reaches '\n' with Coluna = 9, so 8 characters are taken and 32 spaces
                 // added, giving "0" plus 40 columns.
                 for (int i = 0; i < Tam; i++)
                 {
-                    if (Tam1 < NLinha || St[i] == '\n')
+                    if (Coluna < Largura || Texto[i] == '\n')
                     {
-                        if (St[i] == '\n')
+                        if (Texto[i] == '\n')
                         {
-                            Msg2 = "0" + St.Substring(Z, (Tam1 - 1));
-                            for (int I = 0; I <= ((NLinha - Tam1)); I++)
+                            Linha = "0" + Texto.Substring(Inicio, (Coluna - 1));
+                            for (int I = 0; I <= ((Largura - Coluna)); I++)
                             {
-                                Msg2 = Msg2 + " ";
+                                Linha = Linha + " ";
                             }
-                            Str1 = Str1 + Msg2;
-                            Z = i + 1;
-                            Tam1 = 0;
+                            Rodape = Rodape + Linha;
+                            Inicio = i + 1;
+                            Coluna = 0;
                         }
                     }
                     else
                     {
-                        Msg2 = "0" + St.Substring(Z, NLinha);
-                        Str1 = Str1 + Msg2;
-                        Tam1 = 0;
-                        if (i + 1 >= Tam || St[i + 1] != '\n')
-                            Z = i + 1;
+                        Linha = "0" + Texto.Substring(Inicio, Largura);
+                        Rodape = Rodape + Linha;
+                        Coluna = 0;
+                        if (i + 1 >= Tam || Texto[i + 1] != '\n')
+                            Inicio = i + 1;
                         else
                         {
-                            Z = i + 2;
+                            Inicio = i + 2;
                             i++;
                         }
                     }
 
-                    // After either reset Tam1 is 0, so this increment makes it count the next
+                    // After either reset Coluna is 0, so this increment makes it count the next
                     // character as column 1.
-                    Tam1++;
+                    Coluna++;
                 }
 
-                string str = "12SN0" + Str1;
+                string Comando = "12SN0" + Rodape;
 
-                oRetorno = base.ReturnSweda(SWC(str));
+                oRetorno = base.ReturnSweda(SWC(Comando));
             }
             catch { ExibeErro("Erro ao fechar o cupom"); }
             return oRetorno;

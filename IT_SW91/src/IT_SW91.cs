@@ -290,8 +290,7 @@ namespace IT_SW91
         private bool Sweda(String Comando)
         {
             bool retorno = true;
-            string resposta = "";
-            resposta = SwedaDrv.EnviarComando(Convert.ToChar(0x1B) + "." + Comando + "}");
+            string resposta = SwedaDrv.EnviarComando(Convert.ToChar(0x1B) + "." + Comando + "}");
             // Every printer command goes out as ESC + "." + command + "}". A reply that is empty
             // or exactly ".-P006}" is treated as printer off or out of paper. Known reply codes
             // are matched as whole strings before the generic ".-" test, so their order matters.
@@ -504,7 +503,7 @@ namespace IT_SW91
 
                 if (Sweda(S))
                 {
-                    decimal aux = new decimal(0);
+                    decimal aux = 0;
                     if (KCMS_LerValor(_TipoValor.COO, ref aux))
                     {
                         NrCupom = Convert.ToInt32(aux);
@@ -698,15 +697,14 @@ namespace IT_SW91
             try
             {
                 Kcms.Functions.Utils.Sleep(3);
-                string s = "";
-                s = base.KCMS_getInfoSup();
+                string s = base.KCMS_getInfoSup();
 
                 // Adiciona as mensagens
                 for (int i = 0; i < MensagemPromocional.Count; i++)
                 {
                     try
                     {
-                        if(MensagemPromocional[i] != null && MensagemPromocional[i].ToString() != "")  
+                        if(MensagemPromocional[i] != null && MensagemPromocional[i] != "")  
                             s = s + MensagemPromocional[i] + '\n';
                     } catch {}
                 }
