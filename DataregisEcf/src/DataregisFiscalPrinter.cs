@@ -1,5 +1,4 @@
 #pragma warning disable CS1591
-#pragma warning disable CS0105
 using System;
 using System.Collections.Generic;
 using IT_ABS;
@@ -9,7 +8,6 @@ using Kcms.Class;
 using ClsSerializar;
 using PdvParam;
 using System.Text;
-using DataregisEcf;
 
 
 
@@ -167,7 +165,7 @@ namespace DataregisEcf
                 switch (TestErr)
                 {
                     case 0:
-                        OK = Ret > 0 ? true : false;
+                        OK = Ret > 0;
                         break;
                     case 1:
                         MsgErro = "Não foi possível alocar mais memória.";
@@ -655,10 +653,10 @@ namespace DataregisEcf
                         Thread.Sleep(200);
                         switch (this.TipoDocEmEmissao())
                         {
-                            case 0:
+                            case (int)_tipo_documento.NENHUM:
                                 OK = true;
                                 break;
-                            case -1:
+                            case (int)_tipo_documento.ERRO:
                                 MsgErro = "\nPDV sem comunicação com o ECF! \n Verifique se o ECF está ligado.";
                                 OK = false;
                                 break;
@@ -950,14 +948,14 @@ namespace DataregisEcf
         }
         private decimal ConvetDecimal(string sDec)
         {
-            decimal iRet = new Decimal(0);
+            decimal iRet = 0;
             try
             {
                 iRet = Convert.ToDecimal(sDec);
             }
             catch
             {
-                iRet = new Decimal(0);
+                iRet = 0;
             }
             return iRet;
         }
@@ -1058,7 +1056,7 @@ namespace DataregisEcf
             if (Tp.ToString() != string.Empty)
                 return Tp.ToInt();
             else
-                return -1;
+                return (int)_tipo_documento.ERRO;
         }
         private int ContadorDocUltimoItemVendido()
         {
@@ -1149,7 +1147,7 @@ namespace DataregisEcf
         {
             try
             {
-                return DataregisNative.DLLG2_EncerraDriver(Ihandle) >= 0 ? true : false;
+                return DataregisNative.DLLG2_EncerraDriver(Ihandle) >= 0;
             }
             catch
             {
@@ -1161,7 +1159,7 @@ namespace DataregisEcf
         {
             try
             {
-                return DataregisNative.DLLG2_EncerraDriver(PortHandler) >= 0 ? true : false;
+                return DataregisNative.DLLG2_EncerraDriver(PortHandler) >= 0;
             }
             catch
             {
@@ -1366,7 +1364,7 @@ namespace DataregisEcf
         {
             try
             {
-                decimal nr = new decimal(0);
+                decimal nr = 0;
                 DataregisNative.DLLG2_LimpaParams(Ihandle);
                 // Consumer data is attached to the opening command. It is cleared only when the
                 // receipt opens, so after a failed open it stays for the next attempt.
@@ -1659,7 +1657,7 @@ namespace DataregisEcf
                 // subtotal increase. The increase is formatted with the current culture, not
                 // "0.00".
                 this.UltimoPGTO.VlrCompra = VlrCompra;
-                if (VlrAdicional != new decimal(0))
+                if (VlrAdicional != 0)
                 {
                     DataregisNative.DLLG2_LimpaParams(Ihandle);
                     DataregisNative.DLLG2_AdicionaParam(Ihandle, "Cancelar", "0", 10);
@@ -1705,8 +1703,7 @@ namespace DataregisEcf
                 // retu is false exactly in that case. The text is at most 384 characters, eight
                 // lines of 48.
                 bool retu = this.IdentificaConsumidor();
-                string infSup = "";
-                infSup = base.KCMS_getInfoSup();
+                string infSup = base.KCMS_getInfoSup();
                 this.Consumidor.Endereco = "";
                 for (int i = 0; i < MensagemPromocional.Count; i++)
                 {
@@ -1753,7 +1750,7 @@ namespace DataregisEcf
                 DataregisNative.DLLG2_LimpaParams(Ihandle);
                 this.Consumidor.Endereco = "";
                 int nrcupom = 0;
-                decimal nrc = new decimal(0);
+                decimal nrc = 0;
                 bool retu = this.KCMS_LerValor(_TipoValor.COO, ref nrc);
                 try
                 {
@@ -1924,8 +1921,7 @@ namespace DataregisEcf
 
             try
             {
-                bool retu = this.EmitirDocVinculado(linhas, nrCupom);
-                return retu;
+                return this.EmitirDocVinculado(linhas, nrCupom);
             }
             catch
             {
