@@ -1,6 +1,4 @@
 using System.Text;
-
-using System.Text;
 using System.Runtime.InteropServices;
 
 using IT_ABS;

@@ -554,14 +554,14 @@ namespace IT_UR1
         /// </summary>
         private decimal ConvetDecimal(string sDec)
         {
-            decimal ConvetDecimal = new decimal(0);
+            decimal ConvetDecimal = 0;
             try
             {
                 ConvetDecimal = Convert.ToDecimal(sDec);
             }
             catch
             {
-                ConvetDecimal = new decimal(0);
+                ConvetDecimal = 0;
             }
             return ConvetDecimal;
         }
@@ -710,7 +710,7 @@ namespace IT_UR1
         {
             try
             {
-                Valor = new decimal(0);
+                Valor = 0;
                 if (TipoValor == _TipoValor.CUPOMFISCAL)
                 {
                     try
@@ -721,7 +721,7 @@ namespace IT_UR1
                     }
                     catch
                     {
-                        Valor = new decimal(0);
+                        Valor = 0;
                     }
                     return true;
                 }
@@ -734,7 +734,7 @@ namespace IT_UR1
                     }
                     catch
                     {
-                        Valor = new decimal(0);
+                        Valor = 0;
                     }
                     return true;
                 }
@@ -782,7 +782,7 @@ namespace IT_UR1
         {
             try
             {
-                decimal NrCupomF = new decimal(0);
+                decimal NrCupomF = 0;
                 if (KCMS_LerValor(_TipoValor.CUPOMFISCAL, ref NrCupomF))
                 {
                     try
@@ -884,9 +884,9 @@ namespace IT_UR1
             bool KCMS_TotalizarCupom;
             try
             {
-                if (VlrAdicional != new decimal(0))
+                if (VlrAdicional != 0)
                 {
-                    Tipo = VlrAdicional < new decimal(0) ? "D" : "A";
+                    Tipo = VlrAdicional < 0 ? "D" : "A";
                     // The absolute value is sent, and its sign picks the command. Values wider
                     // than 7 characters with the point lose their leading digits. For example,
                     // 12345.00 becomes "234500".
@@ -1118,8 +1118,8 @@ namespace IT_UR1
                     GTFinal, Movimento, TFV, TFC, Movimento - TFC - TFV + Cancelamentos, ConvetDecimal(DLL1EFC3.RetRegistrador("13")), ConvetDecimal(DLL1EFC3.RetRegistrador("14")),
                     ConvetDecimal(DLL1EFC3.RetRegistrador("15")), ConvetDecimal(DLL1EFC3.RetRegistrador("06")), ConvetDecimal(DLL1EFC3.RetRegistrador("07")), ConvetDecimal(DLL1EFC3.RetRegistrador("08")),
                     ConvetDecimal(DLL1EFC3.RetRegistrador("09")), ConvetDecimal(DLL1EFC3.RetRegistrador("10")), ConvetDecimal(DLL1EFC3.RetRegistrador("11")), ConvetDecimal(DLL1EFC3.RetRegistrador("12")),
-                    new decimal(0), new decimal(0), new decimal(0), new decimal(0), new decimal(0), new decimal(0), new decimal(0), new decimal(0), new decimal(0), new decimal(0), new decimal(0),
-                    new decimal(0), new decimal(0), new decimal(0));
+                    0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m,
+                    0m, 0m, 0m);
             }
             catch
             {

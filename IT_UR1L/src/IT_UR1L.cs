@@ -1416,11 +1416,9 @@ namespace IT_UR1L
             bool Result = false;
             try
             {
-                string Msg = "";
-
                 // The supplementary info from the base class comes first. Promotional lines follow,
                 // each fitted to a 48-column line.
-                Msg = base.KCMS_getInfoSup();
+                string Msg = base.KCMS_getInfoSup();
                 Consumidor.Endereco = "";
 
                 for (int i = 0; i < MensagemPromocional.Count; i++)

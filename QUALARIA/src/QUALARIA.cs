@@ -971,13 +971,11 @@ namespace QUALARIA
                                     // "000000000012345" becomes "0000000000123,45". Parsing this
                                     // later depends on a culture that uses the comma as decimal
                                     // separator.
-                                    string s2 = Ret4.Insert(Ret4.Length - 2, ",");
-                                    return s2;
+                                    return Ret4.Insert(Ret4.Length - 2, ",");
                                 case _TipoECFPar.Data:
                                     // Inserts slashes after the 2nd and 4th digits, turning a
                                     // six-digit DDMMYY string into DD/MM/YY.
-                                    string s3 = Ret4.Insert(2, "/").Insert(5, "/");
-                                    return s3;
+                                    return Ret4.Insert(2, "/").Insert(5, "/");
                             }
                         }
                     }
